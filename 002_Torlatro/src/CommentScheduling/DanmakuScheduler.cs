@@ -1,0 +1,195 @@
+using Zensatec.ClientModel;
+using Torlatro.Acplay.Client;
+using Torlatro.DmEngine;
+using Torlatro.EventService;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace CommentScheduling
+{
+    using System.Runtime.CompilerServices;
+
+    /// <summary>
+    /// Runs a playback clock and polls for new comments for the current episode on two thread-pool
+    /// timers.
+    /// </summary>
+    internal class DanmakuScheduler : IDisposable
+    {
+        private readonly ICommentManager commentManager;
+
+        private readonly IContext context;
+
+        private readonly ITvManager tvManager;
+
+        private System.Threading.Timer clockTimer;
+
+        private System.Threading.Timer fetchTimer;
+
+        private readonly int clockInterval;
+
+        private readonly int fetchInterval;
+
+        private long lastCommentId;
+
+        private float elapsedTime;
+
+        private static int performanceLevel;
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public DanmakuScheduler(ICommentManager commentManager, IContext context, ITvManager tvManager)
+        {
+            this.commentManager = commentManager;
+            this.context = context;
+            this.tvManager = tvManager;
+            // Level 3 uses the shortest clock and fetch periods; levels 1 and 2 share one pair;
+            // any other value gets a 100 ms clock and an 8 s fetch.
+            switch (global::CommentScheduling.DanmakuScheduler.GetPerformanceLevel())
+            {
+                case 1:
+                case 2:
+                    this.clockInterval = 350;
+                    this.fetchInterval = 4000;
+                    break;
+                case 3:
+                    this.clockInterval = 200;
+                    this.fetchInterval = 1000;
+                    break;
+                default:
+                    this.clockInterval = 100;
+                    this.fetchInterval = 8000;
+                    break;
+            }
+            // A due time of 0 starts both timers at once, so the first fetch may run before a
+            // match exists.
+            this.clockTimer = new System.Threading.Timer(this.OnClockTick, null, 0, this.clockInterval);
+            this.fetchTimer = new System.Threading.Timer(this.OnFetchTick, null, 0, this.fetchInterval);
+            EventHub.RegisterEventHandler<string[]>(TvConst.Comment_AddAdLog, this.OnAddAdLog);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnFetchTick(object state)
+        {
+            // Fetching is skipped until a show is matched.
+            if (this.context.CurrentMatch == null)
+            {
+                return;
+            }
+            // Passing the highest ID seen so far makes each poll ask only for comments newer than
+            // the last batch.
+            this.commentManager.GetComments(this.context.CurrentMatch.EpisodeId, this.lastCommentId).ContinueWith(this.OnCommentsLoaded);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnClockTick(object state)
+        {
+            // Clock ticks add the nominal interval in milliseconds, so timer lateness builds up as
+            // drift against real playback.
+            this.SetElapsedTime(this.GetElapsedTime() + (float)this.clockInterval);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [SpecialName]
+        public float GetElapsedTime()
+        {
+            return this.elapsedTime;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [SpecialName]
+        public void SetElapsedTime(float value)
+        {
+            this.elapsedTime = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [SpecialName]
+        public static int GetPerformanceLevel()
+        {
+            return global::CommentScheduling.DanmakuScheduler.performanceLevel;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [SpecialName]
+        public static void SetPerformanceLevel(int value)
+        {
+            global::CommentScheduling.DanmakuScheduler.performanceLevel = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Dispose()
+        {
+            // Dispose does not unregister the ad-log handler added in the constructor.
+            this.clockTimer.Dispose();
+            this.clockTimer = null;
+            this.fetchTimer.Dispose();
+            this.fetchTimer = null;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Task OnAddAdLog(string[] adTexts)
+        {
+            // Failures of the sponsor-view log are swallowed so they never surface as unobserved
+            // task exceptions.
+            return this.tvManager.AddAdLog(this.context.CurrentMatch.EpisodeId, this.context.CurrentMatch.Token, adTexts).ContinueWith(IgnoreFault);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void IgnoreFault(Task task)
+        {
+            if (task.Exception != null)
+            {
+                // Handle with a predicate that returns true marks every inner exception as
+                // handled.
+                task.Exception.Handle(IgnoreException);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool IgnoreException(Exception exception)
+        {
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnCommentsLoaded(Task<List<DmItem>> t)
+        {
+            // A continuation only runs after the task ends, so this check always passes.
+            if (!t.IsCompleted)
+            {
+                return;
+            }
+            if (t.IsFaulted || t.IsCanceled)
+            {
+                // Reading the Exception marks a faulted task's error as observed.
+                IgnoreFault(t);
+                return;
+            }
+            var list = t.Result.ToList<DmItem>();
+            if (list.Count > 0)
+            {
+                // Only a non-empty batch moves lastCommentId forward.
+                this.lastCommentId = list.Max(GetCommentId);
+                Random random = new Random(Environment.TickCount);
+                // Comments without a time get one inside the next fetch period, so a batch spreads
+                // out over playback instead of showing all at once.
+                foreach (DmItem current in from item in list
+                                           where item.Time <= 0f
+                                           select item)
+                {
+                    // Example: elapsed 12000 ms plus a random 1500 ms out of a 4000 ms fetch gives
+                    // 13.5 seconds.
+                    current.Time = (float)TimeSpan.FromMilliseconds((double)(this.GetElapsedTime() + (float)random.Next(0, this.fetchInterval))).TotalSeconds;
+                }
+                this.context.VisualItemCollection.AddDmItems(list);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static long GetCommentId(DmItem item)
+        {
+            return item.ID;
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using NaturalOrdering;
+
+namespace NaturalOrdering
+{
+    class NaturalSequenceComparer<T> : IComparer<IEnumerable<T>>
+    {
+        IComparer<T> comparer;
+
+        public NaturalSequenceComparer()
+        {
+            this.comparer = Comparer<T>.Default;
+        }
+
+        public NaturalSequenceComparer(IComparer<T> comparer)
+        {
+            this.comparer = comparer;
+        }
+
+        /// <summary>
+        /// Elements are compared pairwise. When one sequence is a prefix of the other, the shorter
+        /// one sorts first, and equal sequences give 0.
+        /// </summary>
+        public int Compare(IEnumerable<T> x, IEnumerable<T> y)
+        {
+            using (var xEnum = x.GetEnumerator())
+            using (var yEnum = y.GetEnumerator())
+                while (true)
+                {
+                    var xHasNext = xEnum.MoveNext();
+                    var yHasNext = yEnum.MoveNext();
+                    if (!xHasNext && !yHasNext)
+                        return 0;
+                    if (!xHasNext)
+                        return -1;
+                    if (!yHasNext)
+                        return 1;
+                    int result = comparer.Compare(xEnum.Current, yEnum.Current);
+                    if (result != 0)
+                        return result;
+                }
+        }
+    }
+}
+
+namespace Helpers
+{
+    static class NaturalSorter
+    {
+        public static List<string> SortNaturally(string[] arr)
+        {
+            Func<string, object> convert = (str) =>
+            {
+                var num = 0;
+                if (int.TryParse(str, out num))
+                    return num;
+                return str;
+            };
+            // The capture group keeps each digit run as its own element, and spaces are removed
+            // first. For example, "ep 10.mp4" becomes "ep", 10, ".mp4", so 9 sorts before 10. A
+            // leading digit run yields an empty first element.
+            return arr.OrderBy(
+                str => Regex.Split(str.Replace(" ", ""), "([0-9]+)").Select(convert),
+                new NaturalSequenceComparer<object>()).ToList();
+        }
+
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+using System.ComponentModel;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using FirstFloor.ModernUI.Windows.Controls;
+using Torlatro.Injection.ModernUI;
+
+// ReSharper disable once CheckNamespace
+namespace Torlatro.Acplay.Client.AppWindow
+{
+    public partial class WaitingWindow
+    {
+        private Task maxExecutingTask;
+        private Timer captureTimer;
+        public WaitingWindow(Task executingTask, string tipText = "")
+        {
+            InitializeComponent();
+            if(DesignerProperties.GetIsInDesignMode(this))
+                return;
+            maxExecutingTask = executingTask;
+            if (!string.IsNullOrWhiteSpace(tipText))
+            {
+                textProgress.Text = tipText;
+            }
+
+            // Polls every 500 ms from a thread-pool thread, starting immediately, instead of
+            // awaiting the task.
+            captureTimer = new Timer(captureTimer_Handler, null, 0, 500);
+        }
+        
+        private void captureTimer_Handler(object state)
+        {            
+            // A null task means either design mode or a close already queued, so further ticks do
+            // nothing.
+            if (maxExecutingTask == null)
+            {
+                return;    
+            }
+            
+            if (maxExecutingTask.IsCompleted || maxExecutingTask.IsCanceled || maxExecutingTask.IsFaulted)
+            {
+                // Cleared before queuing Close so later ticks cannot queue it again; Close runs
+                // through the Dispatcher because this handler is off the UI thread.
+                maxExecutingTask = null;
+                Dispatcher.BeginInvoke(new Action(Close));
+            }
+        }
+    }
+}

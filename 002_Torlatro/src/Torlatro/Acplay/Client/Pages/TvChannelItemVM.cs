@@ -1,0 +1,44 @@
+using System;
+using Torlatro.Acplay.ClientLibrary.Service.Entity;
+
+namespace Torlatro.Acplay.Client.Pages
+{
+    using System.Runtime.CompilerServices;
+
+    /// <summary>
+    /// Wraps a TvChannelItem and adds the host name of its address plus a flag for channels owned
+    /// by the user.
+    /// </summary>
+    public class TvChannelItemVM : TvChannelItem
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TvChannelItemVM()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public TvChannelItemVM(TvChannelItem tci)
+        {
+            this.Address = tci.Address;
+            this.ChannelId = tci.ChannelId;
+            this.ChannelName = tci.ChannelName;
+            this.Recommend = tci.Recommend;
+            this.UserId = tci.UserId;
+            // Address must be an absolute URI; a null or relative value makes this constructor
+            // throw.
+            Site = new Uri(Address).Host;
+        }
+        
+        public bool IsMyChannel { get; set; }
+
+        public string Site { get; set; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override string ToString()
+        {
+            // The + binds tighter than ??, so the result is never null and a null Site just adds
+            // nothing.
+            return base.ToString() + Site ?? "";
+        }
+    }
+}

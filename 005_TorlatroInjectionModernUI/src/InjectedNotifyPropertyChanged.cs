@@ -1,0 +1,18 @@
+using FirstFloor.ModernUI.Presentation;
+
+namespace Torlatro.Injection.ModernUI
+{
+	/// <summary>
+	/// handles automatic injection upon initialization
+	/// </summary>
+	public abstract class InjectedNotifyPropertyChanged : NotifyPropertyChanged
+	{
+		/// <summary>
+		/// Initializes a new instance of the <see cref="InjectedNotifyPropertyChanged"/> class.
+		/// </summary>
+		public InjectedNotifyPropertyChanged() : base()
+		{
+			((IInjectable)this).Inject();
+		}
+	}
+}

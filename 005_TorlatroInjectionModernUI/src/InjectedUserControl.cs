@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Torlatro.Injection.ModernUI
+{
+	/// <summary>
+	/// Provides start up service for injecting when instantiating controls
+	/// </summary>
+	public class InjectedUserControl : UserControl
+	{
+		/// <summary>
+		/// Initializes a new instance of the <see cref="InjectedUserControl"/> class.
+		/// </summary>
+		public InjectedUserControl() : base()
+		{
+			((IInjectable)this).Inject();
+		}
+	}
+}
