@@ -1,0 +1,10 @@
+namespace Torlatro.Type.General
+{
+    /// <summary>
+    /// The channel the player's windows send their internal events on.
+    /// </summary>
+    public static class CommonDefinition
+    {
+        public const string InternalEventChannel = "InternalEventChannel";
+    }
+}
