@@ -24,10 +24,10 @@ namespace Torlatro.Acplay.Client.AppWindow
 
         private void FilterButton_Click( object sender, RoutedEventArgs e )
         {
-            // Late-bound: FilterCommand is resolved at run time and throws if the DataContext
+            // Late-bound: ConfirmCommand is resolved at run time and throws if the DataContext
             // lacks it. A button whose item is not a MatchResult passes null.
             dynamic dataContext = this.DataContext;
-            dataContext.FilterCommand.Execute( (sender as ModernButton).DataContext as MatchResult );
+            dataContext.ConfirmCommand.Execute( (sender as ModernButton).DataContext as MatchResult );
         }
 
         private void TxtSearch_KeyUp( object sender, KeyEventArgs e )

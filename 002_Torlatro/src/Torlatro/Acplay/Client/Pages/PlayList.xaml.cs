@@ -10,6 +10,25 @@ using Zensatec.Provider;
 namespace Torlatro.Acplay.Client.Pages
 {
 	/// <summary>
+	/// The play list page; its view model comes from the XAML.
+	/// </summary>
+	public partial class PlayList : UserControl
+	{
+		public PlayList()
+		{
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// The rows are read again from the manager's list each time the page is shown.
+		/// </summary>
+		private async void PlayList_OnLoaded(object sender, System.Windows.RoutedEventArgs e)
+		{
+			await ((PlayListViewModel)DataContext).Refresh();
+		}
+	}
+
+	/// <summary>
 	/// Row model for one playlist entry; every setter raises PropertyChanged so bound list cells
 	/// refresh when a value is replaced.
 	/// </summary>

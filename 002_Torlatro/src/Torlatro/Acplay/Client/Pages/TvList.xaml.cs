@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Threading;
-using Torlatro.Acplay.Client.Logics.ViewModels;
 using Torlatro.Injection.ModernUI;
 
 namespace Torlatro.Acplay.Client.Pages
@@ -43,7 +42,7 @@ namespace Torlatro.Acplay.Client.Pages
         }
 
         /// <summary>
-        /// Every keystroke stores the term and runs the load command with a null parameter.
+        /// Every keystroke stores the term and runs the search.
         /// </summary>
         private void txtSearch_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -51,8 +50,8 @@ namespace Torlatro.Acplay.Client.Pages
             SearchWatermarkTextBlock.Visibility = string.IsNullOrWhiteSpace(txtSearch.Text)
                 ? Visibility.Visible
                 : Visibility.Collapsed;
-            ((TvListViewModel)DataContext).SearchKeyWord = txtSearch.Text;
-            ((TvListViewModel)DataContext).LoadCommand.Execute(null);
+            ((TvListViewModel)DataContext).SearchText = txtSearch.Text;
+            ((TvListViewModel)DataContext).SearchCommand.Execute(null);
         }
 
         private void txtSearch_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
@@ -68,7 +67,7 @@ namespace Torlatro.Acplay.Client.Pages
 
         private void modernButton1_Click(object sender, RoutedEventArgs e)
         {
-            ((TvListViewModel)DataContext).AddCommand.Execute(((Button)sender).CommandParameter);
+            ((TvListViewModel)DataContext).AddUserChannelCommand.Execute(((Button)sender).CommandParameter);
         }
 
         private void modernButton2_Click(object sender, RoutedEventArgs e)
