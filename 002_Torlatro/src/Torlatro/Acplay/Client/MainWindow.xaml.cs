@@ -184,7 +184,7 @@ namespace Torlatro.Acplay.Client
                     Stretch = Stretch.UniformToFill,
                     AlignmentX = AlignmentX.Right,
                     AlignmentY = AlignmentY.Bottom,
-                    ImageSource = new BitmapImage(new Uri(backgroundImagePath, UriKind.Relative))
+                    ImageSource = new BitmapImage(new Uri(Path.GetFullPath(backgroundImagePath)))
                 }
             };
         }

@@ -93,7 +93,7 @@ namespace Torlatro.Acplay.Client.Pages
 
             this.FrameHelperManager.LoadFile = this.LoadFile;
 
-            EventHub.RegisterEventHandler<LoadEvent>("WelcomeViewModel", this.OnLoadEvent);
+            EventHub.RegisterEventHandler<LoadEvent>("Load", this.OnLoadEvent);
 
             //文件操作基础
             this.OpenFileCommand = new RelayCommand(this.OpenFile);
@@ -171,21 +171,21 @@ namespace Torlatro.Acplay.Client.Pages
                     String fileUri = loadEvent.FilesOrUrl[0];
                     String magnet = null;
                     if (fileUri.StartsWith(@"http://zensatec.com/d/index.htm#"))
-                        magnet = fileUri.ToLower().Substring(@"http://zensatec.com/d/index.htm#".Length);
+                        magnet = "magnet:?xt=urn:btih:" + fileUri.ToLower().Substring(@"http://zensatec.com/d/index.htm#".Length);
                     else if (fileUri.StartsWith("magnet"))
-                        magnet = "magnet:?xt=urn:btih:" + fileUri;
+                        magnet = fileUri;
                     else if (fileUri.StartsWith("magnet:?xt=urn:btih:"))
                         magnet = fileUri;
                     if (magnet != null)
                     {
-                        NavigationCommands.GoToPage.Execute("/Pages/DownloadCenterPage.xaml", FrameHelperManager.HomeFrame);
+                        NavigationCommands.GoToPage.Execute("/Pages/Downloading.xaml", FrameHelperManager.HomeFrame);
                         // The magnet is sent twice: once now, and once more through this callback
-                        // when a handler for "RPCReceived" registers, so the download page
+                        // when a handler for "AddMagnetTask" registers, so the download page
                         // receives it even if it is not yet listening when GoToPage returns.
-                        Action callback = () => EventHub.Enqueue("RPCReceived", magnet, null);
+                        Action callback = () => EventHub.Enqueue("AddMagnetTask", magnet, null);
                         
-                        EventHub.RegisterHandlerAvaliableCallback("RPCReceived", callback);
-                        await EventHub.Enqueue("RPCReceived", magnet, null);
+                        EventHub.RegisterHandlerAvaliableCallback("AddMagnetTask", callback);
+                        await EventHub.Enqueue("AddMagnetTask", magnet, null);
                         
                         // A single magnet input ends here; it is never passed on to the
                         // playable-file filter below.
@@ -348,12 +348,12 @@ namespace Torlatro.Acplay.Client.Pages
 
         private void NavigateToLoginPage(object parameter)
         {
-            NavigationCommands.GoToPage.Execute("/Pages/LoginPage.xaml", FrameHelperManager.HomeFrame);
+            NavigationCommands.GoToPage.Execute("/Pages/User/User.xaml", FrameHelperManager.HomeFrame);
         }
 
         private void NavigateToPlayListPage(object parameter)
         {
-            NavigationCommands.GoToPage.Execute("/Pages/PlayListPage.xaml", FrameHelperManager.HomeFrame);
+            NavigationCommands.GoToPage.Execute("/Pages/PlayList.xaml", FrameHelperManager.HomeFrame);
         }
 
         private async Task RandomDailyTip()

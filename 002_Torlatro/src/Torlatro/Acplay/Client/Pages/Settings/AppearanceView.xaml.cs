@@ -178,7 +178,7 @@ namespace Torlatro.Acplay.Client.Pages.Settings
             // this case.
             GlobalConfig.Appearance.Config.BackgroundImageFile = string.Empty;
             GlobalConfig.Appearance.Save();
-            EventService.EventHub.Enqueue<string>(Events.AppEventTypes.BackgroundChanged);
+            EventService.EventHub.Enqueue<string>(Events.AppEventTypes.BackgroundChanged, string.Empty);
         }
         #endregion
         #region 更改背景

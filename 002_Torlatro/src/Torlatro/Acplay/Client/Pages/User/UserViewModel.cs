@@ -78,6 +78,8 @@ namespace Torlatro.Acplay.Client.Pages.User
             {
                 await RefreshPeriod();
             });
+            // The parameter is the OAuthType that the clicked menu item carries.
+            LoginOAuthCommand = new RelayCommand((a) => DoOAuthLogin((OAuthType)a));
             ChangePlayHistoryPeriodCommand = new RelayCommand(async (a) =>
             {
                 // The command parameter must be numeric text. Anything else throws inside this
@@ -275,6 +277,7 @@ namespace Torlatro.Acplay.Client.Pages.User
         public ICommand NavigateBackCommand { get; set; }
         public ICommand LoginQQCommand { get; set; }
         public ICommand LoginWeiboCommand { get; set; }
+        public ICommand LoginOAuthCommand { get; set; }
         public ICommand RefreshPlayHistoryCommand { get; set; }
         public ICommand ChangePlayHistoryPeriodCommand { get; set; }
         void DoOAuthLogin(OAuthType type)
