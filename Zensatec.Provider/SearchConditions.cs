@@ -1,0 +1,7 @@
+namespace Zensatec.Provider
+{
+    public class SearchConditions
+    {
+        public string Keyword { get; set; }
+    }
+}
