@@ -1,0 +1,76 @@
+using Torlatro.Injection;
+using Xunit;
+
+namespace Torlatro.Tests.Injection
+{
+    public interface ITestUserManager { string Status { get; } }
+    public interface ITestContext { ITestUserManager UserManager { get; } }
+    public interface ITestLoader { }
+
+    class TestUserManager : ITestUserManager
+    {
+        public string Status { get { return "Guest"; } }
+    }
+
+    // Like PlaybackContext: a singleton that injects another binding made after its own.
+    class TestContext : GeneralInjected, ITestContext
+    {
+        [Inject]
+        public ITestUserManager UserManager { get; set; }
+    }
+
+    class TestLoader : ITestLoader
+    {
+    }
+
+    // Like LoadManager: a GeneralInjected class whose constructor reads what was injected.
+    class TestConsumer : GeneralInjected
+    {
+        public readonly string StatusInConstructor;
+
+        public TestConsumer()
+        {
+            StatusInConstructor = Context.UserManager.Status;
+        }
+
+        [Inject]
+        public ITestContext Context { get; set; }
+
+        [Torlatro.Injection.InjectAttribute()]
+        public ITestUserManager UserManager { get; set; }
+
+        [Inject]
+        public ITestLoader Loader { get; set; }
+    }
+
+    public class InjectionTests
+    {
+        static InjectionTests()
+        {
+            // Bound as ManagerRegister binds, consumer before dependency.
+            InjectionContext.Default.Bind<ITestContext, TestContext>(true);
+            InjectionContext.Default.Bind<ITestUserManager, TestUserManager>(true);
+            InjectionContext.Default.Bind<ITestLoader, TestLoader>(false);
+        }
+
+        [Fact]
+        public void GeneralInjectedGetsItsPropertiesBeforeItsConstructorRuns()
+        {
+            var consumer = new TestConsumer();
+            Assert.Equal("Guest", consumer.StatusInConstructor);
+            Assert.IsType<TestContext>(consumer.Context);
+            Assert.IsType<TestLoader>(consumer.Loader);
+        }
+
+        [Fact]
+        public void SingletonBindingGivesOneInstanceToEveryConsumer()
+        {
+            var first = new TestConsumer();
+            var second = new TestConsumer();
+            Assert.Same(first.Context, second.Context);
+            Assert.Same(first.UserManager, second.UserManager);
+            Assert.Same(first.UserManager, first.Context.UserManager);
+            Assert.NotSame(first.Loader, second.Loader);
+        }
+    }
+}
