@@ -15,6 +15,7 @@ namespace Zensatec.Configuration
         public static readonly ConfigurationManager<VideoSettings> Video = new ConfigurationManager<VideoSettings>(ConfigPath);
         public static readonly ConfigurationManager<AppearanceSettings> Appearance = new ConfigurationManager<AppearanceSettings>(ConfigPath);
         public static readonly ConfigurationManager<CommentAppearanceSettings> CommentAppearance = new ConfigurationManager<CommentAppearanceSettings>(ConfigPath);
+        public static readonly ConfigurationManager<FilterSettings> Filter = new ConfigurationManager<FilterSettings>(ConfigPath);
         public static readonly ConfigurationManager<SaveScreenSettings> SaveScreen = new ConfigurationManager<SaveScreenSettings>(ConfigPath);
         public static readonly ConfigurationManager<ShortcutKeySettings> ShortcutKey = new ConfigurationManager<ShortcutKeySettings>(ConfigPath);
     }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
+using Torlatro.Acplay.ClientLibrary.Service.Entity;
 using Torlatro.Configuration;
 using Xunit;
 using Zensatec.Configuration;
@@ -11,15 +13,18 @@ namespace Torlatro.Tests.Settings
         [Fact]
         public void GroupSavedThroughGlobalConfigIsReadBackByAFreshManager()
         {
-            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ShortcutKeySettings.xml");
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FilterSettings.xml");
             try
             {
-                GlobalConfig.ShortcutKey.Config.LargeRewindMilliseconds = 45000;
-                GlobalConfig.ShortcutKey.Save();
+                // The compiled Regex is not written; the rest of the rule is.
+                GlobalConfig.Filter.Config.CustomFilter = new[] { new FilterItem { FilterString = "^a+$", IsRegex = true, RegexObject = new Regex("^a+$") } };
+                GlobalConfig.Filter.Config.LastDownload = "2026-12-01";
+                GlobalConfig.Filter.Save();
 
-                var fresh = new ConfigurationManager<ShortcutKeySettings>(AppDomain.CurrentDomain.BaseDirectory);
-                Assert.Equal(45000, fresh.Config.LargeRewindMilliseconds);
-                Assert.Equal(1000, fresh.Config.ForwardMilliseconds);
+                var fresh = new ConfigurationManager<FilterSettings>(AppDomain.CurrentDomain.BaseDirectory).Config;
+                Assert.Equal("^a+$", Assert.Single(fresh.CustomFilter).FilterString);
+                Assert.True(fresh.CustomFilter[0].IsRegex);
+                Assert.Equal("2026-12-01", fresh.LastDownload);
             }
             finally
             {
@@ -32,6 +37,10 @@ namespace Torlatro.Tests.Settings
         {
             using (var folder = new TempFolder())
             {
+                var filter = new ConfigurationManager<FilterSettings>(folder.Path).Config;
+                DateTime.Parse(filter.LastDownload);
+                Assert.Empty(filter.CustomFilter);
+                Assert.Empty(filter.OfficialFilter);
                 var connection = new ConfigurationManager<ConnectionSettings>(folder.Path).Config;
                 DateTime.Parse(connection.LastEpTask);
                 Assert.True(connection.EnableMatchService);
