@@ -25,6 +25,7 @@ namespace Torlatro.Acplay.Client
             Save(GlobalConfig.Video);
             Save(GlobalConfig.Appearance);
             Save(GlobalConfig.CommentAppearance);
+            Save(GlobalConfig.Filter);
             Save(GlobalConfig.SaveScreen);
             Save(GlobalConfig.ShortcutKey);
             return TaskEx.FromResult(0);
