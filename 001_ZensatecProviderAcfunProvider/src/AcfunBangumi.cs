@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.ComponentModel.Composition;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Torlatro.Zensatec.Provider;
 using Torlatro.DmEngine;
 
 namespace Zensatec.Provider.AcfunProvider

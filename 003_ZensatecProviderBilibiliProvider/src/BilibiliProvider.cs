@@ -334,7 +334,7 @@ namespace Zensatec.Provider.BilibiliProvider
                             dmItem.Mode = TextMode.Top;
                             break;
                         default:
-                            dmItem.Mode = TextMode.Scroll;
+                            dmItem.Mode = TextMode.Normal;
                             break;
                     }
                     dmItem.Size = int.Parse(strArray[2]);
@@ -342,9 +342,7 @@ namespace Zensatec.Provider.BilibiliProvider
                     dmItem.Timestamp = int.Parse(strArray[4]);
                     dmItem.Pool = 0;
                     dmItem.UserID = "[BiliBili]" + strArray[6];
-                    // The id is parsed as a 32-bit int first, so a value above Int32.MaxValue
-                    // throws OverflowException before it is widened to long.
-                    dmItem.ID = (long)int.Parse(strArray[7]);
+                    dmItem.ID = long.Parse(strArray[7]);
                     dmItem.Message = item.InnerText;
                     target.Add(dmItem);
                 }
@@ -353,12 +351,12 @@ namespace Zensatec.Provider.BilibiliProvider
         }
 
         /// <summary>
-        /// A reply that does not end with "&lt;/i&gt;" is treated as cut off inside a "d" element
-        /// and has both tags appended. A document that ends with whitespace or a newline after
-        /// "&lt;/i&gt;" also gets the tags, and LoadXml then fails.
+        /// A reply that does not end with "&lt;/i&gt;" (trailing whitespace aside) is treated as cut
+        /// off inside a "d" element and has both tags appended.
         /// </summary>
         private string FixXmlElement(string input)
         {
+            input = input.TrimEnd();
             if (!input.EndsWith("</i>"))
             {
                 return input + "</d></i>";

@@ -38,7 +38,10 @@ namespace Zensatec.Provider.NicoProvider
         public string DisplayName { get { return "NicoNico"; } }
         public IHttpClientFactory HttpClientFactory { get; set; }
         public Dictionary<string, string> Configuration { get; set; }
-        public Task<SearchResult[]> Search(SearchConditions condition)
+        /// <summary>
+        /// The site is not searched: the task fails, and the host's search skips it.
+        /// </summary>
+        public async Task<SearchResult[]> Search(SearchConditions condition)
         {
             throw new NotImplementedException();
         }

@@ -2,6 +2,7 @@ using Torlatro.DmEngine;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -190,20 +191,20 @@ namespace Zensatec.Provider.TucaoProvider
                     var item = new DmItem
                     {
                         Provider = DisplayName,
-                        Time = float.Parse(attrArray[0])
+                        Time = float.Parse(attrArray[0], CultureInfo.InvariantCulture)
                     };
                     int mode = int.Parse(attrArray[1]);
                     // Any mode other than bottom or top centred, including unknown values, is
                     // treated as normal scrolling text.
-                    if (mode != (int)TextMode.BottomCentered && mode != (int)TextMode.TopCentered)
+                    if (mode != (int)TextMode.Bottom && mode != (int)TextMode.Top)
                         mode = (int)TextMode.Normal;
                     switch (mode)
                     {
-                        case (int)TextMode.BottomCentered:
-                            item.Mode = TextMode.BottomCentered;
+                        case (int)TextMode.Bottom:
+                            item.Mode = TextMode.Bottom;
                             break;
-                        case (int)TextMode.TopCentered:
-                            item.Mode = TextMode.TopCentered;
+                        case (int)TextMode.Top:
+                            item.Mode = TextMode.Top;
                             break;
                         default:
                             item.Mode = TextMode.Normal;
@@ -226,9 +227,8 @@ namespace Zensatec.Provider.TucaoProvider
 
         private string FixXmlElement(string input)
         {
-            // Only "&amp;" is left alone; existing entities such as "&lt;" are escaped again and
-            // show up literally in messages.
-            return Regex.Replace(input, "&(?!amp;)", "&amp;");
+            // Entities that XML knows, such as "&lt;", are left alone; any other "&" is escaped.
+            return Regex.Replace(input, "&(?!(?:amp|lt|gt|quot|apos|#[0-9]+|#x[0-9a-fA-F]+);)", "&amp;");
         }
 
         #endregion
