@@ -6,6 +6,9 @@ using log4net;
 using System.Runtime.CompilerServices;
 using StringResources;
 
+// log4net reads its appenders from log4net.config beside the program.
+[assembly: log4net.Config.XmlConfigurator(ConfigFile = "log4net.config")]
+
 namespace Torlatro.Log
 {
     public static class Logger

@@ -1,0 +1,8 @@
+using Torlatro.Cache;
+
+namespace Zensatec.ClientModel.Cache
+{
+    public class CommentCacheEntity : CacheEntity
+    {
+    }
+}

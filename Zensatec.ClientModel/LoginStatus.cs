@@ -1,0 +1,9 @@
+namespace Zensatec.ClientModel
+{
+    public enum LoginStatus
+    {
+        Guest,
+        Logging,
+        LoggedIn
+    }
+}
