@@ -7,6 +7,7 @@ using Zensatec.ClientModel;
 using System.Threading.Tasks;
 using Torlatro.Log;
 using OfficialFilter2;
+using FontInstallation;
 
 namespace CommandManagerImplementations
 {
@@ -30,7 +31,10 @@ namespace CommandManagerImplementations
                 new OfficialFilterCommand(),
                 new InstallProviderUpdateCommand(),
                 new DownloadProviderUpdateCommand(),
-                new DownloadUpdateBackgroundCommand()
+                new DownloadUpdateBackgroundCommand(),
+                new UpdateCacheBackgroundCommand(),
+                new EpTaskBackgroundCommand(),
+                new FontInstallCommand()
             };
 
         }

@@ -9,10 +9,8 @@ using Torlatro.Acplay.Client.Model;
 using Torlatro.Acplay.Client.Model.Implementation;
 using Torlatro.Acplay.ClientLibrary.Service;
 using Torlatro.DmEngine;
-using Torlatro.Zensatec.Provider;
 using Torlatro.Injection;
 using Torlatro.Log;
-using Torlatro.Utils;
 using Zensatec.Cache.Accessor;
 using Zensatec.Cache.Entity;
 using Zensatec.Configuration;
@@ -59,7 +57,7 @@ namespace CommentSending
         {
             // When the load type is local, the comment goes straight to the server and share board
             // with no caching.
-            bool overrideCache = Context.GetLoadType() == LoadType.Local;
+            bool overrideCache = Context.GetLoadType() == LoadType.CurrentLocalFile;
             //本地弹幕替代
             if (overrideCache)
             {
@@ -116,7 +114,7 @@ namespace CommentSending
         {
             // Login and the sharing setting are checked on every call because either can change
             // between comments.
-            if (UserManager.Status.LoginStatus == LoginStatus.Login && GlobalConfig.User.Config.IsSharingComment)
+            if (UserManager.Status.LoginStatus == LoginStatus.LoggedIn && GlobalConfig.User.Config.IsSharingComment)
             {
                 string message = dmItem.Message;
                 Logger.Info("[发送弹幕当剪贴板]弹幕:" + message);

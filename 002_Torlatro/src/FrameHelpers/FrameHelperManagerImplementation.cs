@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Zensatec.ClientModel;
-using Zensatec.ClientModel.ActApp;
 
 namespace FrameHelpers
 {

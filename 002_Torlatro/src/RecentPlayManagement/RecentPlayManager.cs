@@ -4,10 +4,8 @@ using Zensatec.Cache.Entity;
 using Zensatec.ClientModel;
 using Zensatec.ClientModel.Cache;
 using Zensatec.Player;
-using Torlatro.Acplay.ClientLibrary.DmEngine.Entity;
 using Torlatro.Acplay.ClientLibrary.Service.Entity;
 using Torlatro.Cache;
-using Torlatro.Downloader.Entity;
 using Torlatro.Injection;
 
 namespace RecentPlayManagement

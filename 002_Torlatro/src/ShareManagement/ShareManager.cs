@@ -76,10 +76,10 @@ internal class ShareManager : GeneralInjected, IShareManager
         IShareProvider provider = null;
         switch (type)
         {
-            case OAuthType.QQ:
+            case OAuthType.Local:
                 provider = Sharing.GetShareProvider(Providers.QQ);
                 break;
-            case OAuthType.Weibo:
+            case OAuthType.SinaWeibo:
                 provider = Sharing.GetShareProvider(Providers.Weibo);
                 break;
             default: break;

@@ -175,13 +175,13 @@ namespace Torlatro.Acplay.Client
         /// <param name="e">The <see cref="LoginStatusChangedEventArgs"/> instance containing the event data.</param>
         private async void UserManager_LoginStatusChanged(object sender, LoginStatusChangedEventArgs e)
         {
-            // The in-progress Login state leaves the icon as it is; every state other than Login
-            // or Success falls through to the default logo.
-            if (e.NewLoginStatus == LoginStatus.Login)
+            // The in-progress Logging state leaves the icon as it is; every state other than
+            // Logging or LoggedIn falls through to the default logo.
+            if (e.NewLoginStatus == LoginStatus.Logging)
             {
                 return;
             }
-            if (e.NewLoginStatus == LoginStatus.Success)
+            if (e.NewLoginStatus == LoginStatus.LoggedIn)
             {
                 try
                 {

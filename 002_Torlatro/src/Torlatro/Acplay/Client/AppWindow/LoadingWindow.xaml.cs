@@ -53,11 +53,11 @@ namespace Torlatro.Acplay.Client.AppWindow
             // Clearing Buttons leaves the dialog with no close button; it only closes itself once
             // loading and the player wait finish.
             Buttons = null;
-            if (CurrentContext.GetLoadType() == LoadType.Online)
+            if (CurrentContext.GetLoadType() == LoadType.CurrentLocalFile)
             {
                 Title = CtrlTexts.StartLoadingWindowTitle + System.IO.Path.GetFileName(filePath);
             }
-            else if (CurrentContext.GetLoadType() == LoadType.Webstream)
+            else if (CurrentContext.GetLoadType() == LoadType.Uri)
             {
                 Title = CtrlTexts.StartLoadingP2PWindowTitle;
             }
@@ -128,7 +128,7 @@ namespace Torlatro.Acplay.Client.AppWindow
                 // 超时了，告诉用户
                 if (iceCount >= 6)
                 {
-                    if (CurrentContext.GetLoadType() == LoadType.Online)
+                    if (CurrentContext.GetLoadType() == LoadType.CurrentLocalFile)
                     {
                         textProgress.Text = CtrlTexts.StartLoadingWindowTextProgressTimeOut + Environment.NewLine +
                                             CtrlTexts.PleaseTryAgain;

@@ -71,7 +71,7 @@ namespace Torlatro.Acplay.Client.AppWindow
             }
             // IsUserLoggedIn raises no change notification, so this value is read once and not
             // refreshed.
-            IsUserLoggedIn = this.UserManager.Status.LoginStatus == Zensatec.ClientModel.LoginStatus.Authenticated;
+            IsUserLoggedIn = this.UserManager.Status.LoginStatus == Zensatec.ClientModel.LoginStatus.LoggedIn;
         }
 
         public string ImageFilePath
@@ -91,7 +91,7 @@ namespace Torlatro.Acplay.Client.AppWindow
             // Editing stays disabled after the sign-in check fails and after a share finishes,
             // even though the window then stays open.
             this.IsEnableEdit = false;
-            if (this.UserManager.Status.LoginStatus != LoginStatus.Authenticated)
+            if (this.UserManager.Status.LoginStatus != LoginStatus.LoggedIn)
             {
                 ModernDialog.ShowMessage("请先在打开主窗口，菜单【帐户】->【登录】。\n当前没有登录到服务器。", "无法分享",System.Windows.MessageBoxButton.OK);
                 return;

@@ -77,6 +77,8 @@ namespace Torlatro.Acplay.Client.Command
             Torlatro.Acplay.ClientLibrary.Service.Entity.UpdateChannel updateChannel = 
                 Zensatec.Configuration.GlobalConfig.Connection.Config.UpdateChannel == 0 ? UpdateChannel.Stable : UpdateChannel.Beta;
             CheckUpdateResult result = await UpdateManager.CheckProductUpdate(Assembly.GetExecutingAssembly().GetName().Version, updateChannel);
+            // A failed check gives null: nothing to download.
+            if (result == null) return false;
             UpdateUrl = result.UpdatePackage;
             return (result.HasNewVersion && !string.IsNullOrWhiteSpace(result.UpdatePackage));
         }

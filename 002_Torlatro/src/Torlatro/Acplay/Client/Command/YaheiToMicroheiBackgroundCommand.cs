@@ -1,7 +1,7 @@
 namespace Torlatro.Acplay.Client.Command
 {
     using Zensatec.ClientModel;
-    using Zensatec.Configuration.GlobalConfig;
+    using static Zensatec.Configuration.GlobalConfig;
     using System.Threading.Tasks;
     using System.Windows.Media;
 

@@ -6,7 +6,7 @@ using Playback;
 using CommentSending;
 using MatchClient;
 using CacheEntityManagerImplementations;
-using FrameHelperManagerImplementations;
+using FrameHelpers;
 using AppUpdate;
 using Danmaku.Filtering;
 using DistributionTasks;

@@ -236,7 +236,7 @@ namespace Torlatro.Acplay.Client.Pages
             // Deleting needs the user id and token of a logged-in user. The check runs before the
             // argument is inspected, so a logged-out user gets the message even when no channel is
             // passed.
-            if (this.UserManager.Status.LoginStatus != LoginStatus.Login)
+            if (this.UserManager.Status.LoginStatus != LoginStatus.LoggedIn)
             {
                 ModernDialog.ShowMessage("请先登录", "未登录", MessageBoxButton.OK);
                 return;
@@ -266,7 +266,7 @@ namespace Torlatro.Acplay.Client.Pages
 
         private void AddUserChannelCommandFunc(object obj)
         {
-            if (this.UserManager.Status.LoginStatus != LoginStatus.Login)
+            if (this.UserManager.Status.LoginStatus != LoginStatus.LoggedIn)
             {
                 ModernDialog.ShowMessage("请先登录", "未登录", MessageBoxButton.OK);
                 return;
@@ -402,7 +402,7 @@ namespace Torlatro.Acplay.Client.Pages
             // A channel counts as the user's own only while logged in, so IsMyChannel is decided
             // at refresh time and is not updated by a later login or logout until the next
             // refresh.
-            item.IsMyChannel = this.UserManager.Status.LoginStatus == LoginStatus.Login &&
+            item.IsMyChannel = this.UserManager.Status.LoginStatus == LoginStatus.LoggedIn &&
                 this.UserManager.Status.UserId == item.UserId;
             return item;
         }

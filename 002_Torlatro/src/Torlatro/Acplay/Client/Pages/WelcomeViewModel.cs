@@ -323,7 +323,7 @@ namespace Torlatro.Acplay.Client.Pages
             DispatchHelper.Invoke(()=>{
                 switch (e.NewLoginStatus)
                 {
-                    case LoginStatus.NotLoggedIn:
+                    case LoginStatus.Guest:
                         // A stored user id or token that is not zero means the user was logged in
                         // before, so the tip tells them the login timed out rather than that
                         // nothing is saved.
@@ -333,12 +333,8 @@ namespace Torlatro.Acplay.Client.Pages
                             this.LoginButtonTip = Res.计算机未保存登录信息;
                         this.IsNotLoggedIn = true;
                         break;
-                    case LoginStatus.LoginSccessful:
+                    case LoginStatus.LoggedIn:
                         this.LoginButtonTip = Res.已登录到弹弹play网络服务器;
-                        this.IsNotLoggedIn = false;
-                        break;
-                    case LoginStatus.RelogSuccessful:
-                        this.LoginButtonTip = Res.已自动重连弹弹play网络服务器;
                         this.IsNotLoggedIn = false;
                         break;
                 }

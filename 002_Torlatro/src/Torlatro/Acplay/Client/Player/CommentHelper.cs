@@ -29,21 +29,21 @@ namespace Torlatro.Acplay.Client.Player
         {
             var ret = new List<VisualDmItem>();
             // 第一条提示为播放类型
-            if (Context.GetLoadType() == LoadType.Normal)
+            if (Context.GetLoadType() == LoadType.CurrentLocalFile)
             {
                 // 在线加载，比照视频文件信息加载提示
-                if (Context.MatchType == MatchType.ExactFileHash ||
-                    Context.MatchType == MatchType.UnexactFileHash)
+                if (Context.MatchType == MatchType.AutoMatch ||
+                    Context.MatchType == MatchType.ManualMatch)
                 {
                     // 提示匹配对象
                     string showinfo = string.Empty;
-                    // Only the two hash match types reach here, so showinfo is always set.
+                    // Only the automatic and manual match types reach here, so showinfo is always set.
                     switch (Context.MatchType)
                     {
-                        case MatchType.ExactFileHash:
+                        case MatchType.AutoMatch:
                             showinfo = "本视频文件匹配的番剧: " + Context.CurrentMatch.AnimeTitle +  " " +  Context.CurrentMatch.EpisodeTitle;
                             break;
-                        case MatchType.UnexactFileHash:
+                        case MatchType.ManualMatch:
                             showinfo = "本视频文件被近似匹配，点击搜索";
                             break;
                     }
@@ -122,7 +122,7 @@ namespace Torlatro.Acplay.Client.Player
         {
             var ret = new List<VisualDmItem>();
             // Sponsor texts are only added for the Tv load type, and only at performance level 2.
-            if (Context.GetLoadType() == LoadType.Tv)
+            if (Context.GetLoadType() == LoadType.Uri)
             {
                 if (DanmakuScheduler.GetPerformanceLevel() == 2)
                 {

@@ -142,7 +142,7 @@ namespace Torlatro.Acplay.Client.Player
             // Full screen is done by moving the layout into a modal window; when the load type and
             // address rule that out, only the comment canvas moves, into a separate window over
             // the player, and the bottom bar is hidden until that window closes.
-            if (!(this.CurrentContext.GetLoadType() == LoadType.OnlineZensatec &&
+            if (!(this.CurrentContext.GetLoadType() == LoadType.Uri &&
                 this.CurrentContext.CurrentUri.ToString().Equals("InArgument", StringComparison.OrdinalIgnoreCase)))
             {
                 // The side panel is closed before the content moves and again after the

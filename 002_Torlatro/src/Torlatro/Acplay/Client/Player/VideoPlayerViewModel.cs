@@ -394,7 +394,7 @@ namespace Torlatro.Acplay.Client.Player
         private Task UpdateRecentPlay(object a = null)
         {
             //如果存在文件，通知上层显示最近播放内容
-            if (Context.GetLoadType() == LoadType.Local && _kernel != null)
+            if (Context.GetLoadType() == LoadType.CurrentLocalFile && _kernel != null)
             {
                 // A resume point is kept only between 10% and 90% of the video. Outside that range
                 // any stored entry is removed. Non-local loads return an already completed task.
@@ -411,7 +411,7 @@ namespace Torlatro.Acplay.Client.Player
         /// <param name="a"></param>
         private async void PlayNextItem(object a)
         {
-            if (Context.GetLoadType() == LoadType.Local)
+            if (Context.GetLoadType() == LoadType.CurrentLocalFile)
             {
                 await UpdateRecentPlay();
                 string nextItem = await PlayListManager.GetNextItem(Context.CurrentFile.FilePath);
@@ -431,7 +431,7 @@ namespace Torlatro.Acplay.Client.Player
         /// <param name="a"></param>
         private async void PlayPreviousItem(object a)
         {
-            if (Context.GetLoadType() == LoadType.Local)
+            if (Context.GetLoadType() == LoadType.CurrentLocalFile)
             {
                 await UpdateRecentPlay();
                 string previousItem = await PlayListManager.GetPreviousItem(Context.CurrentFile.FilePath);
@@ -785,7 +785,7 @@ namespace Torlatro.Acplay.Client.Player
                 _matchHelper.Dispose();
                 _matchHelper = null;
             }
-            if (Context.GetLoadType() == LoadType.Tv)
+            if (Context.GetLoadType() == LoadType.Uri)
             {
                 _matchHelper = new DanmakuScheduler(CommentManager, Context, TvManager);
             }
@@ -929,7 +929,7 @@ namespace Torlatro.Acplay.Client.Player
             VisualDmItem newDmItem=null;
             // Only local loads add the sent comment to the story and the shared collection
             // straight away.
-            if (Context.GetLoadType() == LoadType.Local)
+            if (Context.GetLoadType() == LoadType.CurrentLocalFile)
             {
                 newDmItem = Story.AddComment(item);
                 Context.VisualItemCollection.AddVisualDmItems(new[] { newDmItem });

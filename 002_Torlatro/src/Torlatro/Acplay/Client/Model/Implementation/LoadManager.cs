@@ -203,9 +203,8 @@ namespace Torlatro.Acplay.Client.Model.Implementation
         /// <returns>是否以网络地址前缀开头</returns>
         private static bool IsNetworkUrl(string filePath)
         {
-            // Matching is case-insensitive using the current culture.
-            return filePath.StartsWith("file:///", StringComparison.CurrentCultureIgnoreCase) || filePath.StartsWith(".comm", StringComparison.CurrentCultureIgnoreCase)
-                || filePath.StartsWith(".xml", StringComparison.CurrentCultureIgnoreCase) || filePath.StartsWith(".json", StringComparison.CurrentCultureIgnoreCase) || filePath.StartsWith(".json", StringComparison.CurrentCultureIgnoreCase);
+            // An absolute address of any scheme but file (http, https, rtmp, ...) is a network address.
+            return Uri.TryCreate(filePath, UriKind.Absolute, out var uri) && !uri.IsFile;
         }
 
         /// <summary>

@@ -33,7 +33,6 @@ public class PlayListManager : GeneralInjected, IPlayListManager
     /// </summary>
     public PlayListManager()
     {
-        PlayListAccessor = new PlayListAccessor();
         // Blocks on the stored list once at construction, so the collection starts with the saved
         // entries in saved order.
         PlayList = new ObservableCollection<string>(PlayListAccessor.ReadPlayList().Result);

@@ -79,7 +79,7 @@ namespace Torlatro.Acplay.Client.Pages.Comments
         {
             // The file path is passed only when the comments were loaded manually; otherwise an
             // empty string is passed.
-            var vm = new Torlatro.Acplay.Client.AppWindow.ThirdParty.ThirdPartyWindowViewModel(CurrentContext.CurrentMatch, CurrentContext.GetLoadType() == LoadType.Manual ? CurrentContext.CurrentFile.FilePath : "");
+            var vm = new Torlatro.Acplay.Client.AppWindow.ThirdParty.ThirdPartyWindowViewModel(CurrentContext.CurrentMatch, CurrentContext.GetLoadType() == LoadType.CurrentLocalFile ? CurrentContext.CurrentFile.FilePath : "");
             var dlg = new Torlatro.Acplay.Client.AppWindow.ThirdParty.ThirdPartyWindow(vm);
             dlg.ShowDialogEx();
             // Nothing is merged or saved if the dialog returned no items, whether null or empty.

@@ -38,15 +38,15 @@ namespace Torlatro.Acplay.Client.Pages.User
         {
             // The body reads UserManager, so it relies on injection having filled that property
             // during the base constructor.
-            IsLoggedIn = UserManager.Status.LoginStatus == LoginStatus.Succeed;
-            IsLoggingIn = UserManager.Status.LoginStatus == LoginStatus.LoggingIn;
-            IsLoggedOut = UserManager.Status.LoginStatus == LoginStatus.Failed;
+            IsLoggedIn = UserManager.Status.LoginStatus == LoginStatus.LoggedIn;
+            IsLoggingIn = UserManager.Status.LoginStatus == LoginStatus.Logging;
+            IsLoggedOut = UserManager.Status.LoginStatus == LoginStatus.Guest;
             UserManager.Status.LoginStatusChanged += OnLoginStatusChanged;
 
-            if (UserManager.Status.LoginStatus == LoginStatus.Succeed)
+            if (UserManager.Status.LoginStatus == LoginStatus.LoggedIn)
             {
                 UserName = UserManager.Status.ScreenName;
-                FetchUserProfileImage(LoginStatus.Succeed);
+                FetchUserProfileImage(LoginStatus.LoggedIn);
             }
             TryLoginCommand = new RelayCommand(async (a) =>
             {
@@ -68,11 +68,11 @@ namespace Torlatro.Acplay.Client.Pages.User
             });
             LoginQQCommand = new RelayCommand((a) =>
             {
-                DoOAuthLogin(OAuthType.QQ);
+                DoOAuthLogin(OAuthType.Local);
             });
             LoginWeiboCommand = new RelayCommand((a) =>
             {
-                DoOAuthLogin(OAuthType.Weibo);
+                DoOAuthLogin(OAuthType.SinaWeibo);
             });
             RefreshPlayHistoryCommand = new RelayCommand(async (a) =>
             {
@@ -117,17 +117,17 @@ namespace Torlatro.Acplay.Client.Pages.User
         {
             DispatchHelper.Invoke(async () =>
             {
-                IsLoggedIn = b.NewLoginStatus == LoginStatus.Succeed;
-                IsLoggingIn = b.NewLoginStatus == LoginStatus.LoggingIn;
+                IsLoggedIn = b.NewLoginStatus == LoginStatus.LoggedIn;
+                IsLoggingIn = b.NewLoginStatus == LoginStatus.Logging;
                 // This reads the manager's current status rather than b.NewLoginStatus, so it
                 // reflects whatever the status is when the dispatcher runs this.
-                IsLoggedOut = UserManager.Status.LoginStatus == LoginStatus.Failed;
+                IsLoggedOut = UserManager.Status.LoginStatus == LoginStatus.Guest;
                 UserName = UserManager.Status.ScreenName;
-                if (b.NewLoginStatus == LoginStatus.Succeed)
+                if (b.NewLoginStatus == LoginStatus.LoggedIn)
                 {
                     await RefreshPeriod();
                 }
-                else if (b.NewLoginStatus == LoginStatus.Failed)
+                else if (b.NewLoginStatus == LoginStatus.Guest)
                 {
                     // The history is replaced with a new empty list, not cleared in place, so the
                     // PlayHistories change notification fires.
@@ -229,7 +229,7 @@ namespace Torlatro.Acplay.Client.Pages.User
         {
             // The flag keeps two refreshes from overlapping. A second request while one is
             // running, or any request while not logged in, returns without doing anything.
-            if (UserManager.Status.LoginStatus == LoginStatus.Succeed && !IsPlayHistoryRefreshing)
+            if (UserManager.Status.LoginStatus == LoginStatus.LoggedIn && !IsPlayHistoryRefreshing)
             {
                 IsPlayHistoryRefreshing = true;
                 var endTime = DateTime.Now;
@@ -242,7 +242,7 @@ namespace Torlatro.Acplay.Client.Pages.User
                     // The status is checked again after the await because the user may log off
                     // during the fetch. Without this check, the history could reappear after the
                     // Failed branch has cleared it.
-                    if (UserManager.Status.LoginStatus == LoginStatus.Succeed)
+                    if (UserManager.Status.LoginStatus == LoginStatus.LoggedIn)
                     {
                         PlayHistories = new ObservableCollection<PlayHistoryAnimeDisplayItem>(Process3(historyItems));
                     }
@@ -359,7 +359,7 @@ namespace Torlatro.Acplay.Client.Pages.User
 
         void FetchUserProfileImage(LoginStatus status)
         {
-            if (status == LoginStatus.Succeed)
+            if (status == LoginStatus.LoggedIn)
             {
                 UserManager.GetProfileImageFile().ContinueWith((t) =>
                 {
@@ -383,7 +383,7 @@ namespace Torlatro.Acplay.Client.Pages.User
                     }, System.Windows.Threading.DispatcherPriority.Normal);
                 });
             }
-            else if (status == LoginStatus.Failed)
+            else if (status == LoginStatus.Guest)
             {
                 DispatchHelper.Invoke(() =>
                 {
