@@ -1,13 +1,13 @@
 namespace Torlatro.Acplay.Client
 {
     /// <summary>
-    /// Event names of the TV comments and the player.
+    /// Event names of the live-channel playback.
     /// </summary>
     public static class TvConst
     {
-        public const string Comment_AddAdLog = "Comment_AddAdLog";
-
-        /// <summary>The player seeks on this name (VideoPlayerViewModel registers "SetVideoTime").</summary>
+        /// <summary>Handled by VideoPlayerViewModel as "SetVideoTime".</summary>
         public const string Player_FrameHelper_ResetExitTime = "SetVideoTime";
+
+        public const string Comment_AddAdLog = "Comment_AddAdLog";
     }
 }
