@@ -44,6 +44,7 @@ namespace Torlatro.Tests.Providers
 
         public void Dispose()
         {
+            ClientConfiguration.Current.Proxy = null;
             ClientConfiguration.Current.BilibiliAccessToken = null;
             m_server.Dispose();
             m_data.Dispose();
