@@ -232,7 +232,7 @@ namespace StandInServer.Service
         #region Users and play history
         private static string LoginForm(string type)
         {
-            return "<html><body><form method='post' action='/login'><input type='hidden' name='type' value='" + WebUtilityEncode(type) +
+            return "<html><body><form method='post' action='login'><input type='hidden' name='type' value='" + WebUtilityEncode(type) +
                 "'/>Screen name: <input type='text' name='name'/> <input type='submit' value='Sign in'/></form></body></html>";
         }
 
