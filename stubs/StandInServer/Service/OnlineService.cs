@@ -1,15 +1,15 @@
 // Stand-in for the online comment service that the client library reaches at the EndPoint setting (the real
-// service can't be had here). It answers each operation from its data folder (service.json, comments/<episode id>.json,
-// files/) and from what it is sent: confirmed matches, related sources, comments, sign-ins, play history, user
-// channels, ad logs and episode tasks, kept in memory while it runs. It can't encrypt what the program decrypts
-// with the key it hides, so the TV list's Hash is empty and a private channel's Body is its plain JSON.
+// service can't be had here). It answers each operation from the service/ folder of the data folder (service.json,
+// comments/<episode id>.json, files/) and from what it is sent: confirmed matches, related sources, comments,
+// sign-ins, play history, user channels, ad logs and episode tasks, kept in memory while it runs. It can't encrypt
+// what the program decrypts with the key it hides, so the TV list's Hash is empty and a private channel's Body is
+// its plain JSON.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Torlatro.Acplay.ClientLibrary.Service.Entity;
@@ -17,13 +17,11 @@ using Torlatro.DmEngine;
 
 namespace StandInServer.Service
 {
-    internal class OnlineService
+    internal class OnlineService : IRouteArea
     {
         private const string HistoryTimeFormat = "yyyy年MM月dd日 HH点mm分ss秒";
         private static readonly int[] ChannelHours = { 6, 12, 24, 48, 72, 120, 168, 240, 360, 720 };
 
-        private readonly string m_folder;
-        private readonly ServiceCatalog m_catalog;
         private readonly object m_lock = new object();
         private readonly Random m_random = new Random();
 
@@ -36,59 +34,64 @@ namespace StandInServer.Service
         private readonly HashSet<string> m_tasks = new HashSet<string>();
         private int m_nextId = 1;
 
-        /// <param name="folder">The data folder holding service.json, comments/ and files/.</param>
-        public OnlineService(string folder)
+        private string m_folder;
+        private ServiceCatalog m_catalog;
+
+        /// <summary>
+        /// Reads the service/ folder of the server's data folder, and maps the service's routes (reached straight,
+        /// at the server's EndPoint).
+        /// </summary>
+        public void Register(Server server)
         {
-            m_folder = folder;
-            var catalogFile = Path.Combine(folder, "service.json");
+            m_folder = Path.Combine(server.DataFolder, "service");
+            var catalogFile = Path.Combine(m_folder, "service.json");
             m_catalog = File.Exists(catalogFile)
                 ? JsonConvert.DeserializeObject<ServiceCatalog>(File.ReadAllText(catalogFile))
                 : new ServiceCatalog();
+
+            Map(server, "POST", "/match", r => Response.Json(Match(r.BodyAs<VideoInformation>())));
+            Map(server, "POST", "/match/confirm", r => Response.Json(PostMatch(r.BodyAs<MatchPost>())));
+            Map(server, "GET", "/related", r => Response.Json(GetRelateds(int.Parse(r.QueryValue("episodeId")))));
+            Map(server, "POST", "/related", r => Response.Json(PostRelated(r.BodyAs<RelatedPost>())));
+            Map(server, "GET", "/search/episodes", r => Response.Json(SearchMatch(r.QueryValue("type"), r.QueryValue("anime"), r.QueryValue("episode"))));
+            Map(server, "GET", "/search", r => Response.Json(SearchAll(r.QueryValue("anime"), r.QueryValue("episode"))));
+            Map(server, "GET", "/comment", r => Response.Json(GetComments(r.QueryValue("episodeId")).Where(c => c.ID > long.Parse(r.QueryValue("from"))).ToList()));
+            Map(server, "POST", "/comment", r => Response.Json(SendComment(r.BodyAs<CommentPost>())));
+            Map(server, "GET", "/login", r => Html(LoginForm(r.QueryValue("type"))));
+            Map(server, "POST", "/login", r => SignIn(ParseForm(r.Body)));
+            Map(server, "GET", "/user", r => Response.Json(GetLoginResult(int.Parse(r.QueryValue("userId")), int.Parse(r.QueryValue("token")))));
+            Map(server, "POST", "/playhistory", r => GetPlayHistory(r.BodyAs<PlayHistoryRequest>()));
+            Map(server, "POST", "/playhistory/add", r => Response.Json(AddPlayHistory(r.BodyAs<AddPlayHistoryRequest>())));
+            Map(server, "GET", "/update", r => Response.Json(CheckProductUpdate(server, Version.Parse(r.QueryValue("version")), r.QueryValue("channel"))));
+            Map(server, "POST", "/update/providers", r => Response.Json(CheckProviderUpdate(server, r.BodyAs<List<Release>>())));
+            Map(server, "GET", "/announcement", r => Response.Json(new AnnouncementResponse { UrlAnnouncements = m_catalog.Announcements }));
+            Map(server, "GET", "/filter", r => Response.Json(m_catalog.Filter));
+            Map(server, "GET", "/tv/channels", r => Response.Json(new TvChannelList { ChannelList = LiveChannels().ToArray(), Hash = "" }));
+            Map(server, "GET", "/tv/channel", r => GetChannelInfo(r.QueryValue("channelId"), r.QueryValue("token")));
+            Map(server, "POST", "/tv/channels", r => AddUserChannel(r.BodyAs<ChannelPost>()));
+            Map(server, "DELETE", "/tv/channels", r => DeleteUserChannel(r.QueryValue("channelId"), int.Parse(r.QueryValue("userId")), int.Parse(r.QueryValue("token"))));
+            Map(server, "POST", "/tv/adlog", r => AddAdLog(r.BodyAs<AdLogPost>()));
+            Map(server, "GET", "/eptask", r => Response.Json(NewTask()));
+            Map(server, "POST", "/eptask", r => Response.Json(m_tasks.Remove(r.BodyAs<EpTaskRequest>().TaskId ?? "")));
+            Map(server, "GET", "/files/(?<name>[^/]+)", r =>
+            {
+                var file = Path.Combine(m_folder, "files", Path.GetFileName(r.Segment("name")));
+                return File.Exists(file) ? Response.Bytes(File.ReadAllBytes(file), "application/octet-stream") : Response.Status(404, "no such file");
+            });
         }
 
         /// <summary>
-        /// The answer to a request at the service's address, or null when the path is none of the service's.
+        /// One request at a time: the service's state is shared by the server's connections.
         /// </summary>
-        public Reply Answer(string method, Uri url, string body)
+        private void Map(Server server, string method, string path, Func<Request, Response> handler)
         {
-            var query = ParseQuery(url.Query.TrimStart('?'));
-            Func<string, string> q = name => query.ContainsKey(name) ? query[name] : "";
-            lock (m_lock)
+            server.Map(null, method, path, r =>
             {
-                switch (method + " " + url.AbsolutePath.TrimEnd('/'))
+                lock (m_lock)
                 {
-                    case "POST /match": return Json(Match(Read<VideoInformation>(body)));
-                    case "POST /match/confirm": return Json(PostMatch(Read<MatchPost>(body)));
-                    case "GET /related": return Json(GetRelateds(int.Parse(q("episodeId"))));
-                    case "POST /related": return Json(PostRelated(Read<RelatedPost>(body)));
-                    case "GET /search/episodes": return Json(SearchMatch(q("type"), q("anime"), q("episode")));
-                    case "GET /search": return Json(SearchAll(q("anime"), q("episode")));
-                    case "GET /comment": return Json(GetComments(q("episodeId")).Where(c => c.ID > long.Parse(q("from"))).ToList());
-                    case "POST /comment": return Json(SendComment(Read<CommentPost>(body)));
-                    case "GET /login": return Html(LoginForm(q("type")));
-                    case "POST /login": return SignIn(ParseQuery(body));
-                    case "GET /user": return Json(GetLoginResult(int.Parse(q("userId")), int.Parse(q("token"))));
-                    case "POST /playhistory": return GetPlayHistory(Read<PlayHistoryRequest>(body));
-                    case "POST /playhistory/add": return Json(AddPlayHistory(Read<AddPlayHistoryRequest>(body)));
-                    case "GET /update": return Json(CheckProductUpdate(url, Version.Parse(q("version")), q("channel")));
-                    case "POST /update/providers": return Json(CheckProviderUpdate(url, Read<List<Release>>(body)));
-                    case "GET /announcement": return Json(new AnnouncementResponse { UrlAnnouncements = m_catalog.Announcements });
-                    case "GET /filter": return Json(m_catalog.Filter);
-                    case "GET /tv/channels": return Json(new TvChannelList { ChannelList = LiveChannels().ToArray(), Hash = "" });
-                    case "GET /tv/channel": return GetChannelInfo(q("channelId"), q("token"));
-                    case "POST /tv/channels": return AddUserChannel(Read<ChannelPost>(body));
-                    case "DELETE /tv/channels": return DeleteUserChannel(q("channelId"), int.Parse(q("userId")), int.Parse(q("token")));
-                    case "POST /tv/adlog": return AddAdLog(Read<AdLogPost>(body));
-                    case "GET /eptask": return Json(NewTask());
-                    case "POST /eptask": return Json(m_tasks.Remove(Read<EpTaskRequest>(body).TaskId ?? ""));
+                    return handler(r);
                 }
-                if (method == "GET" && url.AbsolutePath.StartsWith("/files/"))
-                {
-                    var file = Path.Combine(m_folder, "files", Path.GetFileName(Uri.UnescapeDataString(url.AbsolutePath)));
-                    return File.Exists(file) ? new Reply(200, "application/octet-stream", File.ReadAllBytes(file)) : Fail(404, "no such file");
-                }
-                return null;
-            }
+            });
         }
 
         #region Matches, searches and related sources
@@ -240,7 +243,7 @@ namespace StandInServer.Service
         /// Signs the user of that screen name in (a new user for a new name) with a new token, and shows the page
         /// the program reads the user id and the token from.
         /// </summary>
-        private Reply SignIn(Dictionary<string, string> form)
+        private Response SignIn(Dictionary<string, string> form)
         {
             string name;
             if (!form.TryGetValue("name", out name) || string.IsNullOrWhiteSpace(name))
@@ -265,11 +268,11 @@ namespace StandInServer.Service
             return user ?? new LoginResponse { NeedLogin = true };
         }
 
-        private Reply GetPlayHistory(PlayHistoryRequest request)
+        private Response GetPlayHistory(PlayHistoryRequest request)
         {
             if (FindUser(request.UserId, request.Token) == null)
             {
-                return Fail(403, "not signed in");
+                return Response.Status(403, "not signed in");
             }
             var played = m_history.Where(h => h.Item1 == request.UserId && h.Item3 >= request.FromDate && h.Item3 <= request.ToDate)
                 .Select(h => new { Play = h, Episode = FindEpisode(h.Item2.ToString()) });
@@ -285,7 +288,7 @@ namespace StandInServer.Service
                     Time = e.Max(p => p.Play.Item3).ToString(HistoryTimeFormat, CultureInfo.InvariantCulture)
                 }).ToArray()
             });
-            return Json(new PlayHistoryResponse { PlayHistories = animes.ToArray() });
+            return Response.Json(new PlayHistoryResponse { PlayHistories = animes.ToArray() });
         }
 
         private bool AddPlayHistory(AddPlayHistoryRequest request)
@@ -300,7 +303,7 @@ namespace StandInServer.Service
         #endregion
 
         #region Updates
-        private CheckUpdateResult CheckProductUpdate(Uri url, Version current, string channel)
+        private CheckUpdateResult CheckProductUpdate(Server server, Version current, string channel)
         {
             Release release;
             if (!m_catalog.Releases.TryGetValue(channel, out release))
@@ -311,7 +314,7 @@ namespace StandInServer.Service
             {
                 HasNewVersion = Version.Parse(release.Version) > current,
                 NewVersion = release.Version,
-                UpdatePackage = FileUrl(url, release.FileName),
+                UpdatePackage = FileUrl(server, release.FileName),
                 DownloadUrl = m_catalog.DownloadUrl,
                 MainPage = m_catalog.MainPage
             };
@@ -320,11 +323,11 @@ namespace StandInServer.Service
         /// <summary>
         /// The plug-in files whose version is above the installed one of the same file name.
         /// </summary>
-        private List<ProviderUpdateInfo> CheckProviderUpdate(Uri url, List<Release> installed)
+        private List<ProviderUpdateInfo> CheckProviderUpdate(Server server, List<Release> installed)
         {
             return m_catalog.Plugins
                 .Where(p => installed.Any(i => string.Equals(i.FileName, p.FileName, StringComparison.OrdinalIgnoreCase) && int.Parse(i.Version) < int.Parse(p.Version)))
-                .Select(p => new ProviderUpdateInfo { FileName = p.FileName, Url = FileUrl(url, p.FileName) }).ToList();
+                .Select(p => new ProviderUpdateInfo { FileName = p.FileName, Url = FileUrl(server, p.FileName) }).ToList();
         }
         #endregion
 
@@ -334,53 +337,53 @@ namespace StandInServer.Service
             return m_catalog.Channels.Where(c => !m_channelExpiry.ContainsKey(c.ChannelId) || m_channelExpiry[c.ChannelId] > DateTime.Now);
         }
 
-        private Reply GetChannelInfo(string channelId, string token)
+        private Response GetChannelInfo(string channelId, string token)
         {
             var channel = m_catalog.PrivateChannels.FirstOrDefault(c => c.ChannelId == channelId && c.Token == token);
             if (channel == null)
             {
-                return Json(new PrivateChannelResponse { Body = "" });
+                return Response.Json(new PrivateChannelResponse { Body = "" });
             }
             var info = JsonConvert.DeserializeObject<PrivateChannelInfo>(JsonConvert.SerializeObject(channel));
             info.CurrentTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
-            return Json(new PrivateChannelResponse { Body = JsonConvert.SerializeObject(info) });
+            return Response.Json(new PrivateChannelResponse { Body = JsonConvert.SerializeObject(info) });
         }
 
-        private Reply AddUserChannel(ChannelPost request)
+        private Response AddUserChannel(ChannelPost request)
         {
             string name = request.Name, address = request.Url;
             int hours = request.Hours;
             Uri uri;
             if (FindUser(request.UserId, request.Token) == null)
             {
-                return Fail(403, "not signed in");
+                return Response.Status(403, "not signed in");
             }
             if (string.IsNullOrWhiteSpace(name) || name.Length > 50 || !ChannelHours.Contains(hours) || !Uri.TryCreate(address, UriKind.Absolute, out uri))
             {
-                return Fail(400, "a channel needs a name of at most 50 characters, an absolute address and one of the offered lengths");
+                return Response.Status(400, "a channel needs a name of at most 50 characters, an absolute address and one of the offered lengths");
             }
             var channel = new TvChannelItem { ChannelId = "u" + m_nextId++, ChannelName = name, Address = address, UserId = request.UserId };
             m_catalog.Channels.Add(channel);
             m_channelExpiry[channel.ChannelId] = DateTime.Now.AddHours(hours);
-            return Json(true);
+            return Response.Json(true);
         }
 
-        private Reply DeleteUserChannel(string channelId, int userId, int token)
+        private Response DeleteUserChannel(string channelId, int userId, int token)
         {
             if (FindUser(userId, token) == null)
             {
-                return Fail(403, "not signed in");
+                return Response.Status(403, "not signed in");
             }
-            return m_catalog.Channels.RemoveAll(c => c.ChannelId == channelId && c.UserId == userId) > 0 ? Json(true) : Fail(404, "no such channel of this user");
+            return m_catalog.Channels.RemoveAll(c => c.ChannelId == channelId && c.UserId == userId) > 0 ? Response.Json(true) : Response.Status(404, "no such channel of this user");
         }
 
-        private Reply AddAdLog(AdLogPost request)
+        private Response AddAdLog(AdLogPost request)
         {
             foreach (var text in request.AdTexts ?? new string[0])
             {
                 m_adLog.Add(Tuple.Create(request.ChannelId, text));
             }
-            return Json(true);
+            return Response.Json(true);
         }
         #endregion
 
@@ -416,9 +419,9 @@ namespace StandInServer.Service
             return string.IsNullOrEmpty(part) || (text ?? "").IndexOf(part, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
-        private static string FileUrl(Uri requestUrl, string fileName)
+        private static string FileUrl(Server server, string fileName)
         {
-            return new Uri(requestUrl, "/files/" + Uri.EscapeDataString(fileName ?? "")).ToString();
+            return server.EndPoint + "files/" + Uri.EscapeDataString(fileName ?? "");
         }
 
         private static string WebUtilityEncode(string text)
@@ -439,26 +442,16 @@ namespace StandInServer.Service
             return !string.IsNullOrEmpty(hash) && hash.Trim('0') != "";
         }
 
-        private static Dictionary<string, string> ParseQuery(string text)
+        private static Dictionary<string, string> ParseForm(string text)
         {
             return text.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(new[] { '=' }, 2))
                 .GroupBy(p => Uri.UnescapeDataString(p[0].Replace('+', ' ')))
                 .ToDictionary(g => g.Key, g => g.Last().Length > 1 ? Uri.UnescapeDataString(g.Last()[1].Replace('+', ' ')) : "");
         }
 
-        private static Reply Json(object value)
+        private static Response Html(string html)
         {
-            return new Reply(200, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(value)));
-        }
-
-        private static Reply Html(string html)
-        {
-            return new Reply(200, "text/html; charset=utf-8", Encoding.UTF8.GetBytes(html));
-        }
-
-        private static Reply Fail(int status, string message)
-        {
-            return new Reply(status, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(message));
+            return Response.Text(html, "text/html; charset=utf-8");
         }
     }
 }
