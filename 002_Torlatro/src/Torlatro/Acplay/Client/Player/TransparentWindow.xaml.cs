@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using Torlatro.EventService;
-using Torlatro.Type.General;
 using Screen = System.Windows.Forms.Screen;
 
 // ReSharper disable InconsistentNaming

@@ -1,4 +1,4 @@
-namespace Torlatro.Type.General
+namespace Torlatro.Acplay.Client
 {
     /// <summary>
     /// What is sent on CommonDefinition.InternalEventChannel.

@@ -1,4 +1,4 @@
-namespace Torlatro.Type.General
+namespace Torlatro.Acplay.Client
 {
     /// <summary>
     /// The channel the player's windows send their internal events on.
