@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using Zensatec.Player;
-using Zensatec.Utilities;
 using Torlatro.Acplay.Client.Localization;
 using Torlatro.Acplay.Client.Player;
 using Torlatro.Log;

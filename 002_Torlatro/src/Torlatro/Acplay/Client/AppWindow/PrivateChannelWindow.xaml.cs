@@ -7,7 +7,6 @@ using Torlatro.Acplay.Client.Player;
 using Torlatro.Log;
 using FirstFloor.ModernUI.Windows.Controls;
 using Zensatec.ClientModel;
-using Zensatec.Utilities;
 using Torlatro.Injection;
 using Torlatro.Acplay.Client.Localization;
 using Torlatro.Injection.ModernUI;

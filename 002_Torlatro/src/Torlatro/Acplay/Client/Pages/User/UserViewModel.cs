@@ -8,13 +8,11 @@ using System.Windows.Input;
 using Zensatec.ClientModel;
 using FirstFloor.ModernUI;
 using FirstFloor.ModernUI.Presentation;
-using Torlatro.Acplay.Client.Dialogs;
 using Torlatro.Injection;
 using Torlatro.Injection.ModernUI;
 using FirstFloor.ModernUI.Windows.Controls;
 using Torlatro.Log;
 using System.Windows.Media.Imaging;
-using Torlatro.Acplay.Client.Configuration;
 
 namespace Torlatro.Acplay.Client.Pages.User
 {
