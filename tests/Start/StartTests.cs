@@ -1,0 +1,48 @@
+using System;
+using Torlatro.Acplay.Client;
+using Torlatro.Configuration;
+using Torlatro.EventService;
+using Torlatro.Injection;
+using Xunit;
+using Zensatec.ClientModel;
+using Zensatec.Configuration;
+
+namespace Torlatro.Tests.Start
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartBindsEveryManagerOnceForAllWindows()
+        {
+            Bootstrapper.Initialize();
+
+            var userManager = InjectionContext.Default.Resolve(typeof(IUserManager));
+            Assert.NotNull(((IUserManager)userManager).Status);
+            Assert.Same(userManager, InjectionContext.Default.Resolve(typeof(IUserManager)));
+            Assert.NotNull(InjectionContext.Default.Resolve(typeof(IUpdateManager)));
+            Assert.NotNull(InjectionContext.Default.Resolve(typeof(IMatchManager)));
+        }
+
+        [Fact]
+        public void ClosingTheWindowWritesTheSettings()
+        {
+            Bootstrapper.Initialize();
+            var saved = GlobalConfig.ShortcutKey.Config.ForwardMilliseconds;
+            try
+            {
+                GlobalConfig.ShortcutKey.Config.ForwardMilliseconds = saved + 250;
+
+                // What MainWindow raises when it closes.
+                EventHub.Enqueue(EventConstants.ConfigurationSaveRequested, new object()).Wait();
+
+                var fresh = new ConfigurationManager<ShortcutKeySettings>(AppDomain.CurrentDomain.BaseDirectory).Config;
+                Assert.Equal(saved + 250, fresh.ForwardMilliseconds);
+            }
+            finally
+            {
+                GlobalConfig.ShortcutKey.Config.ForwardMilliseconds = saved;
+                GlobalConfig.ShortcutKey.Save();
+            }
+        }
+    }
+}
