@@ -24,15 +24,12 @@ namespace OctoTorrent.Client
 {
     public class EngineSettings
     {
+        /// <summary>
+        /// Stand-in: the engine listens on no port, and each torrent is given its own save path.
+        /// </summary>
         public EngineSettings(string defaultSavePath, int listenPort)
         {
-            DefaultSavePath = defaultSavePath;
-            ListenPort = listenPort;
         }
-
-        public string DefaultSavePath { get; }
-
-        public int ListenPort { get; }
 
         public bool PreferEncryption { get; set; }
 
@@ -41,15 +38,12 @@ namespace OctoTorrent.Client
 
     public class TorrentSettings
     {
+        /// <summary>
+        /// Stand-in: the limits are on peers, and there are none.
+        /// </summary>
         public TorrentSettings(int uploadSlots, int maxConnections)
         {
-            UploadSlots = uploadSlots;
-            MaxConnections = maxConnections;
         }
-
-        public int UploadSlots { get; }
-
-        public int MaxConnections { get; }
     }
 
     public class ClientEngine : IDisposable
@@ -58,10 +52,7 @@ namespace OctoTorrent.Client
 
         public ClientEngine(EngineSettings settings)
         {
-            Settings = settings;
         }
-
-        public EngineSettings Settings { get; }
 
         public DhtEngine DhtEngine { get; private set; }
 
@@ -74,14 +65,11 @@ namespace OctoTorrent.Client
         }
 
         /// <summary>
-        /// Stand-in: keeps the end point and listens on nothing.
+        /// Stand-in: listens on nothing.
         /// </summary>
         public void ChangeListenEndpoint(IPEndPoint endPoint)
         {
-            ListenEndPoint = endPoint;
         }
-
-        internal IPEndPoint ListenEndPoint { get; private set; }
 
         public void RegisterDht(DhtEngine engine)
         {
@@ -188,22 +176,19 @@ namespace OctoTorrent.Client
     {
         private readonly object m_lock = new object();
 
+        private readonly string m_savePath;
+
         private bool[] m_pieces;
 
         public TorrentManager(Torrent torrent, string savePath, TorrentSettings settings)
         {
             Torrent = torrent;
-            SavePath = savePath;
-            Settings = settings;
+            m_savePath = savePath;
         }
 
         public event EventHandler<TorrentStateChangedEventArgs> TorrentStateChanged;
 
         public Torrent Torrent { get; }
-
-        public string SavePath { get; }
-
-        public TorrentSettings Settings { get; }
 
         public ClientEngine Engine { get; internal set; }
 
@@ -347,7 +332,7 @@ namespace OctoTorrent.Client
             var done = 0;
             foreach (var file in Torrent.Files.Where(f => f.Length > 0 && f.Offset + f.Length > offset && f.Offset < offset + length))
             {
-                var path = Torrent.IsMultiFile ? Path.Combine(SavePath, Torrent.Name, file.FullPath) : Path.Combine(SavePath, file.FullPath);
+                var path = Torrent.IsMultiFile ? Path.Combine(m_savePath, Torrent.Name, file.FullPath) : Path.Combine(m_savePath, file.FullPath);
                 if (!File.Exists(path))
                     return false;
                 using (var stream = File.OpenRead(path))

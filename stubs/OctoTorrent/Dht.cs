@@ -9,10 +9,7 @@ namespace OctoTorrent.Dht.Listeners
     {
         public DhtListener(IPEndPoint endPoint)
         {
-            EndPoint = endPoint;
         }
-
-        public IPEndPoint EndPoint { get; }
 
         /// <summary>
         /// Stand-in: opens no socket.
@@ -31,10 +28,7 @@ namespace OctoTorrent.Dht
 
         public DhtEngine(DhtListener listener)
         {
-            Listener = listener;
         }
-
-        public DhtListener Listener { get; }
 
         /// <param name="nodes">Node data saved by an earlier run, or null.</param>
         public void Start(byte[] nodes)
