@@ -5,7 +5,7 @@ namespace Torlatro.Injection.ModernUI
 	/// <summary>
 	/// An injected Modern UI dialog
 	/// </summary>
-	public class InjectedModernDialog : ModernDialog
+	public class InjectedModernDialog : ModernDialog, IInjectable
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="InjectedModernDialog"/> class.

@@ -5,7 +5,7 @@ namespace Torlatro.Injection.ModernUI
 	/// <summary>
 	/// An injected Modern UI window
 	/// </summary>
-	public class InjectedModernWindow : ModernWindow
+	public class InjectedModernWindow : ModernWindow, IInjectable
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="InjectedModernWindow"/> class.

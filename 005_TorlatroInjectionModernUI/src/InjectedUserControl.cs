@@ -6,7 +6,7 @@ namespace Torlatro.Injection.ModernUI
 	/// <summary>
 	/// Provides start up service for injecting when instantiating controls
 	/// </summary>
-	public class InjectedUserControl : UserControl
+	public class InjectedUserControl : UserControl, IInjectable
 	{
 		/// <summary>
 		/// Initializes a new instance of the <see cref="InjectedUserControl"/> class.

@@ -1,4 +1,5 @@
 using Torlatro.Injection;
+using Torlatro.Injection.ModernUI;
 using Xunit;
 
 namespace Torlatro.Tests.Injection
@@ -43,6 +44,20 @@ namespace Torlatro.Tests.Injection
         public ITestLoader Loader { get; set; }
     }
 
+    // Like the view models: injected by InjectedNotifyPropertyChanged, which touches no WPF type.
+    class TestViewModel : InjectedNotifyPropertyChanged
+    {
+        public readonly string StatusInConstructor;
+
+        public TestViewModel()
+        {
+            StatusInConstructor = UserManager.Status;
+        }
+
+        [Inject]
+        public ITestUserManager UserManager { get; set; }
+    }
+
     public class InjectionTests
     {
         static InjectionTests()
@@ -60,6 +75,14 @@ namespace Torlatro.Tests.Injection
             Assert.Equal("Guest", consumer.StatusInConstructor);
             Assert.IsType<TestContext>(consumer.Context);
             Assert.IsType<TestLoader>(consumer.Loader);
+        }
+
+        [Fact]
+        public void InjectedNotifyPropertyChangedGetsItsPropertiesBeforeItsConstructorRuns()
+        {
+            var viewModel = new TestViewModel();
+            Assert.Equal("Guest", viewModel.StatusInConstructor);
+            Assert.Same(new TestConsumer().UserManager, viewModel.UserManager);
         }
 
         [Fact]
