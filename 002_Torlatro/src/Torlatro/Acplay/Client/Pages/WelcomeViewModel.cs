@@ -147,8 +147,8 @@ namespace Torlatro.Acplay.Client.Pages
                 // or 2.
                 var announcement = result[new Random(Environment.TickCount).Next(0, result.Length)];
                 AnnouncementText = announcement.Text;
-                // Href and AnchorText are put into the markup as they are, with no escaping.
-                this.AnnouncementAnchorText = string.Format("<a href=\"{0}\">{1}</a>", announcement.Href, announcement.AnchorText);
+                // Href and AnchorText are put into the link markup of the page as they are, with no escaping.
+                this.AnnouncementAnchorText = string.Format("[url={0}]{1}[/url]", announcement.Href, announcement.AnchorText);
                 this.IsAnnouncementVisible = true;
             }
             else
