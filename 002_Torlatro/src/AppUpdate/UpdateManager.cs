@@ -32,8 +32,8 @@ namespace AppUpdate
                     var dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scratch/" + Path.DirectorySeparatorChar + "new");
                     if (Directory.Exists(dir))
                     {
-                        var urlAnnouncementFiles = Directory.GetFiles(dir, "*.xml");
-                        // True when at least one .xml file is staged; other file types are
+                        var urlAnnouncementFiles = Directory.GetFiles(dir, "*.dll");
+                        // True when at least one plug-in (.dll) is staged; other file types are
                         // ignored.
                         cached = urlAnnouncementFiles.Any();
                     }
@@ -75,7 +75,7 @@ namespace AppUpdate
                     return 0;
 
                 var destDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins");
-                var urlAnnouncementFiles = Directory.GetFiles(dir, "*.xml");
+                var urlAnnouncementFiles = Directory.GetFiles(dir, "*.dll");
 
                 int count = 0;
                 foreach (var file in urlAnnouncementFiles)

@@ -55,9 +55,9 @@ namespace CommentSending
         /// </summary>
         public async Task SendComment(DmItem dmItem)
         {
-            // When the load type is local, the comment goes straight to the server and share board
-            // with no caching.
-            bool overrideCache = Context.GetLoadType() == LoadType.CurrentLocalFile;
+            // A stream (a TV channel) has no file to match the comment again later, so its comment
+            // goes straight to the server and share board with no caching.
+            bool overrideCache = Context.GetLoadType() == LoadType.Uri;
             //本地弹幕替代
             if (overrideCache)
             {
@@ -140,9 +140,9 @@ namespace CommentSending
         public async Task SendCommentsInCache(Func<MatchResult[], string, MatchResult> chooseMatch)
         {
             var commentsInCache = await SendCommentCache.GetAllSendCommentCache();
-            // List.ForEach does not await an async lambda, so every cached comment is processed
-            // concurrently and this method returns before any of them finish.
-            commentsInCache.ForEach(async d =>
+            // Every cached comment is processed concurrently, and the method returns once all are
+            // done.
+            await TaskEx.WhenAll(commentsInCache.Select(async d =>
             {
                 try
                 {
@@ -197,7 +197,7 @@ namespace CommentSending
                 {
                     Logger.Warning(vc, "[发送缓存弹幕]发送缓存弹幕时发生错误", "", 152);
                 }
-            });
+            }));
         }
         #endregion
     }
