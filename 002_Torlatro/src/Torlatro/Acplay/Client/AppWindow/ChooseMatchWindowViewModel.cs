@@ -13,9 +13,7 @@ namespace Torlatro.Acplay.Client.AppWindow
     using FirstFloor.ModernUI.Presentation;
     using FirstFloor.ModernUI.Windows.Controls;
 
-    using Torlatro.Acplay.ClientLibrary.DataModel;
     using Torlatro.Acplay.ClientLibrary.Service.Entity;
-    using Torlatro.Acplay.ClientLibrary.SuperModel;
     using Torlatro.Injection;
     using Torlatro.Injection.ModernUI;
     using Torlatro.Log;

@@ -1,0 +1,291 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using Torlatro.Acplay.Client.Model;
+using Torlatro.Acplay.ClientLibrary;
+using Torlatro.Acplay.ClientLibrary.Service.Entity;
+using Torlatro.DmEngine;
+using Torlatro.Injection;
+using Xunit;
+using Zensatec.ClientModel;
+using Zensatec.Configuration;
+
+namespace Torlatro.Tests.Managers
+{
+    /// <summary>
+    /// The stand-in server as the online service, and the managers bound as the program binds them.
+    /// </summary>
+    public sealed class ManagerFixture : IDisposable
+    {
+        public const int UserId = 7, Token = 77;
+
+        public TempFolder Data { get; } = new TempFolder();
+        public TempFolder Media { get; } = new TempFolder();
+        public StandInServer.Server Server { get; }
+
+        /// <summary>A video file the catalog knows by its hash, as episode 12340001.</summary>
+        public string KnownFile { get; }
+
+        public ManagerFixture()
+        {
+            // A name unique to this run, since the program's caches outlive it.
+            KnownFile = Path.Combine(Media.Path, "clip-" + Guid.NewGuid().ToString("N") + ".mkv");
+            File.WriteAllBytes(KnownFile, Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray());
+            var service = Directory.CreateDirectory(Path.Combine(Data.Path, "service")).FullName;
+            File.WriteAllText(Path.Combine(service, "service.json"), @"{
+  ""Animes"": [ { ""AnimeId"": 1234, ""Title"": ""Sample Anime"", ""Type"": 1, ""Episodes"": [
+    { ""EpisodeId"": 12340001, ""Title"": ""Start"", ""Files"": [ { ""FileName"": ""other.mkv"", ""Hash"": """ + HashOf(KnownFile) + @""", ""FileSize"": 5000 } ] },
+    { ""EpisodeId"": 12340002, ""Title"": ""Next"" } ] } ],
+  ""Users"": [ { ""UserId"": 7, ""Token"": 77, ""ScreenName"": ""tester"", ""UserType"": """" } ],
+  ""Releases"": { ""Stable"": { ""Version"": ""2.0.0.0"", ""FileName"": ""update.zip"" } },
+  ""Filter"": [ { ""FilterString"": ""spam"", ""IsRegex"": false } ]
+}");
+            Directory.CreateDirectory(Path.Combine(service, "comments"));
+            File.WriteAllText(Path.Combine(service, "comments", "12340001.json"),
+                @"[ { ""ID"": 1, ""Time"": 1.5, ""Mode"": 1, ""Color"": 255, ""UserID"": ""1"", ""Message"": ""first"" } ]");
+            Server = new StandInServer.Server(Data.Path);
+            Server.Start();
+            ClientConfiguration.Current.EndPoint = Server.EndPoint;
+            ManagerRegister.RegisterInjection();
+        }
+
+        public static T Get<T>()
+        {
+            return (T)InjectionContext.Default.Resolve(typeof(T));
+        }
+
+        /// <summary>The service's file hash: MD5 of the first 16 MiB, zero-padded.</summary>
+        public static string HashOf(string file)
+        {
+            var buffer = new byte[16 * 1024 * 1024];
+            var bytes = File.ReadAllBytes(file);
+            Array.Copy(bytes, buffer, Math.Min(bytes.Length, buffer.Length));
+            return string.Concat(MD5.Create().ComputeHash(buffer).Select(b => b.ToString("x2")));
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            Data.Dispose();
+            Media.Dispose();
+        }
+    }
+
+    [CollectionDefinition("Managers")]
+    public class ManagerCollection : ICollectionFixture<ManagerFixture>
+    {
+    }
+
+    [Collection("Managers")]
+    public class ManagerTests
+    {
+        private readonly ManagerFixture fixture;
+
+        public ManagerTests(ManagerFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        private static async Task<T> Eventually<T>(Func<Task<T>> read, Func<T, bool> done)
+        {
+            var value = await read();
+            for (int i = 0; i < 50 && !done(value); i++)
+            {
+                await Task.Delay(100);
+                value = await read();
+            }
+            return value;
+        }
+
+        [Fact]
+        public async Task A_file_is_matched_to_its_episode_and_kept_in_the_match_cache()
+        {
+            var matches = ManagerFixture.Get<IMatchManager>();
+            var file = new FileInformation { FilePath = fixture.KnownFile };
+
+            var found = await matches.GetMatches(file, useCache: false);
+            Assert.Equal("12340001", Assert.Single(found).EpisodeId);
+
+            Assert.True(await matches.PostMatch(found[0], file));
+            var cached = await matches.GetMatches(new FileInformation { FilePath = fixture.KnownFile }, useCache: true, useService: false);
+            Assert.Equal("Sample Anime", Assert.Single(cached).AnimeTitle);
+        }
+
+        [Fact]
+        public async Task Comments_are_fetched_and_a_refused_comment_is_queued_then_sent_from_the_queue()
+        {
+            var comments = ManagerFixture.Get<ICommentManager>();
+            var context = ManagerFixture.Get<IContext>();
+            Assert.Equal("first", Assert.Single(await comments.GetComments("12340001")).Message);
+
+            var match = new MatchResult { EpisodeId = "12340002", AnimeTitle = "Sample Anime", EpisodeTitle = "Next", Type = 1 };
+            var video = Path.Combine(fixture.Media.Path, "queued-" + Guid.NewGuid().ToString("N") + ".mkv");
+            await ManagerFixture.Get<Zensatec.Cache.Accessor.IMatchCacheAccessor>().AddOrUpdate(
+                Torlatro.Acplay.Client.Model.Implementation.CacheEntityExtensions.ToMatchEntity(match, new FileInformation { FilePath = video }));
+            context.CurrentFile = new FileInformation { FilePath = video };
+            context.CurrentMatch = match;
+
+            await comments.SendComment(new DmItem { Message = "sent", Mode = TextMode.Normal, Time = 2, UserID = "*" });
+            Assert.Contains(await comments.GetComments("12340002"), c => c.Message == "sent");
+
+            // A service that can't be reached refuses the comment: it waits in the queue.
+            var endPoint = ClientConfiguration.Current.EndPoint;
+            ClientConfiguration.Current.EndPoint = "http://127.0.0.1:1/";
+            try
+            {
+                await comments.SendComment(new DmItem { Message = "later", Mode = TextMode.Normal, Time = 3, UserID = "*" });
+            }
+            finally
+            {
+                ClientConfiguration.Current.EndPoint = endPoint;
+            }
+            var queue = ManagerFixture.Get<Zensatec.Cache.Accessor.ISendCommentCacheAccessor>();
+            Assert.Contains(await queue.GetAllSendCommentCache(), c => c.Message == "later");
+            Assert.DoesNotContain(await comments.GetComments("12340002"), c => c.Message == "later");
+
+            await comments.SendCommentsInCache((results, name) => null);
+            Assert.Contains(await comments.GetComments("12340002"), c => c.Message == "later");
+            Assert.DoesNotContain(await queue.GetAllSendCommentCache(), c => c.Message == "later");
+        }
+
+        [Fact]
+        public async Task The_official_filter_is_downloaded_and_a_rule_hides_a_comment()
+        {
+            var filters = ManagerFixture.Get<IFilterManager>();
+            var context = ManagerFixture.Get<IContext>();
+            GlobalConfig.Filter.Config.DisableOfficialFilter = false;
+
+            await filters.GetOfficialFilter(true);
+            Assert.Contains(GlobalConfig.Filter.Config.OfficialFilter, f => f.FilterString == "spam");
+
+            var items = context.VisualItemCollection.AddDmItems(new[]
+            {
+                new DmItem { Message = "buy spam now", Mode = TextMode.Normal, UserID = "1" },
+                new DmItem { Message = "nice", Mode = TextMode.Normal, UserID = "2" },
+                new DmItem { Message = "rude words", Mode = TextMode.Normal, UserID = "3" }
+            }).ToList();
+            Assert.Equal(new[] { true, false, false }, items.Select(i => i.Ignored));
+
+            var rule = new FilterItem { FilterString = "rude", IsRegex = false };
+            filters.CustomFilterCollection.Add(rule);
+            try
+            {
+                await filters.ApplyFilterAndSave(items);
+                Assert.Equal(new[] { true, false, true }, items.Select(i => i.Ignored));
+            }
+            finally
+            {
+                filters.CustomFilterCollection.Remove(rule);
+                context.VisualItemCollection.ClearVisualDmItems();
+            }
+        }
+
+        [Fact]
+        public async Task Signing_in_sets_the_state_and_a_played_episode_goes_into_the_history()
+        {
+            var users = ManagerFixture.Get<IUserManager>();
+            var seen = new List<LoginStatus>();
+            users.Status.LoginStatusChanged += (s, e) => seen.Add(e.NewLoginStatus);
+
+            Assert.False(await users.TryLogin(ManagerFixture.UserId, 1));
+            Assert.Equal(LoginStatus.Guest, users.Status.LoginStatus);
+            Assert.True(await users.TryLogin(ManagerFixture.UserId, ManagerFixture.Token));
+            Assert.Equal(LoginStatus.LoggedIn, users.Status.LoginStatus);
+            Assert.Contains(LoginStatus.LoggedIn, seen);
+
+            // Setting a normal match on the context adds it to the history.
+            ManagerFixture.Get<IContext>().CurrentMatch = new MatchResult { EpisodeId = "12340001", AnimeTitle = "Sample Anime", Type = 1 };
+            var history = await Eventually(() => users.RefreshPlayHistory(DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1)), h => h.Any());
+            Assert.Equal(12340001, Assert.Single(Assert.Single(history).Episodes).EpisodeId);
+        }
+
+        [Fact]
+        public async Task The_play_list_is_built_from_a_folders_episodes_in_natural_order_and_moved_through()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(fixture.Media.Path, "series")).FullName;
+            var names = new[] { "Show 10.mkv", "Show 2.mkv", "Show 1.mkv" };
+            foreach (var name in names)
+                File.WriteAllText(Path.Combine(folder, name), "");
+            // The play list orders a folder's episodes with the program's natural sort.
+            var sorter = Type.GetType("Helpers.NaturalSorter, Torlatro.Zensatec.Provider.Acplay.Client").GetMethod("SortNaturally");
+            var episodes = ((List<string>)sorter.Invoke(null, new object[] { names.Select(n => Path.Combine(folder, n)).ToArray() })).ToArray();
+            Assert.Equal(new[] { "Show 1.mkv", "Show 2.mkv", "Show 10.mkv" }, episodes.Select(Path.GetFileName));
+
+            // The frame helper, which picks the media files of a folder, holds WPF types that don't load here: the play
+            // list is made without it and given the sorted episodes.
+            var bindings = (System.Collections.IDictionary)typeof(InjectionContext).GetField("m_bindings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(InjectionContext.Default);
+            lock (bindings)
+                bindings.Remove(typeof(IFrameHelperManager));
+            var playList = ManagerFixture.Get<IPlayListManager>();
+            playList.ResetPlayList(episodes);
+
+            Assert.Equal(episodes, playList.PlayList);
+            Assert.Equal(episodes[2], await playList.GetNextItem(episodes[1]));
+            Assert.Null(await playList.GetNextItem(episodes[2]));
+            Assert.Equal(episodes[0], await playList.GetPreviousItem(episodes[1]));
+            // A missing next file is skipped and dropped from the list.
+            File.Delete(episodes[1]);
+            Assert.Equal(episodes[2], await playList.GetNextItem(episodes[0]));
+            Assert.Equal(new[] { episodes[0], episodes[2] }, playList.PlayList);
+        }
+
+        [Fact]
+        public async Task A_recent_play_is_kept_for_resume_and_forgotten_when_removed()
+        {
+            var recent = ManagerFixture.Get<IRecentPlayManager>();
+            var file = new FileInformation { FilePath = Path.Combine(fixture.Media.Path, "resume-" + Guid.NewGuid().ToString("N") + ".mkv") };
+
+            await recent.AddRecentPlay(file, TimeSpan.FromSeconds(90));
+            Assert.Equal(90f, await recent.GetExitTimeOfFile(new FileInformation { FilePath = file.FilePath }));
+
+            await recent.RemoveRecentPlay(file);
+            Assert.Equal(0f, await recent.GetExitTimeOfFile(file));
+        }
+
+        [Fact]
+        public async Task The_update_check_tells_a_newer_version()
+        {
+            var updates = ManagerFixture.Get<IUpdateManager>();
+
+            var older = await updates.CheckProductUpdate(new Version(1, 0, 0, 0));
+            Assert.True(older.HasNewVersion);
+            Assert.Contains("update.zip", older.UpdatePackage);
+            Assert.False((await updates.CheckProductUpdate(new Version(2, 0, 0, 0), UpdateChannel.Stable)).HasNewVersion);
+        }
+
+        private class Command : IBackgroundCommand
+        {
+            public bool Can, Fails, Ran;
+
+            public async Task Execute(object parameter)
+            {
+                await Task.Delay(10);
+                Ran = true;
+                if (Fails)
+                    throw new InvalidOperationException("fails");
+            }
+
+            public Task<bool> CanExecute(object parameter)
+            {
+                return Task.FromResult(Can);
+            }
+        }
+
+        [Fact]
+        public async Task The_command_manager_runs_each_command_that_can_run_and_a_failure_stops_no_other()
+        {
+            var failing = new Command { Can = true, Fails = true };
+            var working = new Command { Can = true };
+            var idle = new Command { Can = false };
+
+            await ManagerFixture.Get<ICommandManager>().RunCommands(new[] { failing, working, idle });
+
+            Assert.True(failing.Ran);
+            Assert.True(working.Ran);
+            Assert.False(idle.Ran);
+        }
+    }
+}
