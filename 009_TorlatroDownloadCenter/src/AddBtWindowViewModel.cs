@@ -10,6 +10,7 @@ namespace Torlatro.DownloadCenter
     using FirstFloor.ModernUI.Presentation;
     using OctoTorrent.Common;
     using System.Net.Http;
+    using Torlatro.Acplay.ClientLibrary.Tool;
 
     /// <summary>
     /// Backs the add-torrent dialog with the torrent's name, its file list (all checked at first)
@@ -76,7 +77,7 @@ namespace Torlatro.DownloadCenter
 
             // Not awaited: the dialog opens without waiting for the upload, and a failed upload is
             // only written to the console. The body is the torrent file's bytes as Base64 text.
-            var httpClient = new HttpClient();
+            var httpClient = HttpClientFactory.Default.GetHttpClient();
             httpClient.PostAsync(
                 "http://magnet-service.example/Magnet/Upload",
                 new StringContent(Convert.ToBase64String(File.ReadAllBytes(torrentFilePath)))).ContinueWith(

@@ -9,6 +9,7 @@ namespace Torlatro.DownloadCenter
     using Torlatro.EventService.Event;
     using OctoTorrent;
     using System.Net.Http;
+    using Torlatro.Acplay.ClientLibrary.Tool;
 
     /// <summary>
     /// Turns a magnet link into a local torrent file through the web service and reports failures
@@ -95,7 +96,7 @@ namespace Torlatro.DownloadCenter
                 MagnetUrl = MagnetUrl.Trim();
                 var magnetLink = new MagnetLink(MagnetUrl);
                 Console.WriteLine(magnetLink.InfoHash.ToHex());
-                var httpClient = new HttpClient();
+                var httpClient = HttpClientFactory.Default.GetHttpClient();
                 // If the service takes longer than this, the request throws and the general catch
                 // reports it.
                 httpClient.Timeout = TimeSpan.FromMinutes(3);

@@ -170,10 +170,9 @@ namespace Torlatro.DownloadCenter
 
                 foreach (var state1 in m_tasks.Values)
                 {
-                    // Only downloading or connecting tasks are refreshed. Paused, stopped or
+                    // Only downloading tasks are refreshed. Paused, stopped or
                     // finished tasks keep the last values written to them.
-                    if (state1.Downloader.State == DownloadState.Downloading ||
-                        state1.Downloader.State == DownloadState.Connecting)
+                    if (state1.Downloader.State == DownloadState.Downloading)
                     {
                         state1.DownloadedBytes = state1.Downloader.TotalDownloaded;
                         state1.DownloadSpeed = state1.Downloader.DownloadSpeed;
@@ -414,8 +413,8 @@ namespace Torlatro.DownloadCenter
                         t.Downloader.DownloadStateChanged += DownloaderStateChanged;
                         // Tasks saved while active come back as paused. Nothing is started
                         // automatically at startup.
-                        if (t.State == DownloadState.Downloading || t.State == DownloadState.Connecting)
-                            t.State = DownloadState.Pause;
+                        if (t.State == DownloadState.Downloading)
+                            t.State = DownloadState.Paused;
                         m_tasks[t.Id] = t;
                     });
                 }

@@ -1,6 +1,6 @@
 using FirstFloor.ModernUI.Windows.Controls;
 using Torlatro.EventService.Event;
-using Torlatro.EventService.Exception;
+using Torlatro.EventService;
 using System;
 using System.IO;
 using System.Linq;

@@ -45,8 +45,7 @@ namespace Torlatro.DownloadCenter
         private double m_progress;
 
         /// <summary>
-        /// The panel's bar runs from 0 to 100, so this is a percentage: 30 of 120 bytes shows as
-        /// 25.
+        /// The downloader's fraction done, from 0 to 1: 30 of 120 bytes is 0.25.
         /// </summary>
         [XmlIgnore]
         public double Progress

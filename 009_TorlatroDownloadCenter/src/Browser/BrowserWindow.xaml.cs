@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Navigation;
+using Torlatro.Acplay.ClientLibrary.Tool;
 using Torlatro.DownloadCenter.Browser.Helper;
 using Torlatro.EventService;
 using Torlatro.EventService.Event;
@@ -114,7 +115,7 @@ namespace Torlatro.DownloadCenter.Browser
             // Some servers gzip or deflate torrent responses. Without decompression the saved
             // bytes would not be a valid torrent.
             var handler = new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate };
-            var client = new HttpClient(handler);
+            var client = HttpClientFactory.Default.GetHttpClient(handler);
             var buffer = await client.GetByteArrayAsync(url);
             // GetTempFileName creates an empty file. The .torrent name is a second file beside it,
             // and that empty file stays behind.

@@ -28,7 +28,7 @@ namespace Torlatro.DownloadCenter.Converter
                     return "正在停止";
                 case DownloadState.Error:
                     return "错误";
-                case DownloadState.Metadata:
+                case DownloadState.Fetch:
                     return "正在获取";
                 default:
                     // A state without a case here throws, so new enum members need their own text.
