@@ -9,7 +9,6 @@ using System;
 using Torlatro.Log;
 using System.Windows.Threading;
 using Torlatro.Injection;
-using Zensatec.ClientModel.Entity;
 
 namespace Torlatro.Acplay.Client.AppWindow
 {
