@@ -12,5 +12,7 @@ internal static class TaskEx
     public static Task Delay(TimeSpan delay) => Task.Delay(delay);
     public static Task<T> FromResult<T>(T result) => Task.FromResult(result);
     public static Task WhenAll(IEnumerable<Task> tasks) => Task.WhenAll(tasks);
+    public static Task WhenAll(params Task[] tasks) => Task.WhenAll(tasks);
+    public static Task<T[]> WhenAll<T>(params Task<T>[] tasks) => Task.WhenAll(tasks);
     public static Task<T[]> WhenAll<T>(IEnumerable<Task<T>> tasks) => Task.WhenAll(tasks);
 }
