@@ -41,7 +41,7 @@ namespace Torlatro.Tests.Settings
                 DateTime.Parse(filter.LastDownload);
                 Assert.Empty(filter.CustomFilter);
                 Assert.Empty(filter.OfficialFilter);
-                var connection = new ConfigurationManager<ConnectionSettings>(folder.Path).Config;
+                var connection = new ConfigurationManager<Zensatec.Configuration.ConnectionSettings>(folder.Path).Config;
                 DateTime.Parse(connection.LastEpTask);
                 Assert.True(connection.EnableMatchService);
                 var saveScreen = new ConfigurationManager<SaveScreenSettings>(folder.Path).Config;

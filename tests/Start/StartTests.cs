@@ -9,6 +9,8 @@ using Zensatec.Configuration;
 
 namespace Torlatro.Tests.Start
 {
+    // The start binds the managers again, so it runs apart from the other tests that use them.
+    [Collection("Managers")]
     public class StartTests
     {
         [Fact]

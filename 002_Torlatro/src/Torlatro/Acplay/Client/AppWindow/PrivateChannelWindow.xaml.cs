@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Torlatro.Acplay.ClientLibrary.Service.Entity;
-using Torlatro.Acplay.Client.Player;
 using Torlatro.Log;
 using FirstFloor.ModernUI.Windows.Controls;
 using Zensatec.ClientModel;
