@@ -13,6 +13,7 @@ using DistributionTasks;
 using CommandManagerImplementations;
 using ShareManagement;
 using RecentPlayManagement;
+using Torlatro.DmEngine;
 namespace Torlatro.Acplay.Client.Model
 {
     /// <summary>
@@ -47,6 +48,7 @@ namespace Torlatro.Acplay.Client.Model
             InjectionContext.Default.Bind<IThirdPartyManager, ThirdPartyManager>(true);//第三方管理类
             InjectionContext.Default.Bind<ITvManager, TvManager>(true);//新番管理类
             InjectionContext.Default.Bind<IRecentPlayManager, RecentPlayManager>(true);//最近播放记录管理类
+            InjectionContext.Default.Bind<IStory, Story>(true);//弹幕引擎
 
             // These bind the cache accessor interfaces to their implementations, separately from
             // the manager bindings above, and also as single shared instances.

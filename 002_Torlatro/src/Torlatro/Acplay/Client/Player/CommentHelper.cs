@@ -61,7 +61,7 @@ namespace Torlatro.Acplay.Client.Player
                         OnClick = () =>
                         {
                             // 调出搜索窗口
-                            var viewModel = new ChooseMatchWindowViewModel(null, this.Context.CurrentFile, isAutoSearchMode: false);
+                            var viewModel = new ChooseMatchWindowViewModel(null, this.Context.CurrentFile, showSearchTab: false);
                             var window = new ChooseMatchWindow(viewModel);
                             FirstFloor.ModernUI.WindowExtensions.ShowDialogEx(window);
                             // A null result means the dialog was closed without a choice, so the

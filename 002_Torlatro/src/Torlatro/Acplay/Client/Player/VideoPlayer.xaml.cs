@@ -82,7 +82,7 @@ namespace Torlatro.Acplay.Client.Player
         {
             if (frame != null)
             {
-                frame.Dispatcher.BeginInvoke(new Action(() => frame.Source = new Uri("/Player/PlayerPage.xaml", UriKind.Relative)));
+                frame.Dispatcher.BeginInvoke(new Action(() => frame.Source = new Uri("/Pages/Playing.xaml", UriKind.Relative)));
             }
             if (StartNew != null)
             {
@@ -524,7 +524,7 @@ namespace Torlatro.Acplay.Client.Player
         {
             var t = a as MenuItem;
             this._viewModel.IsCommentOn = t.IsChecked;
-            if (this._viewModel.IsCommentOn)
+            if (!this._viewModel.IsCommentOn)
             {
                 EventHub.Enqueue(EventNames.ShowOnScreenText, "已关闭弹幕");
             }
@@ -663,6 +663,8 @@ namespace Torlatro.Acplay.Client.Player
                     this.PlayPauseCommon(MouseButton.Left, 1);
                     break;
             }
+            // A gesture acts on its own release only, so the next plain tap is not read as the last one.
+            this.TouchType = TouchGesture.Undefined;
 
         }
 

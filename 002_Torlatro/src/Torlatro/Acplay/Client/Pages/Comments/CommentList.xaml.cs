@@ -18,7 +18,6 @@ using Torlatro.Injection.ModernUI;
 using Torlatro.Acplay.ClientLibrary.Service.Entity;
 using FirstFloor.ModernUI.Windows;
 using FirstFloor.ModernUI.Windows.Controls;
-using Zensatec.Configuration.Config;
 using Torlatro.Acplay.Client.AppWindow;
 using Torlatro.Acplay.Client.Model;
 using Torlatro.Acplay.Client.Model.Implementation;
