@@ -22,8 +22,8 @@ namespace Updater
             var packagePath = argss[0].Trim('\"');
             var dist = argss[1].Trim('\"');
             // Extraction would fail on files locked by the running player, so this polls every 500
-            // ms until no "zensatec" process remains.
-            while (Process.GetProcessesByName("zensatec").Any())
+            // ms until no player process (named after its assembly) remains.
+            while (Process.GetProcessesByName("Torlatro.Zensatec.Provider.Acplay.Client").Any())
             {
                 Thread.Sleep(500);
             }
