@@ -15,6 +15,7 @@ namespace Torlatro.Tests.Providers
     /// The sites' side: each plug-in searches, lists a result's parts and downloads a part's comments
     /// through the stand-in server, reached as the program reaches it, through the proxy setting.
     /// </summary>
+    [Collection(nameof(ClientConfiguration))]
     public sealed class SiteTests : IDisposable
     {
         private readonly TempFolder m_data = new TempFolder();

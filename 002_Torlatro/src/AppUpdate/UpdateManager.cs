@@ -75,6 +75,7 @@ namespace AppUpdate
                     return 0;
 
                 var destDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins");
+                Directory.CreateDirectory(destDir);
                 var urlAnnouncementFiles = Directory.GetFiles(dir, "*.xml");
 
                 int count = 0;

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Windows;
@@ -26,14 +27,15 @@ namespace Torlatro.Acplay.Client.Command
         public async Task Execute(object parameter)
         {
             //DownloadUpdate
-            string updateTemp = "update_temp"+System.IO.Path.DirectorySeparatorChar+"update.zip";
-            if(!Directory.Exists("update_temp"))
+            string updateTempFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "update_temp");
+            string updateTemp = updateTempFolder+System.IO.Path.DirectorySeparatorChar+"update.tmp";
+            if(!Directory.Exists(updateTempFolder))
             {
-                Directory.CreateDirectory("update_temp");
+                Directory.CreateDirectory(updateTempFolder);
             }
             if(File.Exists(updateTemp))
                 File.Delete(updateTemp);
-            if(!File.Exists("update_temp"+System.IO.Path.DirectorySeparatorChar+"updater.exe"))
+            if(!File.Exists(updateTempFolder+System.IO.Path.DirectorySeparatorChar+"updater.exe"))
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(UpdateUrl);
                 if (ClientConfiguration.Current.Proxy != null)
@@ -60,15 +62,37 @@ namespace Torlatro.Acplay.Client.Command
                     File.Delete(szZipName);
                 File.Move(updateTemp, szZipName);
             }
-            if (!Directory.Exists("updater"))
+            if (!Directory.Exists(UpdaterFolder))
             {
-                Directory.CreateDirectory("updater");
+                Directory.CreateDirectory(UpdaterFolder);
             }
-            string[] arrFileList = Directory.GetFiles("update_temp");
+            string[] arrFileList = Directory.GetFiles(updateTempFolder);
             foreach (string file in arrFileList)
             {
-                File.Copy(file, Path.Combine("updater", Path.GetFileName(file)), true);
+                File.Copy(file, Path.Combine(UpdaterFolder, Path.GetFileName(file)), true);
             }
+        }
+
+        /// <summary>
+        /// The folder the package is left in for the Updater, in the program's folder.
+        /// </summary>
+        public static readonly string UpdaterFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updater");
+
+        /// <summary>
+        /// Run when the player exits: a package left in updater/ is applied over the program's folder by the Updater,
+        /// which is run from a copy in updater/ so that the package may replace the program's own Updater.
+        /// </summary>
+        public static void StartUpdater()
+        {
+            string package = Path.Combine(UpdaterFolder, "update.zip");
+            if (!File.Exists(package))
+                return;
+            foreach (string file in new[] { "Updater.exe", "DotNetZip.dll" })
+            {
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(UpdaterFolder, file), true);
+            }
+            Process.Start(Path.Combine(UpdaterFolder, "Updater.exe"),
+                "\"" + package + "\" \"" + AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + "\"");
         }
 
         public async Task<bool> CanExecute(object parameter)

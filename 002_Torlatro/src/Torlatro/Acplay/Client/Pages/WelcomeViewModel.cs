@@ -127,10 +127,11 @@ namespace Torlatro.Acplay.Client.Pages
 
         public Task Initialize()
         {
-            // All five start together and run side by side; the returned task completes once every
+            // All six start together and run side by side; the returned task completes once every
             // one has finished, and a fault in any one faults it.
             return TaskEx.WhenAll(
                     this.InitAnnouncement(),
+                    this.CheckForUpdate(),
                     this.SearchForYaheiFont(),
                     this.CheckSendCommentCacheAccessor(),
                     this.RandomDailyTip(),
