@@ -41,6 +41,7 @@ namespace Torlatro.Tests.Managers
     { ""EpisodeId"": 12340002, ""Title"": ""Next"" } ] } ],
   ""Users"": [ { ""UserId"": 7, ""Token"": 77, ""ScreenName"": ""tester"", ""UserType"": """" } ],
   ""Releases"": { ""Stable"": { ""Version"": ""2.0.0.0"", ""FileName"": ""update.zip"" } },
+  ""Plugins"": [ { ""FileName"": ""Zensatec.Provider.TucaoProvider.dll"", ""Version"": ""20990101"" } ],
   ""Filter"": [ { ""FilterString"": ""spam"", ""IsRegex"": false } ]
 }");
             Directory.CreateDirectory(Path.Combine(service, "comments"));
