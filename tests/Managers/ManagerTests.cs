@@ -74,12 +74,16 @@ namespace Torlatro.Tests.Managers
         }
     }
 
-    [CollectionDefinition("Managers")]
-    public class ManagerCollection : ICollectionFixture<ManagerFixture>
+    /// <summary>
+    /// The tests that set ClientConfiguration.Current run one at a time; the managers' tests among them share one
+    /// stand-in service.
+    /// </summary>
+    [CollectionDefinition(nameof(ClientConfiguration))]
+    public class ClientConfigurationCollection : ICollectionFixture<ManagerFixture>
     {
     }
 
-    [Collection("Managers")]
+    [Collection(nameof(ClientConfiguration))]
     public class ManagerTests
     {
         private readonly ManagerFixture fixture;
