@@ -14,7 +14,7 @@ namespace Torlatro.Tests.Updates
     /// The program's package and a plug-in update, downloaded from the managers' stand-in service (a release 2.0.0.0
     /// and a newer Tucao plug-in), through the command and the manager as the program binds them.
     /// </summary>
-    [Collection("Managers")]
+    [Collection(nameof(Torlatro.Acplay.ClientLibrary.ClientConfiguration))]
     public sealed class UpdateTests : IDisposable
     {
         public UpdateTests(ManagerFixture fixture)
