@@ -41,6 +41,7 @@ namespace Torlatro.Tests.Managers
     { ""EpisodeId"": 12340002, ""Title"": ""Next"" } ] } ],
   ""Users"": [ { ""UserId"": 7, ""Token"": 77, ""ScreenName"": ""tester"", ""UserType"": """" } ],
   ""Releases"": { ""Stable"": { ""Version"": ""2.0.0.0"", ""FileName"": ""update.zip"" } },
+  ""Plugins"": [ { ""FileName"": ""Zensatec.Provider.TucaoProvider.dll"", ""Version"": ""20990101"" } ],
   ""Filter"": [ { ""FilterString"": ""spam"", ""IsRegex"": false } ]
 }");
             Directory.CreateDirectory(Path.Combine(service, "comments"));
@@ -74,12 +75,16 @@ namespace Torlatro.Tests.Managers
         }
     }
 
-    [CollectionDefinition("Managers")]
-    public class ManagerCollection : ICollectionFixture<ManagerFixture>
+    /// <summary>
+    /// The tests that set ClientConfiguration.Current run one at a time; the managers' tests among them share one
+    /// stand-in service.
+    /// </summary>
+    [CollectionDefinition(nameof(ClientConfiguration))]
+    public class ClientConfigurationCollection : ICollectionFixture<ManagerFixture>
     {
     }
 
-    [Collection("Managers")]
+    [Collection(nameof(ClientConfiguration))]
     public class ManagerTests
     {
         private readonly ManagerFixture fixture;

@@ -18,7 +18,6 @@ using FirstFloor.ModernUI.Windows.Controls;
 using Torlatro.Acplay.Client.AppWindow;
 using Torlatro.Configuration;
 using Torlatro.DmEngine;
-using Torlatro.DownloadCenter;
 using Torlatro.EventService;
 using Torlatro.Injection;
 using Torlatro.Injection.ModernUI;
