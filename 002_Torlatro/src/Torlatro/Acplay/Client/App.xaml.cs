@@ -29,6 +29,8 @@ namespace Torlatro.Acplay.Client
             // background commands once it is loaded.
             application.Run(new MainWindow());
             SingleInstance<App>.Cleanup();
+            // A package the background download left is applied by the Updater once this process ends.
+            Command.DownloadUpdateBackgroundCommand.StartUpdater();
         }
 
         /// <summary>
