@@ -39,16 +39,6 @@ namespace Torlatro.DmEngine
             set { lock (m_lock) m_shiftTime = value; }
         }
 
-        public bool IsRunning
-        {
-            get { lock (m_lock) return m_watch.IsRunning; }
-        }
-
-        public int Count
-        {
-            get { lock (m_lock) return m_items.Count; }
-        }
-
         public void Begin()
         {
             lock (m_lock) m_watch.Start();

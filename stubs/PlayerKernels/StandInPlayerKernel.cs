@@ -30,8 +30,6 @@ namespace Zensatec.Player
         public int SubtitleIndex { get; set; }
         public System.Drawing.Size VideoSize { get; private set; }
         public KernelInitializeParameter InitializeParameter { get; } = new KernelInitializeParameter();
-        public double AspectRatio { get; private set; }
-        public bool GraphicOptimize { get; private set; }
 
         private float m_playbackRate = 1f;
         public float PlaybackRate
@@ -154,12 +152,10 @@ namespace Zensatec.Player
 
         public void SwitchGraphicOptimize(bool enabled)
         {
-            GraphicOptimize = enabled;
         }
 
         public void SetAspectRatio(double ratio)
         {
-            AspectRatio = ratio;
         }
 
         /// <summary>A black surface naming the source: a new element each call, since the player re-hosts it.</summary>

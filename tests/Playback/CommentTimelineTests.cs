@@ -79,7 +79,6 @@ namespace Torlatro.Tests.Playback
             timeline.Add(new[] { hidden, forced, sent });
             timeline.Add(new[] { sent });
 
-            Assert.Equal(3, timeline.Count);
             Assert.Equal(new[] { "forced", "sent" }, Due(timeline, 2).OrderBy(m => m));
         }
     }

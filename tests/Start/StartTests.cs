@@ -16,9 +16,12 @@ namespace Torlatro.Tests.Start
         [Fact]
         public void StartBindsEveryManagerOnceForAllWindows()
         {
+            // The managers' tests may have bound them already; the start binds them afresh.
+            var earlier = InjectionContext.Default.Resolve(typeof(IUserManager));
             Bootstrapper.Initialize();
 
             var userManager = InjectionContext.Default.Resolve(typeof(IUserManager));
+            Assert.NotSame(earlier, userManager);
             Assert.NotNull(((IUserManager)userManager).Status);
             Assert.Same(userManager, InjectionContext.Default.Resolve(typeof(IUserManager)));
             Assert.NotNull(InjectionContext.Default.Resolve(typeof(IUpdateManager)));
