@@ -429,11 +429,6 @@ namespace StandInServer.Service
             return WebUtility.HtmlEncode(text ?? "");
         }
 
-        private static T Read<T>(string body)
-        {
-            return JsonConvert.DeserializeObject<T>(body);
-        }
-
         /// <summary>
         /// A file's hash, not the 32 zeros sent when only the file's name is known.
         /// </summary>
