@@ -200,12 +200,10 @@ namespace FirstFloor.ModernUI.Windows.Controls
                 return;
             }
 
-            string[] parts = newSource.OriginalString.Split(new[] { '#' }, 2);
-            Uri page = new Uri(parts[0], UriKind.RelativeOrAbsolute);
             object content;
-            if (!m_pages.TryGetValue(page, out content))
+            if (!m_pages.TryGetValue(newSource, out content))
             {
-                m_pages[page] = content = Application.LoadComponent(page);
+                m_pages[newSource] = content = Application.LoadComponent(newSource);
             }
 
             Content = content;
@@ -213,10 +211,6 @@ namespace FirstFloor.ModernUI.Windows.Controls
             if (shown != null)
             {
                 shown.OnNavigatedTo(new NavigationEventArgs());
-                if (parts.Length > 1)
-                {
-                    shown.OnFragmentNavigation(new FragmentNavigationEventArgs { Fragment = parts[1] });
-                }
             }
         }
     }

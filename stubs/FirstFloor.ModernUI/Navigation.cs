@@ -61,7 +61,6 @@ namespace FirstFloor.ModernUI.Windows.Navigation
 
     public class FragmentNavigationEventArgs : EventArgs
     {
-        public string Fragment { get; set; }
     }
 
     public class NavigationEventArgs : EventArgs

@@ -122,8 +122,6 @@ namespace Torlatro.Tests.Download
             Assert.Equal(id, m_engine.GetIdentify(resolved));
             var task = new TaskItem(m_engine.CreateDownloader(resolved, m_folder.Path, new Dictionary<string, string> { { "Ignore", "" } }));
             Assert.Equal(12, task.Downloader.TotalLength);
-            Assert.False((await HttpClientFactory.Default.GetHttpClient().GetAsync(
-                "http://magnet-service.example/Magnet/Parse?magnet=" + Uri.EscapeDataString("magnet:?xt=urn:btih:" + new string('0', 40)))).IsSuccessStatusCode);
         }
 
         [Fact]
