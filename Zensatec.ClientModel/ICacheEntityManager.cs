@@ -8,8 +8,6 @@ namespace Zensatec.ClientModel
     /// </summary>
     public interface ICacheEntityManager
     {
-        ICacheManager<CommentCacheEntity> CommentCacheManager { get; set; }
-
         ICacheManager<MatchCacheEntity> MatchCacheManager { get; set; }
 
         ICacheManager<RelatedCacheEntity> RelatedCacheManager { get; set; }

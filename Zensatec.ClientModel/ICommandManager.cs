@@ -5,8 +5,6 @@ namespace Zensatec.ClientModel
 {
     public interface ICommandManager
     {
-        List<IBackgroundCommand> GetAvailableCommands();
-
         Task RunCommands(IEnumerable<IBackgroundCommand> commands = null);
     }
 }

@@ -12,7 +12,5 @@ namespace Zensatec.ClientModel
         ICommentProvider GetProvider(string url);
 
         Task<List<SearchResult>> GetSubResults(SearchResult searchResult);
-
-        bool CheckIfUrlSupported(string url);
     }
 }
