@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Torlatro.Acplay.Client.Model;
+using Torlatro.Acplay.Client.Pages.Settings;
 using Torlatro.Acplay.ClientLibrary;
 using Torlatro.Acplay.ClientLibrary.Service.Entity;
 using Torlatro.DmEngine;
@@ -180,11 +181,35 @@ namespace Torlatro.Tests.Managers
             {
                 await filters.ApplyFilterAndSave(items);
                 Assert.Equal(new[] { true, false, true }, items.Select(i => i.Ignored));
+
+                // The settings page's switch: the official rules stop hiding once it is turned off.
+                var page = await Applied(filters, () => new FilterViewModel());
+                await Applied(filters, () => page.EnableOfficialFilter = false);
+                Assert.Equal(new[] { false, false, true }, items.Select(i => i.Ignored));
             }
             finally
             {
+                GlobalConfig.Filter.Config.DisableOfficialFilter = false;
                 filters.CustomFilterCollection.Remove(rule);
                 context.VisualItemCollection.ClearVisualDmItems();
+            }
+        }
+
+        /// <summary>Runs a step that applies the filters without waiting, and waits until they are applied.</summary>
+        static async Task<T> Applied<T>(IFilterManager filters, Func<T> step)
+        {
+            var applied = new TaskCompletionSource<bool>();
+            EventHandler done = (s, e) => applied.TrySetResult(true);
+            filters.FilterChanged += done;
+            try
+            {
+                T result = step();
+                await applied.Task;
+                return result;
+            }
+            finally
+            {
+                filters.FilterChanged -= done;
             }
         }
 

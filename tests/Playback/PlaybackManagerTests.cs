@@ -31,7 +31,7 @@ namespace Torlatro.Tests.Playback
         {
             var filter = ManagerFixture.Get<IFilterManager>();
             string user = Guid.NewGuid().ToString("N");
-            var top = Comment(TextMode.Top, "1", "top");
+            var top = Comment(TextMode.Top, user + "2", "top");
             var scrolling = Comment(TextMode.Normal, user, "scrolling");
             var bottom = Comment(TextMode.Bottom, "1", "bottom");
             var items = new[] { top, scrolling, bottom };
@@ -41,7 +41,8 @@ namespace Torlatro.Tests.Playback
             await filter.SetTextModeFilter(items, TextMode.Top, true);
             Assert.DoesNotContain(items, i => i.Ignored);
 
-            var rule = new FilterItem { FilterString = "user:" + user, IsRegex = false };
+            // As the comment list's 屏蔽用户 builds it: the user alone, not one whose id starts alike.
+            var rule = new FilterItem { FilterString = "user:" + user + " ", IsRegex = false };
             filter.CustomFilterCollection.Add(rule);
             try
             {

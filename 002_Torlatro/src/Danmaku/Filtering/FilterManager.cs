@@ -127,8 +127,10 @@ namespace Danmaku.Filtering
         {
             return TaskEx.Run(() =>
                 {
-                    // The list is rebuilt before saving and applying, so the comments are matched
-                    // against the merged rules that include the change just flagged.
+                    // The list is flagged and rebuilt before saving and applying, so the comments
+                    // are matched against the merged rules, with a settings change (the official
+                    // filter switched on or off) included.
+                    this.filtersDirty = true;
                     this.BuildFilterList();
                     GlobalConfig.Filter.Save();
                     this.ApplyFilters(dmItems);

@@ -158,11 +158,12 @@ namespace Torlatro.Acplay.Client.Pages.Comments
 
             list.ForEach(a =>
             {
-                // The filter text has the form "user:" followed by the id, for example "user:123",
-                // and is matched literally rather than as a regex.
+                // The filter text has the form "user:" followed by the id and the space that
+                // VisualDmItem.ToString() puts after it, for example "user:123 ", and is matched
+                // literally rather than as a regex, so it names that user alone (not "user:1234").
                 FilterItem item = new FilterItem()
                 {
-                    FilterString = "user:" + a,
+                    FilterString = "user:" + a + " ",
                     IsRegex = false,
                 };
                 if (!FilterManager.CustomFilterCollection.Contains(item, new FilterItemComparer()))
