@@ -34,6 +34,11 @@ namespace Torlatro.Acplay.ClientLibrary.Service.Entity
         public int UserId { get; set; }
 
         /// <summary>
+        /// The group the TV list shows the channel in (TvList groups by it through BooleanToTextConverter).
+        /// </summary>
+        public bool BaseSource { get; set; }
+
+        /// <summary>
         /// The match that the channel's comments are read and sent under.
         /// </summary>
         public MatchResult ToMatchResult()

@@ -24,6 +24,7 @@ namespace Torlatro.Acplay.Client.Pages
             this.ChannelName = tci.ChannelName;
             this.Recommend = tci.Recommend;
             this.UserId = tci.UserId;
+            this.BaseSource = tci.BaseSource;
             // Address must be an absolute URI; a null or relative value makes this constructor
             // throw.
             Site = new Uri(Address).Host;
