@@ -22,6 +22,7 @@ using Zensatec.Player;
 using FirstFloor.ModernUI;
 using Torlatro.Log;
 using CommentScheduling;
+using Torlatro.EventService;
 
 namespace Torlatro.Acplay.Client.Model.Implementation
 {
@@ -87,6 +88,9 @@ namespace Torlatro.Acplay.Client.Model.Implementation
             {
                 Logger.Info(Resource.BuRongLoadLoadMediaFile);
                 changeTextAction(Resource.ZhengZaiQingChuHuanChong);
+                // The player records the playing file's resume point while the old kernel still
+                // holds its position. Before the player exists the hub finds no handler and goes on.
+                await EventHub.Enqueue<object>("PlayNextItem", null);
                 // Stops the old kernel and clears its comments before a new kernel replaces it.
                 PrepareForLoad();
                 Progress = 10;
