@@ -19,7 +19,7 @@ namespace Torlatro.Acplay.Client.AppWindow
         public ICommand DeleteCommand { get; set; }
         public ICommand SaveCommand { get; set; }
 
-        public CollectionEditWindow(IEnumerable<object> items, Action<object> saveAction, Action<object> deleteAction, string title, string tipText = "", params string[] headers)
+        public CollectionEditWindow(IEnumerable<object> items, Action<object> saveAction, Action<object> deleteAction, string title, string tipText = "", string collectionName = "", params string[] headers)
         {
             InitializeComponent();
 
