@@ -15,7 +15,9 @@ namespace Torlatro.Acplay.ClientLibrary
         // the dictionary only replaces a value.
         private readonly Dictionary<string, string> m_providerConfiguration = new Dictionary<string, string>
         {
-            { "BilibiliAccessToken", null }
+            { "BilibiliAccessToken", null },
+            { "AcfunUsername", null },
+            { "AcfunPassword", null }
         };
 
         public static ClientConfiguration Current
@@ -33,9 +35,21 @@ namespace Torlatro.Acplay.ClientLibrary
         /// </summary>
         public string EndPoint { get; set; }
 
-        public string AcfunUsername { get; set; }
+        /// <summary>
+        /// Handed to the comment providers, with AcfunPassword, under the same names, in their
+        /// Configuration.
+        /// </summary>
+        public string AcfunUsername
+        {
+            get { return m_providerConfiguration["AcfunUsername"]; }
+            set { m_providerConfiguration["AcfunUsername"] = value; }
+        }
 
-        public string AcfunPassword { get; set; }
+        public string AcfunPassword
+        {
+            get { return m_providerConfiguration["AcfunPassword"]; }
+            set { m_providerConfiguration["AcfunPassword"] = value; }
+        }
 
         /// <summary>
         /// Also handed to the comment providers, under the same name, in their Configuration.
