@@ -1,8 +1,9 @@
 // Part of the stand-in server (see Server.cs): the video sites that the comment-provider plug-ins
 // call, reached as a proxy. They answer from the data folder:
-//   sites/videos.json                          [{ "Site": "bilibili" or "tucao", "Id": "11", "Title", "Description",
+//   sites/videos.json                          [{ "Site": "bilibili", "tucao" or "acfun", "Id": "11", "Title", "Description",
 //                                                 "Image", "NeedLogin": true/false, "Parts": ["name of part 1", ...] }]
 //   sites/comments/<site>/<id>-<part>.xml      the comment file of a part (parts count from 1)
+//   sites/comments/acfun/<id>-<part>.json      an AcFun part's comment list
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -28,8 +29,10 @@ namespace StandInServer
     {
         private const string BILIBILI = "bilibili";
         private const string TUCAO = "tucao";
+        private const string ACFUN = "acfun";
+        private const int ACFUN_PAGE_SIZE = 10;
 
-        // A Bilibili comment id names the video and the part: id * 1000 + part.
+        // A Bilibili comment id (and an AcFun danmakuId) names the video and the part: id * 1000 + part.
         private const int PARTS_PER_VIDEO = 1000;
 
         private Server m_server;
@@ -43,6 +46,8 @@ namespace StandInServer
             server.Map("www.tucao.cc", "GET", "/api_v2/search\\.php", TucaoSearch);
             server.Map("www.tucao.cc", "GET", "/api_v2/view\\.php", TucaoView);
             server.Map("www.tucao.cc", "GET", "/index\\.php", TucaoComments);
+            server.Map("www.acfun.tv", "GET", "/bangumi/list", AcfunList);
+            server.Map("www.acfun.tv", "GET", "/danmaku/list", AcfunComments);
         }
 
         private Response BilibiliSearch(Request request)
@@ -133,6 +138,48 @@ namespace StandInServer
             return CommentFile(TUCAO, player.Groups["id"].Value, int.Parse(player.Groups["part"].Value) + 1);
         }
 
+        /// <summary>
+        /// A bangumi's episodes, a page of them at a time.
+        /// </summary>
+        private Response AcfunList(Request request)
+        {
+            var video = Find(ACFUN, request.QueryValue("bangumiId"));
+            if (video == null)
+            {
+                return Response.Status(404, "no such bangumi");
+            }
+            var pageNo = int.Parse(request.QueryValue("pageNo"));
+            return Response.Json(new
+            {
+                success = true,
+                data = new
+                {
+                    totalPage = (video.Parts.Count + ACFUN_PAGE_SIZE - 1) / ACFUN_PAGE_SIZE,
+                    list = video.Parts.Select((title, i) => new { title, danmakuId = (long.Parse(video.Id) * PARTS_PER_VIDEO + i + 1).ToString() })
+                        .Skip((pageNo - 1) * ACFUN_PAGE_SIZE).Take(ACFUN_PAGE_SIZE)
+                }
+            });
+        }
+
+        /// <summary>
+        /// A video that needs a login refuses a request without a user name.
+        /// </summary>
+        private Response AcfunComments(Request request)
+        {
+            var danmakuId = long.Parse(request.QueryValue("danmakuId"));
+            var video = Find(ACFUN, (danmakuId / PARTS_PER_VIDEO).ToString());
+            if (video == null)
+            {
+                return Response.Status(404, "no such video");
+            }
+            if (video.NeedLogin && string.IsNullOrEmpty(request.QueryValue("username")))
+            {
+                return Response.Status(401, "login needed");
+            }
+            var path = CommentPath(ACFUN, video.Id, (int)(danmakuId % PARTS_PER_VIDEO));
+            return File.Exists(path) ? Response.Text(File.ReadAllText(path), "application/json; charset=utf-8") : Response.Status(404, "no such part");
+        }
+
         private List<SiteVideo> Videos(string site)
         {
             var path = Path.Combine(m_server.DataFolder, "sites", "videos.json");
@@ -152,7 +199,7 @@ namespace StandInServer
 
         private string CommentPath(string site, string id, int part)
         {
-            return Path.Combine(m_server.DataFolder, "sites", "comments", site, id + "-" + part + ".xml");
+            return Path.Combine(m_server.DataFolder, "sites", "comments", site, id + "-" + part + (site == ACFUN ? ".json" : ".xml"));
         }
 
         private int CommentCount(SiteVideo video)
