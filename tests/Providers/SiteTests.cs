@@ -26,27 +26,36 @@ namespace Torlatro.Tests.Providers
             var comments = Path.Combine(m_data.Path, "sites", "comments");
             Directory.CreateDirectory(Path.Combine(comments, "bilibili"));
             Directory.CreateDirectory(Path.Combine(comments, "tucao"));
+            Directory.CreateDirectory(Path.Combine(comments, "acfun"));
+            var episodes = string.Join(", ", Enumerable.Range(1, 12).Select(i => "\"Episode " + i + "\""));
             File.WriteAllText(Path.Combine(m_data.Path, "sites", "videos.json"), @"[
   { ""Site"": ""bilibili"", ""Id"": ""11"", ""Title"": ""Spring Days"", ""Parts"": [ ""Part A"", ""Part B"" ] },
   { ""Site"": ""bilibili"", ""Id"": ""12"", ""Title"": ""Winter Days"", ""NeedLogin"": true, ""Parts"": [ ""Only"" ] },
   { ""Site"": ""bilibili"", ""Id"": ""13"", ""Title"": ""Autumn"", ""Parts"": [ ""Only"" ] },
-  { ""Site"": ""tucao"", ""Id"": ""4012345"", ""Title"": ""Spring Days"", ""Parts"": [ ""P1"", ""P2"" ] }
+  { ""Site"": ""tucao"", ""Id"": ""4012345"", ""Title"": ""Spring Days"", ""Parts"": [ ""P1"", ""P2"" ] },
+  { ""Site"": ""acfun"", ""Id"": ""42"", ""Title"": ""Summer"", ""Parts"": [ " + episodes + @" ] },
+  { ""Site"": ""acfun"", ""Id"": ""43"", ""Title"": ""Night"", ""NeedLogin"": true, ""Parts"": [ ""Only"" ] }
 ]");
             File.WriteAllText(Path.Combine(comments, "bilibili", "11-2.xml"),
                 "<i><chatserver>c</chatserver><d p=\"1.5,1,25,255,1,0,u,1\">one</d><d p=\"2,5,25,255,1,0,u,2\">two</d></i>\n");
             File.WriteAllText(Path.Combine(comments, "bilibili", "12-1.xml"),
                 "<i><chatserver>c</chatserver><d p=\"3,1,25,255,1,0,u,3\">three</d></i>");
             File.WriteAllText(Path.Combine(comments, "tucao", "4012345-2.xml"), "<i><d p='7,4,25,255,1'>seven</d></i>");
+            File.WriteAllText(Path.Combine(comments, "acfun", "42-12.json"), "[{\"c\":\"1.5,255,5,u1\",\"m\":\"top\"},{\"c\":\"2,255,1,u2\",\"m\":\"two\"}]");
+            File.WriteAllText(Path.Combine(comments, "acfun", "43-1.json"), "[{\"c\":\"3,255,1,u3\",\"m\":\"three\"}]");
             m_server = new Server(m_data.Path);
             m_server.Start();
             ClientConfiguration.Current.Proxy = new WebProxy("127.0.0.1", m_server.Port);
             ClientConfiguration.Current.BilibiliAccessToken = null;
+            ClientConfiguration.Current.AcfunUsername = null;
         }
 
         public void Dispose()
         {
             ClientConfiguration.Current.Proxy = null;
             ClientConfiguration.Current.BilibiliAccessToken = null;
+            ClientConfiguration.Current.AcfunUsername = null;
+            ClientConfiguration.Current.AcfunPassword = null;
             m_server.Dispose();
             m_data.Dispose();
         }
@@ -92,6 +101,23 @@ namespace Torlatro.Tests.Providers
             await Assert.ThrowsAsync<NeedLoginException>(() => provider.GetSubResults(new SearchResult { Url = url }));
             ClientConfiguration.Current.BilibiliAccessToken = "0123456789abcdef0123456789abcdef";
             Assert.Equal("three", Assert.Single(await provider.GetComments(url)).Message);
+        }
+
+        [Fact]
+        public async Task AcfunBangumiEpisodesAcrossPagesAndCommentsOnceSignedIn()
+        {
+            var provider = CommentProviderFactory.GetProviderFromUrl("http://www.acfun.tv/bangumi/42");
+            var episodes = await provider.GetSubResults(new SearchResult { Url = "http://www.acfun.tv/bangumi/42" });
+            Assert.Equal(Enumerable.Range(1, 12).Select(i => "Episode " + i), episodes.Select(e => e.Title));
+            Assert.Same(provider, CommentProviderFactory.GetProviderFromUrl(episodes[11].Url));
+            var comments = await provider.GetComments(episodes[11].Url);
+            Assert.Equal("top two", string.Join(" ", comments.Select(c => c.Message)));
+            Assert.Equal(Torlatro.DmEngine.TextMode.Top, comments[0].Mode);
+            var locked = (await provider.GetSubResults(new SearchResult { Url = "http://www.acfun.tv/bangumi/43" }))[0].Url;
+            Assert.Equal("acfun", (await Assert.ThrowsAsync<NeedLoginException>(() => provider.GetComments(locked))).SourceProvider);
+            ClientConfiguration.Current.AcfunUsername = "user";
+            ClientConfiguration.Current.AcfunPassword = "secret";
+            Assert.Equal("three", Assert.Single(await provider.GetComments(locked)).Message);
         }
     }
 }
