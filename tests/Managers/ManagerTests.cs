@@ -186,12 +186,44 @@ namespace Torlatro.Tests.Managers
                 var page = await Applied(filters, () => new FilterViewModel());
                 await Applied(filters, () => page.EnableOfficialFilter = false);
                 Assert.Equal(new[] { false, false, true }, items.Select(i => i.Ignored));
+
+                // A rule raised as a pattern is matched as a regex.
+                await Torlatro.EventService.EventHub.Enqueue("AddCustomFilterRegex", "^n.ce$");
+                Assert.Equal(new[] { false, true, true }, items.Select(i => i.Ignored));
             }
             finally
             {
                 GlobalConfig.Filter.Config.DisableOfficialFilter = false;
-                filters.CustomFilterCollection.Remove(rule);
+                filters.CustomFilterCollection.Clear();
                 context.VisualItemCollection.ClearVisualDmItems();
+            }
+        }
+
+        [Fact]
+        public async Task Comments_added_while_the_rules_are_rebuilt_are_filtered_against_a_whole_list()
+        {
+            var filters = ManagerFixture.Get<IFilterManager>();
+            var context = ManagerFixture.Get<IContext>();
+            var official = GlobalConfig.Filter.Config.OfficialFilter;
+            GlobalConfig.Filter.Config.DisableOfficialFilter = false;
+            GlobalConfig.Filter.Config.OfficialFilter = Enumerable.Range(0, 5000).Select(i => new FilterItem { FilterString = "rule" + i }).ToArray();
+            try
+            {
+                var until = DateTime.Now.AddSeconds(2);
+                var rebuilding = Task.Run(async () =>
+                {
+                    while (DateTime.Now < until)
+                        await filters.ApplyFilterAndSave(new VisualDmItem[0]);
+                });
+                while (DateTime.Now < until)
+                    Assert.True(Assert.Single(context.VisualItemCollection.AddDmItems(new[] { new DmItem { Message = "rule4999", Mode = TextMode.Normal, UserID = "1" } })).Ignored);
+                await rebuilding;
+            }
+            finally
+            {
+                GlobalConfig.Filter.Config.OfficialFilter = official;
+                context.VisualItemCollection.ClearVisualDmItems();
+                await filters.ApplyFilterAndSave(new VisualDmItem[0]);
             }
         }
 
@@ -243,6 +275,8 @@ namespace Torlatro.Tests.Managers
             var sorter = Type.GetType("Helpers.NaturalSorter, Torlatro.Zensatec.Provider.Acplay.Client").GetMethod("SortNaturally");
             var episodes = ((List<string>)sorter.Invoke(null, new object[] { names.Select(n => Path.Combine(folder, n)).ToArray() })).ToArray();
             Assert.Equal(new[] { "Show 1.mkv", "Show 2.mkv", "Show 10.mkv" }, episodes.Select(Path.GetFileName));
+            // A digit run too long for an int still sorts as a number.
+            Assert.Equal(new[] { "Show 2.mkv", "Show 99999999999.mkv" }, (List<string>)sorter.Invoke(null, new object[] { new[] { "Show 99999999999.mkv", "Show 2.mkv" } }));
 
             // The frame helper, which picks the media files of a folder, holds WPF types that don't load here: the play
             // list is made without it and given the sorted episodes.
@@ -284,6 +318,50 @@ namespace Torlatro.Tests.Managers
             Assert.True(older.HasNewVersion);
             Assert.Contains("update.zip", older.UpdatePackage);
             Assert.False((await updates.CheckProductUpdate(new Version(2, 0, 0, 0), UpdateChannel.Stable)).HasNewVersion);
+        }
+
+        private class SlowMatchCache : Zensatec.Cache.Accessor.IMatchCacheAccessor
+        {
+            public readonly List<Zensatec.Cache.Entity.MatchEntity> Written = new List<Zensatec.Cache.Entity.MatchEntity>();
+
+            public Task<Zensatec.Cache.Entity.MatchEntity> FindMatchByHash(string hash) { return Task.FromResult<Zensatec.Cache.Entity.MatchEntity>(null); }
+
+            public Task<Zensatec.Cache.Entity.MatchEntity> FindMatchByName(string fileName) { return Task.FromResult<Zensatec.Cache.Entity.MatchEntity>(null); }
+
+            public async Task AddOrUpdate(Zensatec.Cache.Entity.MatchEntity entity)
+            {
+                await Task.Delay(200);
+                lock (Written)
+                    Written.Add(entity);
+            }
+
+            public Task ClearAllMatch() { return Task.FromResult(0); }
+        }
+
+        [Fact]
+        public async Task The_old_match_cache_is_moved_and_its_file_removed_only_once_every_match_is_written()
+        {
+            var command = new Torlatro.Acplay.Client.Command.UpdateCacheBackgroundCommand();
+            var slow = new SlowMatchCache();
+            command.MatchCacheAccessor = slow;
+            var old = new Zensatec.ClientModel.Cache.MatchCacheEntity { Key = Path.Combine(fixture.Media.Path, "old.mkv"), Match = new MatchResult { EpisodeId = "12340001", AnimeTitle = "Sample Anime" } };
+            command.CacheEntityManager.MatchCacheManager.AddCache(old);
+            var folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = fixture.Media.Path;
+            try
+            {
+                File.WriteAllText("MatchMemory.data", "");
+                Assert.True(await command.CanExecute(null));
+                await command.Execute(null);
+                lock (slow.Written)
+                    Assert.Contains(slow.Written, m => m.FileName == "old.mkv" && m.EID == 12340001);
+                Assert.False(await command.CanExecute(null));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+                command.CacheEntityManager.MatchCacheManager.RemoveCache(old);
+            }
         }
 
         private class Command : IBackgroundCommand

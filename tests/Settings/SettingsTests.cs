@@ -33,6 +33,28 @@ namespace Torlatro.Tests.Settings
         }
 
         [Fact]
+        public void ClearedThresholdBoxKeepsTheSavedCountAndLaterChangesStillSave()
+        {
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConnectionSettings.xml");
+            // The connection settings page's view model, as the page makes it.
+            var page = Activator.CreateInstance(Type.GetType("ConnectionSettings.ConnectionViewModel, Torlatro.Zensatec.Provider.Acplay.Client"), true);
+            var saved = GlobalConfig.Connection.Config.AcplayCommentThresholdCount;
+            try
+            {
+                page.GetType().GetProperty("CommentThreshold").SetValue(page, "");
+                page.GetType().GetProperty("PreferCache").SetValue(page, GlobalConfig.Connection.Config.PreferCache);
+                Assert.Equal(saved, GlobalConfig.Connection.Config.AcplayCommentThresholdCount);
+                page.GetType().GetProperty("CommentThreshold").SetValue(page, "12");
+                Assert.Equal(12, GlobalConfig.Connection.Config.AcplayCommentThresholdCount);
+            }
+            finally
+            {
+                GlobalConfig.Connection.Config.AcplayCommentThresholdCount = saved;
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void MissingFilesGiveDefaultsTheCallersCanUse()
         {
             using (var folder = new TempFolder())

@@ -75,7 +75,7 @@ namespace ConnectionSettings
             set
             {
                 // Text that is not a number is stored as an empty string, and SaveValues then
-                // passes it to int.Parse.
+                // keeps the saved threshold.
                 this._CommentThreshold = ConvertStringToInt(value);
                 OnPropertyChanged("CommentThreshold");             
                 SaveValues();
@@ -194,9 +194,10 @@ namespace ConnectionSettings
             GlobalConfig.Connection.Config.UseProxy = _UseProxy;
             GlobalConfig.Connection.Config.ProxyServer = _ProxyServer;
             GlobalConfig.Connection.Config.ProxyPort = _ProxyPort;
-            // CommentThreshold must hold an integer string here, since int.Parse throws on empty
-            // or invalid text.
-            GlobalConfig.Connection.Config.AcplayCommentThresholdCount = int.Parse(_CommentThreshold);
+            // An empty CommentThreshold (the box cleared) leaves the saved count as it is.
+            int threshold;
+            if (int.TryParse(_CommentThreshold, out threshold))
+                GlobalConfig.Connection.Config.AcplayCommentThresholdCount = threshold;
             GlobalConfig.Connection.Config.PreferCache = _PreferCache;
             GlobalConfig.Connection.Config.EnableAutoUpdate = _EnableAutoUpdate;
             GlobalConfig.Connection.Config.UpdateChannel = _UseStableChannel ? 0 : 1;

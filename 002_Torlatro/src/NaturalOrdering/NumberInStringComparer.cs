@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Numerics;
 using System.Text.RegularExpressions;
 using NaturalOrdering;
 
@@ -54,8 +55,9 @@ namespace Helpers
         {
             Func<string, object> convert = (str) =>
             {
-                var num = 0;
-                if (int.TryParse(str, out num))
+                BigInteger num;
+                // Every digit run is a number, however long, so it compares with the runs of other names.
+                if (BigInteger.TryParse(str, out num))
                     return num;
                 return str;
             };

@@ -143,23 +143,24 @@ namespace Danmaku.Filtering
         {
             // The merged list is rebuilt only on first use or after a source changed. The flag is
             // cleared before rebuilding, so a change flagged during the rebuild triggers another
-            // rebuild later.
+            // rebuild later. The new list is filled aside and put in place when complete, since
+            // ApplyFilters may be reading the current one on another thread.
             if (this.activeFilters == null || this.filtersDirty)
             {
                 this.filtersDirty = false;
-                this.activeFilters = new List<FilterItem>();
+                List<FilterItem> filters = new List<FilterItem>();
                 if (!GlobalConfig.Filter.Config.DisableOfficialFilter)
                 {
-                    this.activeFilters.AddRange(GlobalConfig.Filter.Config.OfficialFilter);
+                    filters.AddRange(GlobalConfig.Filter.Config.OfficialFilter);
                 }
 
-                this.activeFilters.AddRange(GlobalConfig.Filter.Config.CustomFilter);
-                this.activeFilters.AddRange(this.textModeFilters);
+                filters.AddRange(GlobalConfig.Filter.Config.CustomFilter);
+                filters.AddRange(this.textModeFilters);
 
                 // Empty or whitespace rules are dropped, because an empty string is found in every
                 // text and would hide every comment.
-                this.activeFilters.RemoveAll(a => string.IsNullOrWhiteSpace(a.FilterString));
-                this.activeFilters.Where(a => a.IsRegex).ToList().ForEach(a =>
+                filters.RemoveAll(a => string.IsNullOrWhiteSpace(a.FilterString));
+                filters.Where(a => a.IsRegex).ToList().ForEach(a =>
                     {
                         try
                         {
@@ -174,6 +175,7 @@ namespace Danmaku.Filtering
                             a.RegexObject = null;
                         }
                     });
+                this.activeFilters = filters;
             }
         }
 
@@ -262,7 +264,7 @@ namespace Danmaku.Filtering
             FilterItem filterItem = new FilterItem()
             {
                 FilterString = regex,
-                IsRegex = false,
+                IsRegex = true,
             };
             // A duplicate of an existing custom rule, as judged by FilterItemComparer, is not
             // added again, but the rules are still applied.

@@ -278,13 +278,13 @@ namespace Torlatro.Acplay.Client
             else if (currVideoWidth > maxWidth && currVideoHeight <= maxHeight)
             {
                 double times_w = currVideoWidth / maxWidth;
-                currVideoHeight = maxHeight / times_w;
+                currVideoHeight = currVideoHeight / times_w;
                 currVideoWidth = maxWidth;
             }
             else if (currVideoWidth <= maxWidth && currVideoHeight > maxHeight)
             {
                 double times_h = currVideoHeight / maxHeight;
-                currVideoWidth = maxWidth / times_h;
+                currVideoWidth = currVideoWidth / times_h;
                 currVideoHeight = maxHeight;
             }
             #endregion

@@ -240,14 +240,14 @@ namespace Torlatro.Acplay.Client
                 // CreateDirectory also creates any missing parent folders.
                 Directory.CreateDirectory(path);
             }
-            // The "hh" pattern is a 12-hour clock with no AM/PM marker, so captures taken twelve
-            // hours apart on the same day get the same name and the later one overwrites the
-            // earlier. Example: 20240105-031500.png.
-            path = Path.Combine(path, DateTime.Now.ToString("yyyyMMdd-hhmmss") + "."
+            // The name is the date and the 24-hour time. Example: 20240105-151500.png.
+            path = Path.Combine(path, DateTime.Now.ToString("yyyyMMdd-HHmmss") + "."
                                 + GlobalConfig.SaveScreen.Config.Format);
-            // The capture is done synchronously before the share dialog opens, and the dialog
-            // receives the path even if saving failed and was only logged.
+            // The capture is done synchronously before the share dialog opens. A failed capture is
+            // only logged, and no dialog opens without its file.
             this.BitBlt(path, b);
+            if (!File.Exists(path))
+                return TaskEx.FromResult(0);
             var model = new ShareWindowViewModel { ImageFilePath = path };
             var shareControl = new ShareWindow(model);
             shareControl.ShowDialogEx();
@@ -301,13 +301,16 @@ namespace Torlatro.Acplay.Client
                 var g2 = Graphics.FromImage(img);
                 // Get a handle to the device context.
                 IntPtr hdc1 = g2.GetHdc();
-                // The source is whatever window is in the foreground, read from its top-left
-                // corner, which may not be this window.
-                IntPtr hdc2 = NativeMethods.GetWindowDC(NativeMethods.GetForegroundWindow());
+                // A full-screen capture reads the desktop; otherwise the source is whatever window
+                // is in the foreground, read from its top-left corner, which may not be this window.
+                IntPtr hwnd2 = b ? NativeMethods.GetDesktopWindow() : NativeMethods.GetForegroundWindow();
+                IntPtr hdc2 = NativeMethods.GetWindowDC(hwnd2);
                 // This raster-operation value is passed through to BitBlt unchanged.
                 NativeMethods.BitBlt(hdc1, 0, 0, width, height, hdc2, 0, 0, 13369376);
-                // Release the device context.
+                // Release the device contexts.
+                NativeMethods.ReleaseDC(hwnd2, hdc2);
                 g2.ReleaseHdc(hdc1);
+                g2.Dispose();
                 // Save the screenshot to the specified path that the user has chosen.
                 switch (GlobalConfig.SaveScreen.Config.Format.ToUpper())
                 {
@@ -327,9 +330,12 @@ namespace Torlatro.Acplay.Client
                 {
                     // The clipboard gets a converted copy, made only after the file has been
                     // written.
-                    System.Windows.Clipboard.SetImage(Imaging.CreateBitmapSourceFromHBitmap(img.GetHbitmap(), IntPtr.Zero,
+                    IntPtr hBitmap = img.GetHbitmap();
+                    System.Windows.Clipboard.SetImage(Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero,
                            Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions()));
+                    NativeMethods.DeleteObject(hBitmap);
                 }
+                img.Dispose();
             }
             catch (Exception ex)
             {
@@ -389,6 +395,12 @@ namespace Torlatro.Acplay.Client
 
             [DllImport("gdi32.dll", EntryPoint = "BitBlt")]
             public static extern ulong BitBlt(IntPtr hdcDest, int xDest, int yDest, int width, int height, IntPtr hdcSrc, int xSrc, int ySrc, int rop);
+
+            [DllImport("user32.dll", EntryPoint = "ReleaseDC")]
+            public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
+            [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+            public static extern bool DeleteObject(IntPtr hObject);
         }
     }
 }

@@ -140,9 +140,10 @@ namespace Torlatro.Acplay.Client.AppWindow
                                             (GlobalConfig.Connection.Config.BufferWaitingTime + 6 - iceCount);
                         if (iceCount == GlobalConfig.Connection.Config.BufferWaitingTime + 6)
                         {
-                            // Stop happens only on the exact count, so it runs once; the loop then
-                            // keeps going until the status becomes Opened or an error.
+                            // Once the buffer waiting time is over the stream is stopped and the
+                            // wait ends, so StartLoading closes the dialog.
                             CurrentContext.PlayerKernel.Stop();
+                            break;
                         }
                     }
                    

@@ -42,7 +42,7 @@ namespace Torlatro.Acplay.Client.Command
                 {
                     request.Proxy = ClientConfiguration.Current.Proxy;
                 }
-                WebResponse response = await request.GetResponseAsync();
+                using (WebResponse response = await request.GetResponseAsync())
                 using (Stream stream = response.GetResponseStream())
                 {
                     using (FileStream fs = new FileStream(updateTemp, FileMode.Create))

@@ -28,23 +28,24 @@ namespace Torlatro.Acplay.Client.Command
             {
                 // Each cached match is stored under its file path, wrapped in a FileInformation
                 // built only from that path.
-                CacheEntityManager.MatchCacheManager.CacheEntities.ToList().ForEach(
+                await TaskEx.WhenAll(CacheEntityManager.MatchCacheManager.CacheEntities.Select(
                     async mce =>
                     {
                         await MatchCacheAccessor.AddOrUpdate(mce.Match.ToMatchEntity(new Zensatec.ClientModel.FileInformation()
                         {
                             FilePath = mce.Key
                         }));
-                    });
+                    }));
                 // Removing the old file makes CanExecute return false afterwards, so the migration
-                // runs only while an old cache file is present.
+                // runs only while an old cache file is present. It is removed only once every match
+                // is written; a failed write leaves it for the next run.
                 File.Delete(Environment.CurrentDirectory + Path.DirectorySeparatorChar + "MatchMemory.data");
             }
             if (File.Exists(Environment.CurrentDirectory + Path.DirectorySeparatorChar + "RelatedMemory.data"))
             {
                 // Related items of one cache entry all share a single FileInformation built from
                 // that entry's key.
-                CacheEntityManager.RelatedCacheManager.CacheEntities.ToList().ForEach(
+                await TaskEx.WhenAll(CacheEntityManager.RelatedCacheManager.CacheEntities.Select(
                     async rce =>
                     {
                         var fileInfo = new FileInformation()
@@ -53,7 +54,7 @@ namespace Torlatro.Acplay.Client.Command
                         };
                         await RelatedCacheAccessor.AddRelated(rce.RelatedItems.Select(
                             ri => ri.ToRelatedEntity(fileInfo)).ToArray());
-                    });
+                    }));
                 // The match and related caches are checked separately, so either one can be
                 // migrated even when the other old file is absent.
                 File.Delete(Environment.CurrentDirectory + Path.DirectorySeparatorChar + "RelatedMemory.data");

@@ -291,14 +291,15 @@ namespace Torlatro.Acplay.Client.Pages
             bool? res = op.ShowDialog();
             if (res.HasValue && res.Value)
             {
+                // The play list gets every selected file before the first one loads, so the list
+                // holds them while the loading dialog is open.
+                PlayListManager.ResetPlayList(op.FileNames);
+
                 if (FrameHelperManager.LoadFile != null)
                 {
-                    // Only the first selected file is loaded; the play list below still gets every
-                    // selected file.
+                    // Only the first selected file is loaded.
                     FrameHelperManager.LoadFile(op.FileName);
                 }
-
-                PlayListManager.ResetPlayList(op.FileNames);
             }
         }
 

@@ -100,9 +100,9 @@ namespace Torlatro.Acplay.Client.Pages.Settings
                 };
                 if (openFileDialog.ShowDialog().Value)
                 {
-                    XDocument doc = XDocument.Load(openFileDialog.FileName);
                     try
                     {
+                        XDocument doc = XDocument.Load(openFileDialog.FileName);
                         var strList = doc.Element("dmConfig").Elements("filter").Select(m => m.Value).ToList();
                         strList.ForEach((a) =>
                         {
@@ -140,8 +140,8 @@ namespace Torlatro.Acplay.Client.Pages.Settings
                     }
                     catch (Exception e)
                     {
-                        // A file without the expected structure is logged rather than shown to the
-                        // user. Items added before the error stay in the list.
+                        // A file that is not XML or lacks the expected structure is logged rather
+                        // than shown to the user. Items added before the error stay in the list.
                         Logger.Warning(e,"FilterView","ImportBilibiliFilterError");
                     }
                 }
@@ -160,11 +160,11 @@ namespace Torlatro.Acplay.Client.Pages.Settings
                         XElement root = doc.Element("dmConfig");
                         if (root != null)
                         {
-                            // Items whose text contains "^" are written with "p=", and all others
-                            // with "k=". Every entry is marked as default.
+                            // Regex items are written with "k=" and plain items with "p=", the
+                            // prefixes that the import reads back. Every entry is marked as default.
                             root.Add(new XElement("filter",
                                 new XAttribute("default", true),
-                                fi.FilterString.Contains(@"^") ? new XText("p=" + fi.FilterString) : new XText("k=" + fi.FilterString)));
+                                fi.IsRegex ? new XText("k=" + fi.FilterString) : new XText("p=" + fi.FilterString)));
                         }
                     });
                     doc.Save(dlg.FileName);
