@@ -71,7 +71,7 @@ namespace Zensatec.Provider.NicoProvider
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(input)))
             using (var reader = System.Xml.XmlReader.Create(stream, settings))
                 packet = (Packet)serializer.Deserialize(reader);
-            var danmaku = from c in packet.ChatList
+            var danmaku = from c in packet.ChatList ?? new Chat[0]
                           where !string.IsNullOrWhiteSpace(c.Message)
                           select new DmItem
             {

@@ -60,7 +60,7 @@ namespace Torlatro.Tests.Providers
         }
 
         [Fact]
-        public async Task NicoFileIsRecognisedAndParsedAndItsSearchFailsInsideTheTask()
+        public async Task NicoFileIsRecognisedAndParsedEvenEmptyAndItsSearchFailsInsideTheTask()
         {
             using (var temp = new TempFolder())
             {
@@ -69,6 +69,7 @@ namespace Torlatro.Tests.Providers
                 var item = Assert.Single(await provider.ParseInputString(content));
                 Assert.Equal(123.45f, item.Time);
                 Assert.Equal("[Nico]u1", item.UserID);
+                Assert.Empty(await provider.ParseInputString("<packet></packet>"));
                 Assert.True(provider.Search(new SearchConditions { Keyword = "x" }).IsFaulted);
             }
         }
