@@ -36,7 +36,7 @@ namespace Zensatec.Provider.TucaoProvider
         public string GetHash(string url)
         {
             #region one episode
-            var hashid_reg = @"(?<=http://www\.tucao\.cc/play/h)(?<id>\d+)(/?#(?<part>\d+))?";
+            var hashid_reg = @"(?<=http://www\.tucao\.(cc|tv)/play/h)(?<id>\d+)(/?#(?<part>\d+))?";
             var hashid_m = Regex.Match(url, hashid_reg, RegexOptions.IgnoreCase);
             var id = hashid_m.Groups["id"].Value;
             // The URL fragment is one-based and the hash uses a zero-based part, so "#3" gives
@@ -146,7 +146,7 @@ namespace Zensatec.Provider.TucaoProvider
         public async Task<List<DmItem>> GetComments(string searchResultUrl)
         {
             #region one episode
-            var hashid_reg = @"(?<=http://www\.tucao\.cc/play/h)(?<id>\d+)(/?#(?<part>\d+))?";
+            var hashid_reg = @"(?<=http://www\.tucao\.(cc|tv)/play/h)(?<id>\d+)(/?#(?<part>\d+))?";
             var hashid_m = Regex.Match(searchResultUrl, hashid_reg, RegexOptions.IgnoreCase);
             var id = hashid_m.Groups["id"].Value;
             // Substring throws when the id has fewer than two digits, including when the URL did

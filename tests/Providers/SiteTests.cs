@@ -89,6 +89,7 @@ namespace Torlatro.Tests.Providers
             Assert.Equal(new[] { "(P1) Spring Days", "(P2) Spring Days" }, parts.Select(p => p.Title));
             var comment = Assert.Single(await provider.GetComments(parts[1].Url));
             Assert.Equal("seven", comment.Message);
+            Assert.Equal("seven", Assert.Single(await provider.GetComments("http://www.tucao.tv/play/h4012345/#2")).Message);
         }
 
         [Fact]
