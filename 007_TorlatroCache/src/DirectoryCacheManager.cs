@@ -116,7 +116,7 @@ namespace Torlatro.Cache
 
         private T Deserialize(string path)
         {
-            using (var fs = new FileStream(path,FileMode.Open))
+            using (var fs = new FileStream(path,FileMode.Open,FileAccess.Read))
             {
                 return (T)m_serializer.Deserialize(fs);
             }

@@ -40,7 +40,7 @@ namespace Torlatro.Cache
             try
             {
                 var serializer = new XmlSerializer(typeof(CacheEntities<T>));
-                using (var fs = new FileStream(m_filename, FileMode.Open))
+                using (var fs = new FileStream(m_filename, FileMode.Open, FileAccess.Read))
                 {
                     m_entities = (CacheEntities<T>)serializer.Deserialize(fs);
                 }

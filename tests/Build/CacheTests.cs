@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Torlatro.Cache;
 using Xunit;
@@ -63,6 +64,26 @@ namespace Torlatro.Tests.Build
                 Assert.Empty(again.QueryCache("a"));
                 again.RemoveAll();
                 Assert.Empty(new DirectoryCacheManager<Record>(folder.Path).CacheEntities);
+            }
+        }
+
+        [Fact]
+        public void CachesReadRecordsFromFilesOpenElsewhere()
+        {
+            using (var folder = new TempFolder())
+            {
+                var records = Path.Combine(folder.Path, "records");
+                new FileCacheManager<Record>(folder.Path).AddCache(Make("a", "1"));
+                new DirectoryCacheManager<Record>(records).AddCache(Make("b", "2"));
+                // Another reader holds each file open, allowing only reads.
+                using (File.Open(Path.Combine(folder.Path, "Record"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (File.Open(Path.Combine(records, "Record", "b"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    Assert.Equal("1", new FileCacheManager<Record>(folder.Path).QueryCache("a").Single().Value);
+                    var directory = new DirectoryCacheManager<Record>(records);
+                    Assert.Equal("2", directory.QueryCache("b").Single().Value);
+                    Assert.Single(directory.CacheEntities);
+                }
             }
         }
     }
