@@ -30,8 +30,7 @@ namespace Zensatec.BitTorrent
 					Directory.CreateDirectory(workingFolder);
 				}
 
-				// Shutdown is hooked to process exit and to unhandled exceptions, so it can run
-				// more than once.
+				// Shutdown is hooked to process exit and to unhandled exceptions, and runs only once.
 				AppDomain.CurrentDomain.ProcessExit += (sender, args) =>
 				{
 					Shutdown();
@@ -161,6 +160,9 @@ namespace Zensatec.BitTorrent
 
 			private void Shutdown()
 			{
+				if (m_isShutdown)
+					return;
+				m_isShutdown = true;
 				// A fresh dictionary is written, so entries for torrents no longer registered are
 				// discarded.
 				BEncodedDictionary currentFastResume = new BEncodedDictionary();
@@ -212,6 +214,7 @@ namespace Zensatec.BitTorrent
 			private string m_dhtNodeFile;
 			private TorrentSettings m_torrentDefaults;
 			private BEncodedDictionary m_fastResume;
+			private bool m_isShutdown;
 
 		    #endregion
 			
