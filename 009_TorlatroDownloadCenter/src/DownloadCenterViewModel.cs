@@ -162,9 +162,9 @@ namespace Torlatro.DownloadCenter
 
         private void RefreshUI(Object state)
         {
-            // The timer callback runs on a thread-pool thread, so Dispatcher.CurrentDispatcher
-            // here is the dispatcher of that worker thread and not the UI thread's dispatcher.
-            Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
+            // The timer callback runs on a thread-pool thread, so the update is run on the UI
+            // thread's dispatcher.
+            DispatchHelper.Invoke(() =>
             {
                 long totalSpeed = 0;
 
@@ -197,7 +197,7 @@ namespace Torlatro.DownloadCenter
                 }
 
                 TotalDownloadSpeed = totalSpeed;
-            }));
+            });
         }
 
         private List<TaskItem> FilterTasks()
@@ -427,15 +427,16 @@ namespace Torlatro.DownloadCenter
             DownloadStateChangedEventArgs downloadStateChangedEventArgs)
         {
             var id = downloadStateChangedEventArgs.Downloader.GetIdentify();
-            // This runs on whatever thread raised the event. The ContainsKey check skips tasks
-            // that were already removed by DeleteTask.
-            Dispatcher.CurrentDispatcher.Invoke(new Action(() =>
+            // This runs on whatever thread raised the event, so the state is set on the UI
+            // thread's dispatcher. The ContainsKey check skips tasks that were already removed by
+            // DeleteTask.
+            DispatchHelper.Invoke(() =>
             {
                 if (m_tasks.ContainsKey(id))
                 {
                     m_tasks[id].State = downloadStateChangedEventArgs.NewState;
                 }
-            }));
+            });
         }
 
         private void RefreshTasksOnUI()
