@@ -393,34 +393,43 @@ namespace Torlatro.DownloadCenter
             {
                 using (var fileStream = File.OpenRead(configFilePath))
                 {
-                    // Any failure here, such as bad XML, a missing torrent backup or no engine
-                    // accepting the file, is swallowed by the catch below. Tasks already added
-                    // before the failure stay in the dictionary.
+                    // Bad XML is written to the console by the catch below. A task that fails on its
+                    // own, such as one with a missing torrent backup or no engine accepting the file,
+                    // is written to the console and left out, and the remaining tasks still load.
                     var taskItems = (List<TaskItem>) serializer.Deserialize(fileStream);
                     taskItems.ForEach(t =>
                     {
-                        var torrentFile = Path.Combine(m_workingFolder, "Torrents", t.Id + ".torrent");
-                        t.Ignore = t.Ignore ?? "";
-                        // FirstOrDefault returns null when no engine accepts the file, and the
-                        // call on null throws. That aborts the rest of the load.
-                        t.Downloader = m_engines.FirstOrDefault(e=>e.CheckValid(torrentFile)).CreateDownloader(torrentFile, t.SavePath, new Dictionary<string, string>
+                        try
                         {
-                            {"Ignore", t.Ignore}
-                        });
-                        t.Progress = t.Downloader.Progress;
-                        t.DownloadedBytes = t.Downloader.TotalDownloaded;
+                            var torrentFile = Path.Combine(m_workingFolder, "Torrents", t.Id + ".torrent");
+                            t.Ignore = t.Ignore ?? "";
+                            // FirstOrDefault returns null when no engine accepts the file, and the
+                            // call on null throws. That task alone is then left out.
+                            t.Downloader = m_engines.FirstOrDefault(e=>e.CheckValid(torrentFile)).CreateDownloader(torrentFile, t.SavePath, new Dictionary<string, string>
+                            {
+                                {"Ignore", t.Ignore}
+                            });
+                            t.Progress = t.Downloader.Progress;
+                            t.DownloadedBytes = t.Downloader.TotalDownloaded;
 
-                        t.Downloader.DownloadStateChanged += DownloaderStateChanged;
-                        // Tasks saved while active come back as paused. Nothing is started
-                        // automatically at startup.
-                        if (t.State == DownloadState.Downloading)
-                            t.State = DownloadState.Paused;
-                        m_tasks[t.Id] = t;
+                            t.Downloader.DownloadStateChanged += DownloaderStateChanged;
+                            // Tasks saved while active come back as paused. Nothing is started
+                            // automatically at startup.
+                            if (t.State == DownloadState.Downloading)
+                                t.State = DownloadState.Paused;
+                            m_tasks[t.Id] = t;
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine("Task {0} not loaded: {1}", t.Title, ex.Message);
+                        }
                     });
                 }
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Tasks not loaded: {0}", ex.Message);
+            }
         }
 
         private void DownloaderStateChanged(object sender,

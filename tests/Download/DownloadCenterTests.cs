@@ -139,7 +139,8 @@ namespace Torlatro.Tests.Download
 
         /// <summary>
         /// The task list as the centre writes it (Cache/task.xml beside Cache/Torrents/ID.torrent), read on
-        /// the next start: a task that was downloading comes back paused, with its ignored files left out.
+        /// the next start: a task that was downloading comes back paused, with its ignored files left out. A task
+        /// listed before it whose torrent backup is missing is left out without taking the rest with it.
         /// </summary>
         [Fact]
         public void TaskListIsReadBackOnANewStart()
@@ -151,6 +152,7 @@ namespace Torlatro.Tests.Download
             File.Copy(torrent, Path.Combine(cache, "Torrents", id + ".torrent"), true);
             var saved = new List<TaskItem>
             {
+                new TaskItem { Id = "0000000000000000000000000000000000000000", Title = "lost", SavePath = m_folder.Path },
                 new TaskItem { Id = id, Title = "kept", State = DownloadState.Downloading, TotalBytes = 7, SavePath = m_folder.Path, Ignore = "a.txt" }
             };
             using (var stream = new FileStream(Path.Combine(cache, "task.xml"), FileMode.Create))
