@@ -61,7 +61,14 @@ namespace Torlatro.DownloadCenter.Browser
 
         private void OkButton_OnClick(object sender, RoutedEventArgs e)
         {
-            web.Navigate(AddressTextBox.Text);
+            // An address that is not absolute is tried again with "http://" in front, as the
+            // Enter key does; one that is still not a URI is not navigated to.
+            Uri uri;
+            if (Uri.TryCreate(AddressTextBox.Text, UriKind.Absolute, out uri) ||
+                Uri.TryCreate("http://" + AddressTextBox.Text, UriKind.Absolute, out uri))
+            {
+                web.Navigate(uri);
+            }
         }
 
         /// <summary>
