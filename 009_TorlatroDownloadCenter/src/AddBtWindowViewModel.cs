@@ -83,6 +83,7 @@ namespace Torlatro.DownloadCenter
                 new StringContent(Convert.ToBase64String(File.ReadAllBytes(torrentFilePath)))).ContinueWith(
                     t =>
                         {
+                            httpClient.Dispose();
                             if (t.Status != TaskStatus.RanToCompletion)
                             {
                                 Console.WriteLine("Upload faild");

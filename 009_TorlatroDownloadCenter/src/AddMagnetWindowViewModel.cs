@@ -96,11 +96,11 @@ namespace Torlatro.DownloadCenter
                 MagnetUrl = MagnetUrl.Trim();
                 var magnetLink = new MagnetLink(MagnetUrl);
                 Console.WriteLine(magnetLink.InfoHash.ToHex());
-                var httpClient = HttpClientFactory.Default.GetHttpClient();
+                using var httpClient = HttpClientFactory.Default.GetHttpClient();
                 // If the service takes longer than this, the request throws and the general catch
                 // reports it.
                 httpClient.Timeout = TimeSpan.FromMinutes(3);
-                var getTorrentResponse = await httpClient.GetAsync("http://magnet-service.example/Magnet/Parse?magnet=" + Uri.EscapeDataString(MagnetUrl));
+                using var getTorrentResponse = await httpClient.GetAsync("http://magnet-service.example/Magnet/Parse?magnet=" + Uri.EscapeDataString(MagnetUrl));
                 if (getTorrentResponse.IsSuccessStatusCode)
                 {
                     var torrentFile = await getTorrentResponse.Content.ReadAsByteArrayAsync();

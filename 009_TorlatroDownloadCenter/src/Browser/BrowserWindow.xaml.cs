@@ -122,11 +122,10 @@ namespace Torlatro.DownloadCenter.Browser
             // Some servers gzip or deflate torrent responses. Without decompression the saved
             // bytes would not be a valid torrent.
             var handler = new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate };
-            var client = HttpClientFactory.Default.GetHttpClient(handler);
+            using var client = HttpClientFactory.Default.GetHttpClient(handler);
             var buffer = await client.GetByteArrayAsync(url);
-            // GetTempFileName creates an empty file. The .torrent name is a second file beside it,
-            // and that empty file stays behind.
-            var tempFile = Path.GetTempFileName() + ".torrent";
+            // A new .torrent name in the temp folder; nothing else is created beside it.
+            var tempFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".torrent");
             File.WriteAllBytes(tempFile, buffer);
             return tempFile;
         }
