@@ -61,7 +61,14 @@ namespace Torlatro.DownloadCenter.Browser
 
         private void OkButton_OnClick(object sender, RoutedEventArgs e)
         {
-            web.Navigate(AddressTextBox.Text);
+            // An address that is not absolute is tried again with "http://" in front, as the
+            // Enter key does; one that is still not a URI is not navigated to.
+            Uri uri;
+            if (Uri.TryCreate(AddressTextBox.Text, UriKind.Absolute, out uri) ||
+                Uri.TryCreate("http://" + AddressTextBox.Text, UriKind.Absolute, out uri))
+            {
+                web.Navigate(uri);
+            }
         }
 
         /// <summary>
@@ -115,11 +122,10 @@ namespace Torlatro.DownloadCenter.Browser
             // Some servers gzip or deflate torrent responses. Without decompression the saved
             // bytes would not be a valid torrent.
             var handler = new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate };
-            var client = HttpClientFactory.Default.GetHttpClient(handler);
+            using var client = HttpClientFactory.Default.GetHttpClient(handler);
             var buffer = await client.GetByteArrayAsync(url);
-            // GetTempFileName creates an empty file. The .torrent name is a second file beside it,
-            // and that empty file stays behind.
-            var tempFile = Path.GetTempFileName() + ".torrent";
+            // A new .torrent name in the temp folder; nothing else is created beside it.
+            var tempFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".torrent");
             File.WriteAllBytes(tempFile, buffer);
             return tempFile;
         }
