@@ -260,6 +260,10 @@ namespace Torlatro.Tests.Managers
             File.Delete(episodes[1]);
             Assert.Equal(episodes[2], await playList.GetNextItem(episodes[0]));
             Assert.Equal(new[] { episodes[0], episodes[2] }, playList.PlayList);
+
+            // Stepping back in an empty list finds nothing.
+            playList.ClearPlayList();
+            Assert.Null(await playList.GetPreviousItem(episodes[0]));
         }
 
         [Fact]

@@ -177,13 +177,16 @@ public class PlayListManager : GeneralInjected, IPlayListManager
     }
 
     /// <summary>
-    /// Get the previous item in Play List from currentFile, returns the input if it is the first one.
+    /// Get the previous item in Play List from currentFile, returns the input if it is the first one
+    /// and null if the list is empty.
     /// </summary>
     /// <param name="currentFile">Currently playing file</param>
     /// <returns>The previous file in play list</returns>
     public async Task<string> GetPreviousItem(string currentFile)
     {
         int currentMax = this.PlayList.IndexOf(currentFile);
+        // An empty list has no entry to fall back to.
+        if (this.PlayList.Count == 0) return null;
         // The first item returns itself, so stepping back never leaves the list.
         if (currentMax == 0) return currentFile;
         else
