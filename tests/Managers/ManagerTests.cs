@@ -152,8 +152,16 @@ namespace Torlatro.Tests.Managers
             Assert.Contains(await queue.GetAllSendCommentCache(), c => c.Message == "later");
             Assert.DoesNotContain(await comments.GetComments("12340002"), c => c.Message == "later");
 
-            await comments.SendCommentsInCache((results, name) => null);
+            // Two queued comments of a file not matched yet: the user is asked once, and both go to the chosen episode.
+            string unmatched = "Sample Anime 2 " + string.Concat(Guid.NewGuid().ToString("N").Select(c => (char)('a' + Convert.ToInt32(c.ToString(), 16)))) + ".mkv";
+            foreach (var message in new[] { "one", "two" })
+                await queue.AddSendComment(Torlatro.Acplay.Client.Model.Implementation.CacheEntityExtensions.ToSendCommentEntity(
+                    new DmItem { Message = message, Mode = TextMode.Normal, Time = 4, UserID = "*" }, unmatched));
+            var asked = new List<string>();
+            await comments.SendCommentsInCache((results, name) => { lock (asked) asked.Add(name); return results[0]; });
+            Assert.Equal(new[] { unmatched }, asked);
             Assert.Contains(await comments.GetComments("12340002"), c => c.Message == "later");
+            Assert.Equal(new[] { "one", "two" }, (await comments.GetComments("12340002")).Select(c => c.Message).Where(m => m == "one" || m == "two").OrderBy(m => m));
             Assert.DoesNotContain(await queue.GetAllSendCommentCache(), c => c.Message == "later");
         }
 

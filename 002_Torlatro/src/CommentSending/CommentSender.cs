@@ -140,9 +140,9 @@ namespace CommentSending
         public async Task SendCommentsInCache(Func<MatchResult[], string, MatchResult> chooseMatch)
         {
             var commentsInCache = await SendCommentCache.GetAllSendCommentCache();
-            // Every cached comment is processed concurrently, and the method returns once all are
-            // done.
-            await TaskEx.WhenAll(commentsInCache.Select(async d =>
+            // The cached comments are processed one after another, so the choice made for a file
+            // name is cached before the next comment of that file is matched.
+            foreach (var d in commentsInCache)
             {
                 try
                 {
@@ -197,7 +197,7 @@ namespace CommentSending
                 {
                     Logger.Warning(vc, "[发送缓存弹幕]发送缓存弹幕时发生错误", "", 152);
                 }
-            }));
+            }
         }
         #endregion
     }
