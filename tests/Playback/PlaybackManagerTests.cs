@@ -58,8 +58,9 @@ namespace Torlatro.Tests.Playback
         class CommentSource : ICommentManager
         {
             public readonly List<long> AskedFrom = new List<long>();
+            public int Delay;
 
-            public Task<List<DmItem>> GetComments(string id, long from = 0L)
+            public async Task<List<DmItem>> GetComments(string id, long from = 0L)
             {
                 lock (AskedFrom) AskedFrom.Add(from);
                 var comments = from > 0 ? new List<DmItem>() : new List<DmItem>
@@ -67,7 +68,8 @@ namespace Torlatro.Tests.Playback
                     new DmItem { ID = 5, Time = 0, Message = "live" },
                     new DmItem { ID = 9, Time = 3, Message = "timed" }
                 };
-                return Task.FromResult(comments);
+                await Task.Delay(Delay);
+                return comments;
             }
 
             public Task SendComment(DmItem dmItem) => throw new NotSupportedException();
@@ -117,6 +119,33 @@ namespace Torlatro.Tests.Playback
                 scheduler.Dispose();
                 setLevel.Invoke(null, new object[] { 0 });
                 context.VisualItemCollection.VisualDmItemsChanged -= onChanged;
+                context.VisualItemCollection.ClearVisualDmItems();
+                context.CurrentMatch = previousMatch;
+            }
+        }
+
+        [Fact]
+        public void A_fetch_slower_than_the_fetch_interval_is_not_asked_again_while_it_runs()
+        {
+            var context = ManagerFixture.Get<IContext>();
+            var source = new CommentSource { Delay = 1500 };
+            var type = typeof(Torlatro.Acplay.Client.Model.ManagerRegister).Assembly.GetType("CommentScheduling.DanmakuScheduler");
+            var setLevel = type.GetMethod("SetPerformanceLevel");
+            var previousMatch = context.CurrentMatch;
+            context.CurrentMatch = new MatchResult { EpisodeId = "12340001" };
+            setLevel.Invoke(null, new object[] { 3 });
+            var scheduler = (IDisposable)Activator.CreateInstance(type, source, context, null);
+            try
+            {
+                Thread.Sleep(2700);
+                lock (source.AskedFrom)
+                    Assert.Single(source.AskedFrom, from => from == 0L);
+                Assert.Single(context.VisualItemCollection.VisualDmItems, c => c.Message == "live");
+            }
+            finally
+            {
+                scheduler.Dispose();
+                setLevel.Invoke(null, new object[] { 0 });
                 context.VisualItemCollection.ClearVisualDmItems();
                 context.CurrentMatch = previousMatch;
             }

@@ -33,6 +33,8 @@ namespace CommentScheduling
 
         private long lastCommentId;
 
+        private int fetching;
+
         private float elapsedTime;
 
         private static int performanceLevel;
@@ -71,14 +73,20 @@ namespace CommentScheduling
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFetchTick(object state)
         {
-            // Fetching is skipped until a show is matched.
-            if (this.context.CurrentMatch == null)
+            // Fetching is skipped until a show is matched, and while the last fetch is still running.
+            if (this.context.CurrentMatch == null || System.Threading.Interlocked.Exchange(ref this.fetching, 1) == 1)
             {
                 return;
             }
             // Passing the highest ID seen so far makes each poll ask only for comments newer than
-            // the last batch.
-            this.commentManager.GetComments(this.context.CurrentMatch.EpisodeId, this.lastCommentId).ContinueWith(this.OnCommentsLoaded);
+            // the last batch; the next poll starts only once this batch is handled.
+            this.commentManager.GetComments(this.context.CurrentMatch.EpisodeId, this.lastCommentId).ContinueWith(this.OnCommentsLoaded).ContinueWith(this.OnFetchDone);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnFetchDone(Task task)
+        {
+            this.fetching = 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
