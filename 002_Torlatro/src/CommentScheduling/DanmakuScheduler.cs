@@ -128,7 +128,9 @@ namespace CommentScheduling
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
-            // Dispose does not unregister the ad-log handler added in the constructor.
+            // The event hub has no way to unregister, so the ad-log handler added in the constructor
+            // is replaced by one that ignores the log, and this scheduler is no longer held.
+            EventHub.RegisterEventHandler<string[]>(TvConst.Comment_AddAdLog, IgnoreAdLog);
             this.clockTimer.Dispose();
             this.clockTimer = null;
             this.fetchTimer.Dispose();
@@ -141,6 +143,12 @@ namespace CommentScheduling
             // Failures of the sponsor-view log are swallowed so they never surface as unobserved
             // task exceptions.
             return this.tvManager.AddAdLog(this.context.CurrentMatch.EpisodeId, this.context.CurrentMatch.Token, adTexts).ContinueWith(IgnoreFault);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Task IgnoreAdLog(string[] adTexts)
+        {
+            return TaskEx.FromResult(0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
