@@ -453,6 +453,7 @@ namespace Torlatro.Acplay.Client.Pages
             set
             {
                 playListSelectedIndex = value;
+                this.OnPropertyChanged("PlayListSelectedIndex");
                 // SelectedPlayListItemChanged is started but not awaited, so the setter returns
                 // before the detail panel is filled. Any code that reads the Detail* properties
                 // right after setting the index may still see the old values.
