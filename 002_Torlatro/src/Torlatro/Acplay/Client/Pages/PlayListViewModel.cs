@@ -405,7 +405,8 @@ namespace Torlatro.Acplay.Client.Pages
                 int fileIndex = PlayListSelectedIndex;
                 // The selection moves to the next item. Only when the last item is being removed
                 // does it move to the previous one. A single-item list ends at -1, and the count
-                // check below also sets -1.
+                // check below also sets -1. The next item moves up into the removed index, so the
+                // selection follows it there after the removal.
                 if (PlayListSelectedIndex != PlayListManager.PlayList.Count - 1)
                 {
                     this.PlayListSelectedIndex += 1;
@@ -420,6 +421,10 @@ namespace Torlatro.Acplay.Client.Pages
                 if (PlayList.Count == 0)
                 {
                     this.PlayListSelectedIndex = -1;
+                }
+                else if (PlayListSelectedIndex > fileIndex)
+                {
+                    this.PlayListSelectedIndex = fileIndex;
                 }
             }
         }
