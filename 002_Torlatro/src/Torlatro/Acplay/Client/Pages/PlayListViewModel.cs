@@ -171,7 +171,16 @@ namespace Torlatro.Acplay.Client.Pages
                     // After the comments are preloaded, the details and the row's match text are
                     // reloaded, so a match found during preloading shows up in the list.
                     await ShowDetail(i);
-                    PlayList[i].IsCaching = false;
+                    if (File.Exists(filePath))
+                    {
+                        PlayList[i].IsCaching = false;
+                    }
+                    else
+                    {
+                        // ShowDetail dropped the missing file and its row, so the next file now
+                        // has this index.
+                        i--;
+                    }
                 }
                 // Clearing the selection afterwards hides the detail panel once the batch ends.
                 PlayListSelectedIndex = -1;
@@ -494,11 +503,15 @@ namespace Torlatro.Acplay.Client.Pages
             // in range for that list. The PlayList rows are read by the same index, so the two
             // lists must stay in step.
             var filePath = PlayListManager.PlayList[playListIndex];
-            // A file that no longer exists on disk is dropped from the manager's list. The detail
-            // fields keep their previous values.
+            // A file that no longer exists on disk is dropped from the manager's list, and its row
+            // with it, once even when two calls show it. The detail fields keep their previous values.
             if (!File.Exists(filePath))
             {
                 await PlayListManager.RemoveFile(PlayListManager.PlayList[playListIndex]);
+                if (this.PlayList.Count > PlayListManager.PlayList.Count)
+                {
+                    this.PlayList.RemoveAt(playListIndex);
+                }
             }
             else
             {
