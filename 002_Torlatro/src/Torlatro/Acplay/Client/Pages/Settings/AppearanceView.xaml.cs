@@ -57,10 +57,10 @@ namespace Torlatro.Acplay.Client.Pages.Settings
                 {
                     this.selectedFontSize = value;
                     this.OnPropertyChanged("SelectedFontSize");
-                    // The mapping is inverted on purpose or not, but it must stay the mirror of
-                    // the constructor: "小" stores FontSize.Large and "大" stores FontSize.Small, so
-                    // changing one side alone flips the saved setting on every restart.
-                    AppearanceManager.Current.FontSize = value == "小" ? FontSize.Large : FontSize.Small;
+                    // The mapping must stay the mirror of the constructor: "大" stores
+                    // FontSize.Large and "小" stores FontSize.Small, so changing one side alone
+                    // flips the saved setting on every restart.
+                    AppearanceManager.Current.FontSize = value == "大" ? FontSize.Large : FontSize.Small;
                     GlobalConfig.Appearance.Config.FontSize =(int) AppearanceManager.Current.FontSize;
                     GlobalConfig.Appearance.Save();
                 }
@@ -134,10 +134,9 @@ namespace Torlatro.Acplay.Client.Pages.Settings
                     // gray, noir
                     Color.FromRgb(0xc0, 0xc0, 0xc0), Color.FromRgb(0, 0, 0)
                     };
-            // Reads the current font size back through the same inverted mapping as the
-            // SelectedFontSize setter; assigning through the property also saves the config once
-            // at startup.
-            SelectedFontSize = AppearanceManager.Current.FontSize == FontSize.Large ? "小" : "大";
+            // Reads the current font size back through the same mapping as the SelectedFontSize
+            // setter; assigning through the property also saves the config once at startup.
+            SelectedFontSize = AppearanceManager.Current.FontSize == FontSize.Large ? "大" : "小";
 
             ChangeBackgroundCommand = new RelayCommand(ChangeBackground);
             RestoreBackgroundCommand = new RelayCommand(RestoreBackground);
