@@ -52,12 +52,12 @@ namespace Torlatro.Acplay.Client.Pages.User
             // The user id must come before the token in the page, and both must be all digits.
             // (.|\n)* lets the two fields sit on different lines.
             var match = Regex.Match(document, @"name='acplay_userId' value='(?<acplay_userId>\d+)'(.|\n)*name='acplay_token' value='(?<acplay_token>\d+)'", RegexOptions.IgnoreCase);
-            if(match.Success)
+            // A user id or token out of int range, for example an 11-digit token, cannot be stored,
+            // so that page does not complete sign-in and the dialog stays open.
+            if(match.Success && int.TryParse(match.Groups["acplay_userId"].Value, out int userId) && int.TryParse(match.Groups["acplay_token"].Value, out int token))
             {
-                // int.Parse throws on digit strings that exceed int range, for example an 11-digit
-                // token.
-                GlobalConfig.User.Config.UserId = int.Parse(match.Groups["acplay_userId"].Value);
-                GlobalConfig.User.Config.Token = int.Parse(match.Groups["acplay_token"].Value);
+                GlobalConfig.User.Config.UserId = userId;
+                GlobalConfig.User.Config.Token = token;
                 // Setting DialogResult to true tells the caller that sign-in succeeded.
                 this.DialogResult = true;
                 this.Close();
