@@ -28,14 +28,27 @@ namespace Torlatro.Acplay.Client.AppWindow
         {
             var handler = new HttpClientHandler() {CookieContainer = new System.Net.CookieContainer() , UseCookies = true, AutomaticDecompression = System.Net.DecompressionMethods.Deflate | System.Net.DecompressionMethods.GZip};
             var client = Torlatro.Acplay.ClientLibrary.Tool.HttpClientFactory.Default.GetHttpClient(handler);
-            var response = await client.PostAsync(new Uri("https://www.acfun.tv/login?returnUrl=https%3A%2F%2Fwww.acfun.tv%2F"),
-                new FormUrlEncodedContent(new[]
-                {
-                    new System.Collections.Generic.KeyValuePair<string, string>("username", userName),
-                    new System.Collections.Generic.KeyValuePair<string, string>("password", password),
-                }));
-            var responseString = await response.Content.ReadAsStringAsync();
-            return responseString.Contains("login-success");
+            try
+            {
+                var response = await client.PostAsync(new Uri("https://www.acfun.tv/login?returnUrl=https%3A%2F%2Fwww.acfun.tv%2F"),
+                    new FormUrlEncodedContent(new[]
+                    {
+                        new System.Collections.Generic.KeyValuePair<string, string>("username", userName),
+                        new System.Collections.Generic.KeyValuePair<string, string>("password", password),
+                    }));
+                var responseString = await response.Content.ReadAsStringAsync();
+                return responseString.Contains("login-success");
+            }
+            catch (HttpRequestException)
+            {
+                // A request that fails on the network counts as a failed login, so the window
+                // shows its error and enables its controls again.
+                return false;
+            }
+            catch (TaskCanceledException)
+            {
+                return false;
+            }
         }
 
         private async void btnLogin_Click(object sender, RoutedEventArgs e)
