@@ -320,10 +320,8 @@ namespace Torlatro.Acplay.Client.Pages
 
         private void MemoCompletionInput(string inputText)
         {
-            // Addresses are stored in lower case so the duplicate check ignores case, but a
-            // case-sensitive path or query is remembered, and offered for completion, in the
-            // altered form.
-            inputText = inputText.ToLower();
+            // Addresses are stored and compared as typed, since a path or query can be
+            // case-sensitive.
             // 重复的地址不再添加
             if (!this.InputUrlCompletionCollection.Contains(inputText))
             {
@@ -336,9 +334,9 @@ namespace Torlatro.Acplay.Client.Pages
 
         private void DeleteUrlCompletionCommandFunc(object obj)
         {
-            // Lower-cased to match how MemoCompletionInput stores entries. Remove returns false
-            // and changes nothing if the item is absent, yet the file is still rewritten.
-            string urlString = obj.ToString().ToLower();
+            // Taken as typed, as MemoCompletionInput stores entries. Remove returns false and
+            // changes nothing if the item is absent, yet the file is still rewritten.
+            string urlString = obj.ToString();
             this.InputUrlCompletionCollection.Remove(urlString);
             File.WriteAllLines(this.inputUrlStoragePath, this.InputUrlCompletionCollection);
         }
