@@ -29,7 +29,7 @@ namespace Torlatro.Acplay.Client.Pages
         private string searchText = "";
         private ObservableCollection<TvChannelItemVM> channelList = new ObservableCollection<TvChannelItemVM>();
         private string inputUrl;
-        private List<TvChannelItemVM> completeChannelList;
+        private List<TvChannelItemVM> completeChannelList = new List<TvChannelItemVM>();
         private ObservableCollection<string> inputUrlCompletionCollection = new ObservableCollection<string>();
         /// <summary>
         /// The path is built from the working directory at construction, so the file's location
@@ -361,7 +361,7 @@ namespace Torlatro.Acplay.Client.Pages
         {
             // Filters from completeChannelList, not from ChannelList, so widening the search
             // brings back channels that an earlier search hid. Before the first successful refresh
-            // completeChannelList is null and this throws. The match uses
+            // completeChannelList is empty, so the search finds nothing. The match uses
             // TvChannelItemVM.ToString(), so what is searchable depends on that override.
             this.ChannelList.Clear();
             this.completeChannelList.Where(
