@@ -717,10 +717,11 @@ namespace Torlatro.Acplay.Client.AppWindow.ThirdParty
         {
             // The episode part keeps only its leading number, optionally after "第". For example,
             // "12 xxx" becomes "12", and "3" is padded to "03". "第5话" yields "第5", which is not
-            // numeric and so stays unpadded.
+            // numeric and so stays unpadded. Without a number the first word is kept, or the whole
+            // title when it has no space.
             Match match = Regex.Match(b, @"^第?[\d]+");
             if (match.Success) b = match.Value;
-            else b = b.Substring(0, b.IndexOf(' ') + 1);
+            else if (b.IndexOf(' ') >= 0) b = b.Substring(0, b.IndexOf(' '));
             int c;
             if (int.TryParse(b, out c)) b = c.ToString("00");
             return a + " " + b;
