@@ -74,6 +74,9 @@ namespace Torlatro.Acplay.Client.Player {
 
         private void FullscreenWindow_OnLoaded(object a, RoutedEventArgs b) {
 	        var window = System.Windows.Forms.Screen.FromHandle((new WindowInteropHelper(Application.Current.MainWindow)).Handle);
+	        // Placed on the main window's screen first, so that it maximizes there.
+	        Left = window.WorkingArea.Left;
+	        Top = window.WorkingArea.Top;
 
 	        WindowState = System.Windows.WindowState.Maximized;
 
