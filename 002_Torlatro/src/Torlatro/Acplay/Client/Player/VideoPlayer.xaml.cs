@@ -64,7 +64,7 @@ namespace Torlatro.Acplay.Client.Player
                 this.DataContext = this._viewModel;
                 // Background priority lets the first load wait until layout and bindings are done;
                 // StartNew keeps a way to start it again from outside this instance.
-                this.Dispatcher.Invoke(new Action(() => this._viewModel.InitCommand.Execute(null)), DispatcherPriority.Background);
+                this.Dispatcher.BeginInvoke(new Action(() => this._viewModel.InitCommand.Execute(null)), DispatcherPriority.Background);
                 StartNew = () => this.Dispatcher.Invoke(new Action(() => this._viewModel.InitCommand.Execute(null)));
             }
             // The controls start hidden, with only the thin progress bar showing.
