@@ -149,7 +149,7 @@ namespace MatchClient
                     //访问API服务器
                     try
                     {
-                        // Any server error is swallowed, and the method returns whatever list it
+                        // Any server error is logged, and the method returns whatever list it
                         // holds (empty on this path).
                         var cacheList=await MatchService.GetRelateds(entity.EID);
                         if (cacheList.Any())
@@ -161,8 +161,9 @@ namespace MatchClient
                             list = await RelatedCache.FindRelatedByFileInfo(fileInfo);
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        Logger.Warning(ex, "MatchManager.GetRelateds", "Exception");
                     }
                 }
                 return list;
