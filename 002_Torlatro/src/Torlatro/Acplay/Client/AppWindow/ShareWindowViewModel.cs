@@ -87,12 +87,13 @@ namespace Torlatro.Acplay.Client.AppWindow
 
         private void ShareCommandExecute(object obj)
         {
-            // Editing stays disabled after the sign-in check fails and after a share finishes,
-            // even though the window then stays open.
+            // Editing is enabled again when the sign-in check fails, but stays disabled after a
+            // share finishes.
             this.IsEnableEdit = false;
             if (this.UserManager.Status.LoginStatus != LoginStatus.LoggedIn)
             {
                 ModernDialog.ShowMessage("请先在打开主窗口，菜单【帐户】->【登录】。\n当前没有登录到服务器。", "无法分享",System.Windows.MessageBoxButton.OK);
+                this.IsEnableEdit = true;
                 return;
             }
             // Runs the upload off the UI thread so the window keeps responding.
