@@ -233,9 +233,9 @@ namespace Torlatro.Acplay.Client.Pages.User
             {
                 IsPlayHistoryRefreshing = true;
                 var endTime = DateTime.Now;
-                // The window reaches back period months from now, so period 3 asks for the three
-                // months before this moment.
-                var startTime = endTime.AddMonths(-period);
+                // Period 1 is the last seven days; otherwise the window reaches back period months
+                // from now, so period 3 asks for the three months before this moment.
+                var startTime = period == 1 ? endTime.AddDays(-7) : endTime.AddMonths(-period);
                 try
                 {
                     var historyItems = await UserManager.RefreshPlayHistory(startTime, endTime);
