@@ -41,9 +41,10 @@ namespace Torlatro.Acplay.Client.AppWindow
             if (maxExecutingTask.IsCompleted || maxExecutingTask.IsCanceled || maxExecutingTask.IsFaulted)
             {
                 // Cleared before queuing Close so later ticks cannot queue it again; Close runs
-                // through the Dispatcher because this handler is off the UI thread.
+                // through the Dispatcher because this handler is off the UI thread, and the timer
+                // is disposed there, once the constructor has stored it.
                 maxExecutingTask = null;
-                Dispatcher.BeginInvoke(new Action(Close));
+                Dispatcher.BeginInvoke(new Action(() => { captureTimer.Dispose(); Close(); }));
             }
         }
     }
