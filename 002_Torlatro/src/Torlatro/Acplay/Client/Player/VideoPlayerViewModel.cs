@@ -211,6 +211,7 @@ namespace Torlatro.Acplay.Client.Player
         public void Dispose()
         {
             GlobalConfig.CommentAppearance.Saved -= CommentAppearance_Saved;
+            GlobalConfig.Appearance.Saved -= Appearance_Saved;
             Context.VisualItemCollection.VisualDmItemsChanged -= VisualItemCollection_VisualDmItemsChanged;
         }
 
