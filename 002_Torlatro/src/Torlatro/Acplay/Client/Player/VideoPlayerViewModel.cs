@@ -379,6 +379,8 @@ namespace Torlatro.Acplay.Client.Player
         {
             if (_kernel == null) return;
             long totalLength = _kernel.VideoDuration;
+            // With no duration known yet there is no fraction to seek to.
+            if (totalLength <= 0) return;
             // The event gives seconds while the kernel uses milliseconds. The target is capped at
             // the duration and turned into a fraction. For example, 30 s in a 600000 ms video
             // gives 30000 / 600000 = 0.05.
