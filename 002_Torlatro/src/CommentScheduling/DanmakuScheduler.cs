@@ -33,6 +33,8 @@ namespace CommentScheduling
 
         private long lastCommentId;
 
+        private int fetching;
+
         private float elapsedTime;
 
         private static int performanceLevel;
@@ -71,14 +73,20 @@ namespace CommentScheduling
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFetchTick(object state)
         {
-            // Fetching is skipped until a show is matched.
-            if (this.context.CurrentMatch == null)
+            // Fetching is skipped until a show is matched, and while the last fetch is still running.
+            if (this.context.CurrentMatch == null || System.Threading.Interlocked.Exchange(ref this.fetching, 1) == 1)
             {
                 return;
             }
             // Passing the highest ID seen so far makes each poll ask only for comments newer than
-            // the last batch.
-            this.commentManager.GetComments(this.context.CurrentMatch.EpisodeId, this.lastCommentId).ContinueWith(this.OnCommentsLoaded);
+            // the last batch; the next poll starts only once this batch is handled.
+            this.commentManager.GetComments(this.context.CurrentMatch.EpisodeId, this.lastCommentId).ContinueWith(this.OnCommentsLoaded).ContinueWith(this.OnFetchDone);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnFetchDone(Task task)
+        {
+            this.fetching = 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -120,7 +128,9 @@ namespace CommentScheduling
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
-            // Dispose does not unregister the ad-log handler added in the constructor.
+            // The event hub has no way to unregister, so the ad-log handler added in the constructor
+            // is replaced by one that ignores the log, and this scheduler is no longer held.
+            EventHub.RegisterEventHandler<string[]>(TvConst.Comment_AddAdLog, IgnoreAdLog);
             this.clockTimer.Dispose();
             this.clockTimer = null;
             this.fetchTimer.Dispose();
@@ -133,6 +143,12 @@ namespace CommentScheduling
             // Failures of the sponsor-view log are swallowed so they never surface as unobserved
             // task exceptions.
             return this.tvManager.AddAdLog(this.context.CurrentMatch.EpisodeId, this.context.CurrentMatch.Token, adTexts).ContinueWith(IgnoreFault);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Task IgnoreAdLog(string[] adTexts)
+        {
+            return TaskEx.FromResult(0);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

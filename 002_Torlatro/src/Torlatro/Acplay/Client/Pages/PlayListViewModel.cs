@@ -171,7 +171,16 @@ namespace Torlatro.Acplay.Client.Pages
                     // After the comments are preloaded, the details and the row's match text are
                     // reloaded, so a match found during preloading shows up in the list.
                     await ShowDetail(i);
-                    PlayList[i].IsCaching = false;
+                    if (File.Exists(filePath))
+                    {
+                        PlayList[i].IsCaching = false;
+                    }
+                    else
+                    {
+                        // ShowDetail dropped the missing file and its row, so the next file now
+                        // has this index.
+                        i--;
+                    }
                 }
                 // Clearing the selection afterwards hides the detail panel once the batch ends.
                 PlayListSelectedIndex = -1;
@@ -405,7 +414,8 @@ namespace Torlatro.Acplay.Client.Pages
                 int fileIndex = PlayListSelectedIndex;
                 // The selection moves to the next item. Only when the last item is being removed
                 // does it move to the previous one. A single-item list ends at -1, and the count
-                // check below also sets -1.
+                // check below also sets -1. The next item moves up into the removed index, so the
+                // selection follows it there after the removal.
                 if (PlayListSelectedIndex != PlayListManager.PlayList.Count - 1)
                 {
                     this.PlayListSelectedIndex += 1;
@@ -420,6 +430,10 @@ namespace Torlatro.Acplay.Client.Pages
                 if (PlayList.Count == 0)
                 {
                     this.PlayListSelectedIndex = -1;
+                }
+                else if (PlayListSelectedIndex > fileIndex)
+                {
+                    this.PlayListSelectedIndex = fileIndex;
                 }
             }
         }
@@ -453,6 +467,7 @@ namespace Torlatro.Acplay.Client.Pages
             set
             {
                 playListSelectedIndex = value;
+                this.OnPropertyChanged("PlayListSelectedIndex");
                 // SelectedPlayListItemChanged is started but not awaited, so the setter returns
                 // before the detail panel is filled. Any code that reads the Detail* properties
                 // right after setting the index may still see the old values.
@@ -488,11 +503,15 @@ namespace Torlatro.Acplay.Client.Pages
             // in range for that list. The PlayList rows are read by the same index, so the two
             // lists must stay in step.
             var filePath = PlayListManager.PlayList[playListIndex];
-            // A file that no longer exists on disk is dropped from the manager's list. The detail
-            // fields keep their previous values.
+            // A file that no longer exists on disk is dropped from the manager's list, and its row
+            // with it, once even when two calls show it. The detail fields keep their previous values.
             if (!File.Exists(filePath))
             {
                 await PlayListManager.RemoveFile(PlayListManager.PlayList[playListIndex]);
+                if (this.PlayList.Count > PlayListManager.PlayList.Count)
+                {
+                    this.PlayList.RemoveAt(playListIndex);
+                }
             }
             else
             {

@@ -29,7 +29,7 @@ namespace Torlatro.Acplay.Client.Pages
         private string searchText = "";
         private ObservableCollection<TvChannelItemVM> channelList = new ObservableCollection<TvChannelItemVM>();
         private string inputUrl;
-        private List<TvChannelItemVM> completeChannelList;
+        private List<TvChannelItemVM> completeChannelList = new List<TvChannelItemVM>();
         private ObservableCollection<string> inputUrlCompletionCollection = new ObservableCollection<string>();
         /// <summary>
         /// The path is built from the working directory at construction, so the file's location
@@ -320,10 +320,8 @@ namespace Torlatro.Acplay.Client.Pages
 
         private void MemoCompletionInput(string inputText)
         {
-            // Addresses are stored in lower case so the duplicate check ignores case, but a
-            // case-sensitive path or query is remembered, and offered for completion, in the
-            // altered form.
-            inputText = inputText.ToLower();
+            // Addresses are stored and compared as typed, since a path or query can be
+            // case-sensitive.
             // 重复的地址不再添加
             if (!this.InputUrlCompletionCollection.Contains(inputText))
             {
@@ -336,9 +334,9 @@ namespace Torlatro.Acplay.Client.Pages
 
         private void DeleteUrlCompletionCommandFunc(object obj)
         {
-            // Lower-cased to match how MemoCompletionInput stores entries. Remove returns false
-            // and changes nothing if the item is absent, yet the file is still rewritten.
-            string urlString = obj.ToString().ToLower();
+            // Taken as typed, as MemoCompletionInput stores entries. Remove returns false and
+            // changes nothing if the item is absent, yet the file is still rewritten.
+            string urlString = obj.ToString();
             this.InputUrlCompletionCollection.Remove(urlString);
             File.WriteAllLines(this.inputUrlStoragePath, this.InputUrlCompletionCollection);
         }
@@ -363,7 +361,7 @@ namespace Torlatro.Acplay.Client.Pages
         {
             // Filters from completeChannelList, not from ChannelList, so widening the search
             // brings back channels that an earlier search hid. Before the first successful refresh
-            // completeChannelList is null and this throws. The match uses
+            // completeChannelList is empty, so the search finds nothing. The match uses
             // TvChannelItemVM.ToString(), so what is searchable depends on that override.
             this.ChannelList.Clear();
             this.completeChannelList.Where(
