@@ -217,6 +217,7 @@ namespace Torlatro.Tests.Managers
             GlobalConfig.Filter.Config.OfficialFilter = Enumerable.Range(0, 5000).Select(i => new FilterItem { FilterString = "rule" + i }).ToArray();
             try
             {
+                await filters.ApplyFilterAndSave(new VisualDmItem[0]);
                 var until = DateTime.Now.AddSeconds(2);
                 var rebuilding = Task.Run(async () =>
                 {
