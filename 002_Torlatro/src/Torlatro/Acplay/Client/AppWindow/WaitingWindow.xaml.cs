@@ -27,6 +27,8 @@ namespace Torlatro.Acplay.Client.AppWindow
             // Polls every 500 ms from a thread-pool thread, starting immediately, instead of
             // awaiting the task.
             captureTimer = new Timer(captureTimer_Handler, null, 0, 500);
+            // The timer ends with the window, whether the task or the user closes it.
+            Closed += (sender, e) => captureTimer.Dispose();
         }
         
         private void captureTimer_Handler(object state)
@@ -41,10 +43,9 @@ namespace Torlatro.Acplay.Client.AppWindow
             if (maxExecutingTask.IsCompleted || maxExecutingTask.IsCanceled || maxExecutingTask.IsFaulted)
             {
                 // Cleared before queuing Close so later ticks cannot queue it again; Close runs
-                // through the Dispatcher because this handler is off the UI thread, and the timer
-                // is disposed there, once the constructor has stored it.
+                // through the Dispatcher because this handler is off the UI thread.
                 maxExecutingTask = null;
-                Dispatcher.BeginInvoke(new Action(() => { captureTimer.Dispose(); Close(); }));
+                Dispatcher.BeginInvoke(new Action(Close));
             }
         }
     }
