@@ -6,7 +6,7 @@ using Torlatro.Injection;
 using Zensatec.ClientModel;
 using System.Threading.Tasks;
 using Torlatro.Log;
-using OfficialFilter2;
+using OfficialFilter;
 using FontInstallation;
 
 namespace CommandManagerImplementations

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Globalization;
 using Zensatec.Configuration;
 using FirstFloor.ModernUI.Presentation;
-using BB7JHtCSgZmWn87W9l;
 
 namespace Torlatro.Acplay.Client.Pages.Settings
 {
@@ -20,7 +19,7 @@ namespace Torlatro.Acplay.Client.Pages.Settings
     }
 }
 
-namespace BB7JHtCSgZmWn87W9l
+namespace Torlatro.Acplay.Client.Pages.Settings
 {
     /// <summary>
     /// Values are kept as strings for text-box binding. Each edit is normalised, then all four

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 
-namespace ConverterHolder
+namespace Converters
 {
     internal class BooleanToTextConverter : IValueConverter
     {

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Zensatec.Configuration;
 using Torlatro.Log;
 
-namespace OfficialFilter2
+namespace OfficialFilter
 {
     internal class OfficialFilterCommand: GeneralInjected, IBackgroundCommand
     {
