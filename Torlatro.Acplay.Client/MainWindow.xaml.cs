@@ -240,8 +240,8 @@ namespace Torlatro.Acplay.Client
 
             // The video size comes in device pixels but WPF sizes are in 96-DPI units. For
             // example, 1920 px at 144 DPI gives a ratio of 1.5, which is 1280 units.
-            double currVideoWidth = ((double)videoSize.Width) / DpiXRatio;
-            double currVideoHeight = ((double)videoSize.Height) / DpiYRatio;
+            double currVideoWidth = videoSize.Width / DpiXRatio;
+            double currVideoHeight = videoSize.Height / DpiYRatio;
 
             currVideoWidth += 2;
             // Adds fixed allowances to the video area: 2 to the width, and 80 to the height when

@@ -222,7 +222,7 @@ namespace Torlatro.Acplay.Client
         /// </summary>
         /// <param name="b"></param>
         /// <returns></returns>
-        private Task EventHub_ResponseScreenCapture(bool b)
+        private Task EventHub_ResponseScreenCapture(bool fullScreen)
         {
             string path;
             // A relative folder is resolved against the application base directory, not the
@@ -245,7 +245,7 @@ namespace Torlatro.Acplay.Client
                                 + GlobalConfig.SaveScreen.Config.Format);
             // The capture is done synchronously before the share dialog opens. A failed capture is
             // only logged, and no dialog opens without its file.
-            this.BitBlt(path, b);
+            this.BitBlt(path, fullScreen);
             if (!File.Exists(path))
                 return TaskEx.FromResult(0);
             var model = new ShareWindowViewModel { ImageFilePath = path };
@@ -258,59 +258,55 @@ namespace Torlatro.Acplay.Client
         /// 摘抄截图方法
         /// </summary>
         /// <param name="filename"></param>
-        /// <param name="b"></param>
-        private void BitBlt(string filename, bool b)
+        /// <param name="fullScreen"></param>
+        private void BitBlt(string filename, bool fullScreen)
         {
             var width = 0;
             var height = 0;
-            var workWidth = 0;
-            var workHeight = 0;
 
-            if (b)
+            if (fullScreen)
             {
                 // Primary screens use the full bounds, other screens only their working area,
                 // which leaves out the taskbar.
-                var scr = Screen.FromHandle(new WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle);
-                if (scr.Primary)
+                var screen = Screen.FromHandle(new WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle);
+                if (screen.Primary)
                 {
-                    workWidth = scr.Bounds.Width;
-                    workHeight = scr.Bounds.Height;
+                    width = screen.Bounds.Width;
+                    height = screen.Bounds.Height;
                 }
                 else
                 {
-                    workWidth = scr.WorkingArea.Width;
-                    workHeight = scr.WorkingArea.Height;
+                    width = screen.WorkingArea.Width;
+                    height = screen.WorkingArea.Height;
                 }
             }
             else
             {
-                using (var g1 = Graphics.FromHwnd(IntPtr.Zero))
+                using (var screenGraphics = Graphics.FromHwnd(IntPtr.Zero))
                 {
                     // WPF sizes are in 96-DPI units, so they are scaled to pixels; at 144 DPI an
                     // 800-unit width becomes 1200 pixels. The height is scaled with DpiX as well.
-                    workWidth = Convert.ToInt32(System.Windows.Application.Current.MainWindow.Width * g1.DpiX / 96);
-                    workHeight = Convert.ToInt32(System.Windows.Application.Current.MainWindow.Height * g1.DpiX / 96);
+                    width = Convert.ToInt32(System.Windows.Application.Current.MainWindow.Width * screenGraphics.DpiX / 96);
+                    height = Convert.ToInt32(System.Windows.Application.Current.MainWindow.Height * screenGraphics.DpiX / 96);
                 }
             }
-            width = workWidth;
-            height = workHeight;
 
             try
             {
                 var img = new Bitmap(width, height);
-                var g2 = Graphics.FromImage(img);
+                var imageGraphics = Graphics.FromImage(img);
                 // Get a handle to the device context.
-                IntPtr hdc1 = g2.GetHdc();
+                IntPtr imageDc = imageGraphics.GetHdc();
                 // A full-screen capture reads the desktop; otherwise the source is whatever window
                 // is in the foreground, read from its top-left corner, which may not be this window.
-                IntPtr hwnd2 = b ? NativeMethods.GetDesktopWindow() : NativeMethods.GetForegroundWindow();
-                IntPtr hdc2 = NativeMethods.GetWindowDC(hwnd2);
+                IntPtr sourceWindow = fullScreen ? NativeMethods.GetDesktopWindow() : NativeMethods.GetForegroundWindow();
+                IntPtr sourceDc = NativeMethods.GetWindowDC(sourceWindow);
                 // This raster-operation value is passed through to BitBlt unchanged.
-                NativeMethods.BitBlt(hdc1, 0, 0, width, height, hdc2, 0, 0, 13369376);
+                NativeMethods.BitBlt(imageDc, 0, 0, width, height, sourceDc, 0, 0, 13369376);
                 // Release the device contexts.
-                NativeMethods.ReleaseDC(hwnd2, hdc2);
-                g2.ReleaseHdc(hdc1);
-                g2.Dispose();
+                NativeMethods.ReleaseDC(sourceWindow, sourceDc);
+                imageGraphics.ReleaseHdc(imageDc);
+                imageGraphics.Dispose();
                 // Save the screenshot to the specified path that the user has chosen.
                 switch (GlobalConfig.SaveScreen.Config.Format.ToUpper())
                 {
