@@ -32,10 +32,10 @@ namespace AppUpdate
                     var dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "scratch/" + Path.DirectorySeparatorChar + "new");
                     if (Directory.Exists(dir))
                     {
-                        var urlAnnouncementFiles = Directory.GetFiles(dir, "*.dll");
+                        var stagedPlugins = Directory.GetFiles(dir, "*.dll");
                         // True when at least one plug-in (.dll) is staged; other file types are
                         // ignored.
-                        cached = urlAnnouncementFiles.Any();
+                        cached = stagedPlugins.Any();
                     }
                     else
                     {
@@ -76,10 +76,10 @@ namespace AppUpdate
 
                 var destDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins");
                 Directory.CreateDirectory(destDir);
-                var urlAnnouncementFiles = Directory.GetFiles(dir, "*.dll");
+                var stagedPlugins = Directory.GetFiles(dir, "*.dll");
 
                 int count = 0;
-                foreach (var file in urlAnnouncementFiles)
+                foreach (var file in stagedPlugins)
                 {
                     // Each file is handled on its own, so one failing move is logged and skipped
                     // without stopping the rest; that file stays staged and is not counted.

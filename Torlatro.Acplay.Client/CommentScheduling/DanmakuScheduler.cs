@@ -9,8 +9,6 @@ using System.Threading.Tasks;
 
 namespace CommentScheduling
 {
-    using System.Runtime.CompilerServices;
-
     /// <summary>
     /// Runs a playback clock and polls for new comments for the current episode on two thread-pool
     /// timers.
@@ -39,7 +37,6 @@ namespace CommentScheduling
 
         private static int performanceLevel;
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DanmakuScheduler(ICommentManager commentManager, IContext context, ITvManager tvManager)
         {
             this.commentManager = commentManager;
@@ -47,7 +44,7 @@ namespace CommentScheduling
             this.tvManager = tvManager;
             // Level 3 uses the shortest clock and fetch periods; levels 1 and 2 share one pair;
             // any other value gets a 100 ms clock and an 8 s fetch.
-            switch (global::CommentScheduling.DanmakuScheduler.GetPerformanceLevel())
+            switch (GetPerformanceLevel())
             {
                 case 1:
                 case 2:
@@ -70,7 +67,6 @@ namespace CommentScheduling
             EventHub.RegisterEventHandler<string[]>(TvConst.Comment_AddAdLog, this.OnAddAdLog);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFetchTick(object state)
         {
             // Fetching is skipped until a show is matched, and while the last fetch is still running.
@@ -83,49 +79,38 @@ namespace CommentScheduling
             this.commentManager.GetComments(this.context.CurrentMatch.EpisodeId, this.lastCommentId).ContinueWith(this.OnCommentsLoaded).ContinueWith(this.OnFetchDone);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnFetchDone(Task task)
         {
             this.fetching = 0;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnClockTick(object state)
         {
             // Clock ticks add the nominal interval in milliseconds, so timer lateness builds up as
             // drift against real playback.
-            this.SetElapsedTime(this.GetElapsedTime() + (float)this.clockInterval);
+            this.SetElapsedTime(this.GetElapsedTime() + this.clockInterval);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        [SpecialName]
         public float GetElapsedTime()
         {
             return this.elapsedTime;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        [SpecialName]
         public void SetElapsedTime(float value)
         {
             this.elapsedTime = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        [SpecialName]
         public static int GetPerformanceLevel()
         {
-            return global::CommentScheduling.DanmakuScheduler.performanceLevel;
+            return performanceLevel;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        [SpecialName]
         public static void SetPerformanceLevel(int value)
         {
-            global::CommentScheduling.DanmakuScheduler.performanceLevel = value;
+            performanceLevel = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
             // The event hub has no way to unregister, so the ad-log handler added in the constructor
@@ -137,7 +122,6 @@ namespace CommentScheduling
             this.fetchTimer = null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Task OnAddAdLog(string[] adTexts)
         {
             // Failures of the sponsor-view log are swallowed so they never surface as unobserved
@@ -145,13 +129,11 @@ namespace CommentScheduling
             return this.tvManager.AddAdLog(this.context.CurrentMatch.EpisodeId, this.context.CurrentMatch.Token, adTexts).ContinueWith(IgnoreFault);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static Task IgnoreAdLog(string[] adTexts)
         {
             return TaskEx.FromResult(0);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void IgnoreFault(Task task)
         {
             if (task.Exception != null)
@@ -162,13 +144,11 @@ namespace CommentScheduling
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool IgnoreException(Exception exception)
         {
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnCommentsLoaded(Task<List<DmItem>> t)
         {
             // A continuation only runs after the task ends, so this check always passes.
@@ -182,7 +162,7 @@ namespace CommentScheduling
                 IgnoreFault(t);
                 return;
             }
-            var list = t.Result.ToList<DmItem>();
+            var list = t.Result.ToList();
             if (list.Count > 0)
             {
                 // Only a non-empty batch moves lastCommentId forward.
@@ -196,13 +176,12 @@ namespace CommentScheduling
                 {
                     // Example: elapsed 12000 ms plus a random 1500 ms out of a 4000 ms fetch gives
                     // 13.5 seconds.
-                    current.Time = (float)TimeSpan.FromMilliseconds((double)(this.GetElapsedTime() + (float)random.Next(0, this.fetchInterval))).TotalSeconds;
+                    current.Time = (float)TimeSpan.FromMilliseconds(this.GetElapsedTime() + random.Next(0, this.fetchInterval)).TotalSeconds;
                 }
                 this.context.VisualItemCollection.AddDmItems(list);
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static long GetCommentId(DmItem item)
         {
             return item.ID;

@@ -65,23 +65,23 @@ namespace CommentSending
                 await this.ShareComment(dmItem);
                 return;
             }
-            string text = Context.CurrentFile.ToVideoInformation().FileName;
-            int value = 0;
+            string fileName = Context.CurrentFile.ToVideoInformation().FileName;
+            int cacheId = 0;
             if (Context.CurrentMatch != null)
             {
-                var json = dmItem.ToSendCommentEntity(text);
+                var cacheEntity = dmItem.ToSendCommentEntity(fileName);
                 // The value returned by the cache is the key used later to remove this entry; it
                 // stays 0 when there is no current match.
-                value = await SendCommentCache.AddSendComment(json);
+                cacheId = await SendCommentCache.AddSendComment(cacheEntity);
             }
             try
             {
                 Logger.Info("[发送弹幕]尝试发送弹幕至服务器");
-                DmItem dmItem1 = await commentService.SendComment(Context.CurrentMatch, dmItem, UserManager.Status.UserId, UserManager.Status.Token);
-                if (dmItem1 != null)
+                DmItem sentItem = await commentService.SendComment(Context.CurrentMatch, dmItem, UserManager.Status.UserId, UserManager.Status.Token);
+                if (sentItem != null)
                 {
                     //从数据库移除消息
-                    await SendCommentCache.RemoveSendCommentCache(value);
+                    await SendCommentCache.RemoveSendCommentCache(cacheId);
                 }
                 // Sharing runs only after a send that did not throw, so an exception from the
                 // server also skips the share board.
@@ -180,10 +180,10 @@ namespace CommentSending
                             if (resultCommentItem != null)
                                 SendCommentCache.RemoveSendCommentCache(d.CID).Wait();
                         }
-                        catch (Exception vb)
+                        catch (Exception ex)
                         {
                             // A failed send keeps the comment in the cache for a later retry.
-                            Logger.Warning(vb, "[发送缓存弹幕]发送缓存弹幕时发生错误", "", 142);
+                            Logger.Warning(ex, "[发送缓存弹幕]发送缓存弹幕时发生错误", "", 142);
                         }
                     }
                     else
@@ -193,9 +193,9 @@ namespace CommentSending
                         await SendCommentCache.RemoveSendCommentCache(d.CID);
                     }
                 }
-                catch (Exception vc)
+                catch (Exception ex)
                 {
-                    Logger.Warning(vc, "[发送缓存弹幕]发送缓存弹幕时发生错误", "", 152);
+                    Logger.Warning(ex, "[发送缓存弹幕]发送缓存弹幕时发生错误", "", 152);
                 }
             }
         }

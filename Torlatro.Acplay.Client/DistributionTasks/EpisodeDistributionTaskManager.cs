@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Zensatec.ClientModel;
 using Torlatro.Injection;
@@ -6,17 +5,9 @@ using Torlatro.Acplay.ClientLibrary.Service;
 using Torlatro.Acplay.ClientLibrary.Service.Entity;
 
 namespace DistributionTasks {
-  internal class EpisodeDistributionTaskManager : Torlatro.Injection.GeneralInjected, Zensatec.ClientModel.IDistributionTaskManager {
+  internal class EpisodeDistributionTaskManager : GeneralInjected, IDistributionTaskManager {
     
-    #region Uninjected methods
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-    public EpisodeDistributionTaskManager() {
-    }
-    #endregion
-    
-    #region Original methods
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
-    public System.Threading.Tasks.Task<bool> ExecuteEpTask() {
+    public Task<bool> ExecuteEpTask() {
       // The request fetch is awaited synchronously through Result, so the caller is held until the
       // request arrives. A failed fetch surfaces as an AggregateException here rather than in the
       // returned task.
@@ -25,6 +16,5 @@ namespace DistributionTasks {
       // Only the processing step stays asynchronous.
       return service.ProcessTask(request);
     }
-    #endregion
   }
 }

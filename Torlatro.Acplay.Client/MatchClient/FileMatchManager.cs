@@ -73,13 +73,13 @@ namespace MatchClient
                 }
 
                 // The name lookup is a fallback used only when no entry exists for the hash.
-                var entity2 = await MatchCache.FindMatchByName(fileInfo.ToVideoInformation().FileName);
-                if (entity2 != null)
+                var nameEntity = await MatchCache.FindMatchByName(fileInfo.ToVideoInformation().FileName);
+                if (nameEntity != null)
                 {
-                    if (entity2.IsEmptyMatch()) return new List<MatchResult>();
+                    if (nameEntity.IsEmptyMatch()) return new List<MatchResult>();
                     {
                         var list = new List<MatchResult>();
-                        list.Add(entity2.ToMatchResult());
+                        list.Add(nameEntity.ToMatchResult());
                         return list;
                     }
                 }
@@ -102,7 +102,7 @@ namespace MatchClient
         {
             if (fileInfo == null || string.IsNullOrWhiteSpace(fileInfo.FilePath)) return false;
             {
-                bool flag = false;
+                bool posted = false;
                 try
                 {
 
@@ -111,13 +111,13 @@ namespace MatchClient
                     // and give false.
                     await MatchCache.AddOrUpdate(match.ToMatchEntity(fileInfo));
                     if (match != null) 
-                        flag = await MatchService.PostMatch(match, fileInfo.ToVideoInformation(), UserManager.Status.UserId, UserManager.Status.Token);
+                        posted = await MatchService.PostMatch(match, fileInfo.ToVideoInformation(), UserManager.Status.UserId, UserManager.Status.Token);
                 }
                 catch (Exception ex)
                 {
                     Logger.Warning(ex, "MatchManager.PostMatch", "Exception");
                 }
-                return flag;
+                return posted;
             }
         }
         /// <summary>
@@ -241,9 +241,9 @@ namespace MatchClient
             // 16 MB. Cache and server hashes depend on this exact input, so changing it breaks
             // matching against existing entries.
             var fileContent = new byte[1024 * 1024 * 16];
-            using (FileStream fileStram = new FileStream(fileInfo.FilePath, FileMode.Open, FileAccess.Read))
+            using (FileStream fileStream = new FileStream(fileInfo.FilePath, FileMode.Open, FileAccess.Read))
             {
-                await fileStram.ReadAsync(fileContent, 0, bufferSize);
+                await fileStream.ReadAsync(fileContent, 0, bufferSize);
             }
             // Hashing 16 MB runs on a worker thread so the calling (UI) thread is not held while
             // it computes.

@@ -14,24 +14,21 @@ namespace Danmaku.Filtering
     using System.Collections.Specialized;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using System.Runtime.CompilerServices;
     using System.Text.RegularExpressions;
     using System.Threading.Tasks;
 
-    class FilterManager : Torlatro.Injection.GeneralInjected, Zensatec.ClientModel.IFilterManager
+    class FilterManager : GeneralInjected, IFilterManager
     {
         IContext appContext;
 
         [Inject]
         public IContext AppContext
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.appContext;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.appContext = value;
@@ -46,13 +43,10 @@ namespace Danmaku.Filtering
 
         public ObservableCollection<FilterItem> CustomFilterCollection
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get ;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set ;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public FilterManager()
         {
             this.textModeFilters = new List<FilterItem>();
@@ -67,7 +61,6 @@ namespace Danmaku.Filtering
             EventHub.RegisterEventHandler<string>(@"AddCustomFilterRegex", this.OnAddCustomFilterRegex);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnCustomFilterCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // Every edit to the user's list is written back to the settings and saved at once.
@@ -77,7 +70,6 @@ namespace Danmaku.Filtering
             this.filtersDirty = true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task GetOfficialFilter(bool manual = false)
         {
             try
@@ -93,9 +85,7 @@ namespace Danmaku.Filtering
                 }
 
                 {
-                    List<FilterItem> fetched = await ServiceFactory.FilterService.GetFilterItems();
-                    List<FilterItem> list = fetched;
-                    List<FilterItem> loadedFilters = list;
+                    List<FilterItem> loadedFilters = await ServiceFactory.FilterService.GetFilterItems();
                     GlobalConfig.Filter.Config.OfficialFilter = loadedFilters.ToArray();
                     GlobalConfig.Filter.Config.LastDownload = checkTime.ToString(@"yyyy-MM-dd");
                     this.filtersDirty = true;
@@ -110,7 +100,6 @@ namespace Danmaku.Filtering
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Boolean LoopDayReached(DateTime now)
         {
             // Whole days since the last download are compared with the interval. For example, a
@@ -122,7 +111,6 @@ namespace Danmaku.Filtering
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Task ApplyFilterAndSave(IEnumerable<VisualDmItem> dmItems)
         {
             return TaskEx.Run(() =>
@@ -138,7 +126,6 @@ namespace Danmaku.Filtering
                 });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void BuildFilterList()
         {
             // The merged list is rebuilt only on first use or after a source changed. The flag is
@@ -168,9 +155,9 @@ namespace Danmaku.Filtering
                             // rule instead of stopping the whole rebuild.
                             a.RegexObject = new Regex(a.FilterString, RegexOptions.IgnoreCase);
                         }
-                        catch (Exception b)
+                        catch (Exception ex)
                         {
-                            Logger.Warning(b, "BadRegex", "DownloadFilterManager", 126);
+                            Logger.Warning(ex, "BadRegex", "DownloadFilterManager", 126);
                             a.IsRegex = false;
                             a.RegexObject = null;
                         }
@@ -179,7 +166,6 @@ namespace Danmaku.Filtering
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void ApplyFilters(IEnumerable<VisualDmItem> dmItems)
         {
             foreach (VisualDmItem vdmItem in dmItems)
@@ -211,7 +197,6 @@ namespace Danmaku.Filtering
 
         public event EventHandler FilterChanged;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void OnFilterChanged()
         {
             if (this.FilterChanged != null)
@@ -220,7 +205,6 @@ namespace Danmaku.Filtering
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Task SetTextModeFilter(IEnumerable<VisualDmItem> dmItems, TextMode mode, Boolean enabled)
         {
             return TaskEx.Run(async () =>
@@ -258,7 +242,6 @@ namespace Danmaku.Filtering
                 });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Task OnAddCustomFilterRegex(String regex)
         {
             FilterItem filterItem = new FilterItem()

@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using log4net;
-using System.Runtime.CompilerServices;
 using StringResources;
 
 // log4net reads its appenders from log4net.config beside the program.
