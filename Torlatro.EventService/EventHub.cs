@@ -10,8 +10,8 @@ namespace Torlatro.EventService
         const string HANDLER_NOT_FOUND = "HandlerNotFound";
 
         // Use Dictionary to store "Event name - Handler" binding registerations
-        static readonly ConcurrentDictionary<string, ExactCount2.EventService.CallbackPackage> m_handlers =
-            new ConcurrentDictionary<string, ExactCount2.EventService.CallbackPackage>();
+        static readonly ConcurrentDictionary<string, CallbackPackage> m_handlers =
+            new ConcurrentDictionary<string, CallbackPackage>();
         /// <summary>
         /// Add event's listener and remove duplicated ones
         /// </summary>
@@ -27,7 +27,7 @@ namespace Torlatro.EventService
             Console.WriteLine("Register EventHandler: {0}", identify);
 
             // Update handler
-            m_handlers[identify] = new ExactCount2.EventService.CallbackPackage<T>()
+            m_handlers[identify] = new CallbackPackage<T>()
             {
                 Callback = callback,
                 TypeInfo = typeof(T)

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ExactCount2.EventService;
 using Torlatro.EventService;
 using Torlatro.EventService.Event;
 using Xunit;

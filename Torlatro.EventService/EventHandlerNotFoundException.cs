@@ -1,6 +1,6 @@
 using System;
 
-namespace ExactCount2.EventService
+namespace Torlatro.EventService
 {
     /// <summary>
     /// Can be passed to Invoke so that raising an unhandled event throws instead of being rerouted.

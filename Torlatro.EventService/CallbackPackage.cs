@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace ExactCount2.EventService
+namespace Torlatro.EventService
 {
     /// <summary>
     /// Some of custom callbacks
