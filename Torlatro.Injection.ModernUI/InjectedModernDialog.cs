@@ -12,7 +12,7 @@ namespace Torlatro.Injection.ModernUI
 		/// </summary>
 		public InjectedModernDialog() : base()
 		{
-			((IInjectable)this).Inject();
+			this.Inject();
 		}
 	}
 }

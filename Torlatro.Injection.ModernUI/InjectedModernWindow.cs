@@ -12,7 +12,7 @@ namespace Torlatro.Injection.ModernUI
 		/// </summary>
 		public InjectedModernWindow() : base()
 		{
-			((IInjectable)this).Inject();
+			this.Inject();
 		}
 	}
 }

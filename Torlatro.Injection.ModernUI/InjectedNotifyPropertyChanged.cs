@@ -12,7 +12,7 @@ namespace Torlatro.Injection.ModernUI
 		/// </summary>
 		public InjectedNotifyPropertyChanged() : base()
 		{
-			((IInjectable)this).Inject();
+			this.Inject();
 		}
 	}
 }

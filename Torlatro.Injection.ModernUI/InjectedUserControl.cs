@@ -13,7 +13,7 @@ namespace Torlatro.Injection.ModernUI
 		/// </summary>
 		public InjectedUserControl() : base()
 		{
-			((IInjectable)this).Inject();
+			this.Inject();
 		}
 	}
 }

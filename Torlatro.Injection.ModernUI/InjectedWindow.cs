@@ -12,7 +12,7 @@ namespace Torlatro.Injection.ModernUI
 		/// </summary>
 		public InjectedWindow() : base()
 		{
-			((IInjectable)this).Inject();
+			this.Inject();
 		}
 	}
 }
