@@ -112,7 +112,7 @@ namespace Zensatec.BitTorrent
 		{
 			// The manager reports progress as a percentage; dividing by 100 gives a fraction, e.g.
 			// 42.5 becomes 0.425.
-			get { return (double)m_manager.Progress / 100; }
+			get { return m_manager.Progress / 100; }
 		}
 
 		public string StartTime
