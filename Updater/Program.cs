@@ -13,14 +13,13 @@ namespace Updater
         [STAThread]
         private static void Main(string[] args)
         {
-            var argss = args.ToList();
-            if (argss.Count < 2)
+            if (args.Length < 2)
             {
                 MessageBox.Show("Arguments error.");
                 return;
             }
-            var packagePath = argss[0].Trim('\"');
-            var dist = argss[1].Trim('\"');
+            var packagePath = args[0].Trim('\"');
+            var destination = args[1].Trim('\"');
             // Extraction would fail on files locked by the running player, so this polls every 500
             // ms until no player process (named after its assembly) remains.
             while (Process.GetProcessesByName("Torlatro.Zensatec.Provider.Acplay.Client").Any())
@@ -33,11 +32,11 @@ namespace Updater
                 {
                     // Entries whose resolved path falls outside the install folder are skipped
                     // rather than extracted.
-                    if (!IsInsideFolder(dist, entry.FileName))
+                    if (!IsInsideFolder(destination, entry.FileName))
                     {
                         continue;
                     }
-                    entry.Extract(dist, ExtractExistingFileAction.OverwriteSilently);
+                    entry.Extract(destination, ExtractExistingFileAction.OverwriteSilently);
                 }
             }
             if (File.Exists(packagePath))
