@@ -104,7 +104,7 @@ namespace Zensatec.Provider.BilibiliProvider
                 doc.SelectNodes("/info/result/data").Cast<XmlNode>().Where(node => node.SelectSingleNode("type").InnerText == "video").
                 ToList().ForEach(data =>
                 {
-                    var SearchItem = new SearchResult
+                    var searchItem = new SearchResult
                     {
                         Title = data.SelectSingleNode("title").InnerText,
                         Url = data.SelectSingleNode("arcurl").InnerText,
@@ -117,12 +117,12 @@ namespace Zensatec.Provider.BilibiliProvider
                     };
                     // In the XML branch the count shown is capped at 3000, so 4500 becomes 3000.
                     // The JSON branch below passes the count through uncapped.
-                    if (SearchItem.CommentCount > 3000)
+                    if (searchItem.CommentCount > 3000)
                     {
-                        SearchItem.CommentCount = 3000;
+                        searchItem.CommentCount = 3000;
                     }
                     ++searchOrder;
-                    itemList.Add(SearchItem);
+                    itemList.Add(searchItem);
                 });
             }
             else
@@ -312,37 +312,37 @@ namespace Zensatec.Provider.BilibiliProvider
                     // The "p" attribute is comma-separated and at least eight fields are read:
                     // time, mode, size, color, timestamp, an unread sixth field, user and id.
                     // Fewer fields throw IndexOutOfRangeException.
-                    string[] strArray = attribute.Split(new char[] { ',' });
+                    string[] fields = attribute.Split(new char[] { ',' });
                     DmItem dmItem = new DmItem();
                     dmItem.Provider = this.DisplayName;
                     // Only the time is parsed with the invariant culture. The integer fields use
                     // the current culture.
-                    dmItem.Time = float.Parse(strArray[0], CultureInfo.InvariantCulture);
-                    int num = int.Parse(strArray[1]);
+                    dmItem.Time = float.Parse(fields[0], CultureInfo.InvariantCulture);
+                    int mode = int.Parse(fields[1]);
                     // Modes other than 4 (bottom) and 5 (top) all fall back to 1 and are shown as
                     // scrolling.
-                    if (num != 4 && num != 5)
+                    if (mode != (int)TextMode.Bottom && mode != (int)TextMode.Top)
                     {
-                        num = 1;
+                        mode = (int)TextMode.Normal;
                     }
-                    switch (num)
+                    switch (mode)
                     {
-                        case 4:
+                        case (int)TextMode.Bottom:
                             dmItem.Mode = TextMode.Bottom;
                             break;
-                        case 5:
+                        case (int)TextMode.Top:
                             dmItem.Mode = TextMode.Top;
                             break;
                         default:
                             dmItem.Mode = TextMode.Normal;
                             break;
                     }
-                    dmItem.Size = int.Parse(strArray[2]);
-                    dmItem.Color = int.Parse(strArray[3]);
-                    dmItem.Timestamp = int.Parse(strArray[4]);
+                    dmItem.Size = int.Parse(fields[2]);
+                    dmItem.Color = int.Parse(fields[3]);
+                    dmItem.Timestamp = int.Parse(fields[4]);
                     dmItem.Pool = 0;
-                    dmItem.UserID = "[BiliBili]" + strArray[6];
-                    dmItem.ID = long.Parse(strArray[7]);
+                    dmItem.UserID = "[BiliBili]" + fields[6];
+                    dmItem.ID = long.Parse(fields[7]);
                     dmItem.Message = item.InnerText;
                     target.Add(dmItem);
                 }
