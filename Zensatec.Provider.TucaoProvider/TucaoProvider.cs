@@ -82,8 +82,7 @@ namespace Zensatec.Provider.TucaoProvider
         public async Task<SearchResult[]> Search(SearchConditions condition)
         {
             var apiUrl = "http://www.tucao.cc/api_v2/search.php?type=xml&apikey=" + APP_KEY + "&page=1&pagesize=10&order=views&q=" + Uri.EscapeDataString(condition.Keyword);
-            var str = await this.HttpClientFactory.GetHttpClient().GetStringAsync(apiUrl);
-            var resultXml = str;
+            var resultXml = await this.HttpClientFactory.GetHttpClient().GetStringAsync(apiUrl);
             var response = new Serializer<TucaoSearchResponse>().DeserializeFromString(resultXml);
             var resultCollection = new List<SearchResult>();
             int searchOrder = 1;
@@ -121,9 +120,8 @@ namespace Zensatec.Provider.TucaoProvider
         {
             var hid = Regex.Match(collectionResult.Url, @"(?<=http://www\.tucao\.cc/play/h)\d+").Value;
             var apiUrl = "http://www.tucao.cc/api_v2/view.php?type=xml&apikey=" + APP_KEY + "&hid=" + hid;
-            var str = await this.HttpClientFactory.GetHttpClient().GetStringAsync(apiUrl);
+            var iteminfoStr = await this.HttpClientFactory.GetHttpClient().GetStringAsync(apiUrl);
 
-            var iteminfoStr = str;
             var doc = XDocument.Parse(iteminfoStr);
             int partCounter = 1;
             // Episode URLs are numbered from 1 in document order, matching the one-based fragment
@@ -158,8 +156,7 @@ namespace Zensatec.Provider.TucaoProvider
             // The trailing r value is a random number from 100 to 998; it does not affect which
             // part is requested.
             var commentUrl = string.Format(commentApi, prefix, id, part, new Random().Next(100, 999));
-            var response = await this.HttpClientFactory.GetHttpClient().GetStringAsync(commentUrl);
-            var xml = response;
+            var xml = await this.HttpClientFactory.GetHttpClient().GetStringAsync(commentUrl);
             var comment = await this.ParseInputString(xml);
             #endregion
             return comment;
