@@ -6,9 +6,9 @@ namespace Torlatro.DownloadCenter.Browser.Helper
     /// Lets a WebBrowserHelper be stored on any DependencyObject through an attached property; the
     /// value is null until set.
     /// </summary>
-    public class HelperRegistery
+    public class HelperRegistry
     {
-        public static readonly DependencyProperty HelperInstanceProperty = DependencyProperty.RegisterAttached("HelperInstance", typeof (WebBrowserHelper), typeof (HelperRegistery), new FrameworkPropertyMetadata(null));
+        public static readonly DependencyProperty HelperInstanceProperty = DependencyProperty.RegisterAttached("HelperInstance", typeof (WebBrowserHelper), typeof (HelperRegistry), new FrameworkPropertyMetadata(null));
 
         public static WebBrowserHelper GetHelperInstance(DependencyObject d)
         {
