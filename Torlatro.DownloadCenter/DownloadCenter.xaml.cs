@@ -42,23 +42,23 @@ namespace Torlatro.DownloadCenter
         /// </summary>
         private void MenuStart_OnClick(object sender, RoutedEventArgs e)
         {
-            var switcher = sender as MenuItem;
-            var dp = switcher.CommandParameter as TaskItem;
-            m_downloadCenterViewModel.StartCommand.Execute(dp);
+            var menuItem = sender as MenuItem;
+            var taskItem = menuItem.CommandParameter as TaskItem;
+            m_downloadCenterViewModel.StartCommand.Execute(taskItem);
         }
 
         private void MenuPause_OnClick(object sender, RoutedEventArgs e)
         {
-            var switcher = sender as MenuItem;
-            var dp = switcher.CommandParameter as TaskItem;
-            m_downloadCenterViewModel.PauseCommand.Execute(dp);
+            var menuItem = sender as MenuItem;
+            var taskItem = menuItem.CommandParameter as TaskItem;
+            m_downloadCenterViewModel.PauseCommand.Execute(taskItem);
         }
 
         private void MenuDelete_OnClick(object sender, RoutedEventArgs e)
         {
-            var switcher = sender as MenuItem;
-            var dp = switcher.CommandParameter as TaskItem;
-            m_downloadCenterViewModel.DeleteCommand.Execute(dp);
+            var menuItem = sender as MenuItem;
+            var taskItem = menuItem.CommandParameter as TaskItem;
+            m_downloadCenterViewModel.DeleteCommand.Execute(taskItem);
         }
 
         #endregion

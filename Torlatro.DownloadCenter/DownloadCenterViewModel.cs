@@ -168,31 +168,31 @@ namespace Torlatro.DownloadCenter
             {
                 long totalSpeed = 0;
 
-                foreach (var state1 in m_tasks.Values)
+                foreach (var task in m_tasks.Values)
                 {
                     // Only downloading tasks are refreshed. Paused, stopped or
                     // finished tasks keep the last values written to them.
-                    if (state1.Downloader.State == DownloadState.Downloading)
+                    if (task.Downloader.State == DownloadState.Downloading)
                     {
-                        state1.DownloadedBytes = state1.Downloader.TotalDownloaded;
-                        state1.DownloadSpeed = state1.Downloader.DownloadSpeed;
-                        totalSpeed += state1.DownloadSpeed;
+                        task.DownloadedBytes = task.Downloader.TotalDownloaded;
+                        task.DownloadSpeed = task.Downloader.DownloadSpeed;
+                        totalSpeed += task.DownloadSpeed;
                         // A zero speed would make the division throw, so -1 stands for an unknown
                         // or infinite remaining time.
-                        if (state1.DownloadSpeed > 0)
+                        if (task.DownloadSpeed > 0)
                         {
                             // Integer division of remaining bytes by bytes per second gives whole
                             // seconds, rounded down. For example, 10,000,000 bytes left at 300,000
                             // B/s gives 33. The TimeSpan round trip leaves that number unchanged.
-                            state1.RemainTime = Convert.ToInt64(TimeSpan.FromSeconds(
-                                (state1.TotalBytes - state1.DownloadedBytes) / state1.DownloadSpeed).TotalSeconds);
+                            task.RemainTime = Convert.ToInt64(TimeSpan.FromSeconds(
+                                (task.TotalBytes - task.DownloadedBytes) / task.DownloadSpeed).TotalSeconds);
                         }
                         else
                         {
                             // 无限
-                            state1.RemainTime = -1;
+                            task.RemainTime = -1;
                         }
-                        state1.Progress = state1.Downloader.Progress;
+                        task.Progress = task.Downloader.Progress;
                     }
                 }
 
