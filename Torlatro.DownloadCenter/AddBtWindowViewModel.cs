@@ -36,7 +36,7 @@ namespace Torlatro.DownloadCenter
         {
             var bcoTorrent = Torrent.Load(torrentFilePath);
             TaskName = bcoTorrent.Name;
-            SavePath = LoadLastSavePath();
+            SavePath = GetDefaultSavePath();
             // FileType is the lowercased extension without its dot, so "dir/Movie.MKV" gives
             // "mkv", the form the video filter compares against.
             Files =
@@ -91,7 +91,7 @@ namespace Torlatro.DownloadCenter
                         });
         }
 
-        private string LoadLastSavePath()
+        private string GetDefaultSavePath()
         {
             return Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
         }
