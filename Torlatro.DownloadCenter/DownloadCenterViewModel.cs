@@ -237,7 +237,7 @@ namespace Torlatro.DownloadCenter
             // Only the first engine that accepts the file is used, and it must be a
             // BitTorrentEngine or the cast throws.
             var engine =
-                (BitTorrentEngine) (object) m_engines.FirstOrDefault(e => e.CheckValid(torrentFilePath));
+                (BitTorrentEngine) m_engines.FirstOrDefault(e => e.CheckValid(torrentFilePath));
             if (engine == null)
                 throw new Exception("Cannot find BT engine");
 
