@@ -35,7 +35,7 @@ namespace Torlatro.DownloadCenter
                 // always qualifies.
                 var fs = downloader.Files.Where(f => f.BytesDownloaded == f.Length).ToList();
                 if (fs.Count == 0) {
-                    await Torlatro.EventService.EventBaseExtension.Invoke(new MessageBoxEvent("没有找到已下载的视频文件", "", MessageBoxButton.OK));
+                    await new MessageBoxEvent("没有找到已下载的视频文件", "", MessageBoxButton.OK).Invoke();
                 } else if (downloader.Files.Count == 1 && fs.Count == 1){
                     // A single-file torrent stores its file directly under the local path, with no
                     // title folder.
