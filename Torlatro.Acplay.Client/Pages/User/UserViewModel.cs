@@ -244,7 +244,7 @@ namespace Torlatro.Acplay.Client.Pages.User
                     // Failed branch has cleared it.
                     if (UserManager.Status.LoginStatus == LoginStatus.LoggedIn)
                     {
-                        PlayHistories = new ObservableCollection<PlayHistoryAnimeDisplayItem>(Process3(historyItems));
+                        PlayHistories = new ObservableCollection<PlayHistoryAnimeDisplayItem>(ToDisplayItems(historyItems));
                     }
                 }
                 catch (Exception e)
@@ -291,7 +291,7 @@ namespace Torlatro.Acplay.Client.Pages.User
         }
         
 
-        List<PlayHistoryAnimeDisplayItem> Process3(IEnumerable<Torlatro.Acplay.ClientLibrary.Service.Entity.PlayHistoryAnimeItem> animeItems)
+        List<PlayHistoryAnimeDisplayItem> ToDisplayItems(IEnumerable<Torlatro.Acplay.ClientLibrary.Service.Entity.PlayHistoryAnimeItem> animeItems)
         {
             // Series are ordered newest first by their latest episode time. Episodes are ordered
             // by id.
@@ -302,7 +302,7 @@ namespace Torlatro.Acplay.Client.Pages.User
                     AnimeTitle = a.AnimeTitle,
                     ImageUri = TryConvertUri(a.ImageUrl),
                     LastTime = ParseMaxTime(a.Episodes),
-                    Episodes = Process3(a.Episodes)
+                    Episodes = ToDisplayItems(a.Episodes)
                 })
                 .OrderByDescending(a => DateTime.ParseExact(a.LastTime, "yyyy年MM月dd日 HH点mm分ss秒", System.Globalization.CultureInfo.CurrentCulture)).ToList();
         }
@@ -316,7 +316,7 @@ namespace Torlatro.Acplay.Client.Pages.User
             }
             return new Uri(imageSource);
         }
-        PlayHistoryEpisodeDisplayItem[] Process3(IEnumerable<Torlatro.Acplay.ClientLibrary.Service.Entity.PlayHistoryEpisodeItem> episodes)
+        PlayHistoryEpisodeDisplayItem[] ToDisplayItems(IEnumerable<Torlatro.Acplay.ClientLibrary.Service.Entity.PlayHistoryEpisodeItem> episodes)
         {
             return episodes
                 .Select(a => new PlayHistoryEpisodeDisplayItem()
