@@ -64,7 +64,7 @@ namespace Torlatro.Acplay.Client.Pages.Comments
         public IMatchManager MatchManager { get; set; }
 
         private ObservableCollection<VisualDmItem> m_commentDataCollection;
-        void FilterOption_FontChanged(object sender, EventArgs e)
+        void FilterManager_FilterChanged(object sender, EventArgs e)
         {
             // The filter event can be raised off the UI thread. The rebuilt collection is assigned
             // synchronously through the dispatcher before the handler returns.
@@ -225,7 +225,7 @@ namespace Torlatro.Acplay.Client.Pages.Comments
         {
             CommentDataCollection = new ObservableCollection<VisualDmItem>(CurrentContext.VisualItemCollection.VisualDmItems);
 
-            FilterManager.FilterChanged += new EventHandler(FilterOption_FontChanged);
+            FilterManager.FilterChanged += new EventHandler(FilterManager_FilterChanged);
             // Each of these two subscriptions is paired with a removal in OnNavigatingFrom.
             CurrentContext.VisualItemCollection.VisualDmItemsChanged += new EventHandler<DmItemChangedEventArgs>(VisualDmItemsChanged);
         }
@@ -236,7 +236,7 @@ namespace Torlatro.Acplay.Client.Pages.Comments
             // return to the page adds another subscription, and the page keeps receiving events
             // after it is left. A fresh delegate instance still unsubscribes, because delegates
             // compare equal by target and method.
-            FilterManager.FilterChanged -= new EventHandler(FilterOption_FontChanged);
+            FilterManager.FilterChanged -= new EventHandler(FilterManager_FilterChanged);
             CurrentContext.VisualItemCollection.VisualDmItemsChanged -= new EventHandler<DmItemChangedEventArgs>(VisualDmItemsChanged);
         }
 
