@@ -42,8 +42,8 @@ namespace Torlatro.Acplay.Client.Pages.User
                 // The document is read through dynamic COM access. If close or this path throws,
                 // it falls back to reading documentElement.document directly.
                 dom.close();
-                dynamic dom2 = dom.documentElement;
-                document = dom2.document;
+                dynamic documentElement = dom.documentElement;
+                document = documentElement.document;
             }
             catch
             {
