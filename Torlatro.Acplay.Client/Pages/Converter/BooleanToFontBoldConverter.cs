@@ -11,8 +11,8 @@ namespace Torlatro.Acplay.Client.Pages.Converter
             // Null or non-bool input falls back to Normal rather than throwing, so unset bindings
             // render as regular text.
             if (value == null || !(value is bool)) return FontWeights.Normal;
-            bool flag = (bool)value;
-            if (flag == true) return FontWeights.Bold;
+            bool isBold = (bool)value;
+            if (isBold == true) return FontWeights.Bold;
             else return FontWeights.Normal;
         }
 
