@@ -359,8 +359,8 @@ namespace Torlatro.Acplay.Client.Pages
             // Splitting on both '\r' and '\n' with empty entries removed handles CRLF and LF alike
             // and skips blank lines. An empty tip list leaves no entries, and Next(0, 0) then
             // gives 0, so the index throws.
-            var builderList = Resources.SystemTipList.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-            this.DailyTipText = builderList[new Random(Environment.TickCount).Next(0, builderList.Length)];
+            var tipList = Resources.SystemTipList.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            this.DailyTipText = tipList[new Random(Environment.TickCount).Next(0, tipList.Length)];
         }
 
         private async Task SearchForYaheiFont()
