@@ -39,10 +39,10 @@ namespace Torlatro.Acplay.Client.Pages.Settings
             _clientOS = Environment.OSVersion.ToString();
             // This reports the operating system's bitness, not the current process, so a 32-bit
             // process on a 64-bit OS still shows 64-bit.
-            _is64BitOSSwitch = Environment.Is64BitOperatingSystem;
+            _is64BitOS = Environment.Is64BitOperatingSystem;
             // Assigned through the property, unlike the fields above, so it raises a change
             // notification during construction.
-            ClientArchitecture = _is64BitOSSwitch ? "64位" : "32位";
+            ClientArchitecture = _is64BitOS ? "64位" : "32位";
             var providers = CommentProviderFactory.GetAllProviders();
             // The list is built once here; providers added later appear only when a new view model
             // is created.
@@ -81,11 +81,11 @@ namespace Torlatro.Acplay.Client.Pages.Settings
             get { return _clientOS; }
             set { _clientOS = value; OnPropertyChanged("ClientOS"); }
         }
-        private bool _is64BitOSSwitch;
+        private bool _is64BitOS;
         public bool Is64BitOS
         {
-            get { return _is64BitOSSwitch; }
-            set { _is64BitOSSwitch = value; OnPropertyChanged("Is64BitOS"); }
+            get { return _is64BitOS; }
+            set { _is64BitOS = value; OnPropertyChanged("Is64BitOS"); }
         }
         private string _clientArchitecture;
         public string ClientArchitecture
