@@ -107,8 +107,7 @@ namespace Torlatro.Acplay.Client.Pages.Settings
                 // preview always match.
                 GlobalConfig.CommentAppearance.Config.FontFamily = _SelectedFontName;
                 GlobalConfig.CommentAppearance.Save();
-                var fontFamily = new FontFamily(_SelectedFontName);
-                PreviewFontFamily = fontFamily;
+                PreviewFontFamily = new FontFamily(_SelectedFontName);
             }
         }
         public FontFamily PreviewFontFamily
