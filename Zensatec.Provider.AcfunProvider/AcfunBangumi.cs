@@ -190,7 +190,7 @@ namespace Zensatec.Provider.AcfunProvider
     public class AcfunCommentItem
     {
         /// <summary>
-        /// Members named by one letter are left as they stand.
+        /// Named after the keys of the site's JSON: c is "time,colour,mode,user", m the message.
         /// </summary>
         public string c { get; set; }
         public string m { get; set; }
