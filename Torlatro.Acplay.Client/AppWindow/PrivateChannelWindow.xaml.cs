@@ -85,7 +85,7 @@ namespace Torlatro.Acplay.Client.AppWindow
                             EpisodeTitle = "",
                             EpisodeId = txtChannelId.Text.Trim(),
                             Shift = 0,
-                            Type = 99,
+                            Type = TvChannelItem.TvMatchType,
                             Token = info.Token
                         };
                         Context.AdText = info.AdText;
