@@ -70,10 +70,10 @@ namespace Torlatro.Acplay.Client.AppWindow.Tv
                 DialogResult = true;
                 Close();
             }
-            catch(Exception existception)
+            catch(Exception exception)
             {
                 ModernDialog.ShowMessage("当服务器返回异常时会出现这种提示，可能添加失败了，也有可能成功了，请查看一下你的个人频道列表。\r\n" + 
-                                         existception, "UmamiAddBufu", MessageBoxButton.OK);
+                                         exception, "UmamiAddBufu", MessageBoxButton.OK);
                 AddButton.IsEnabled = true;
             }
         }
