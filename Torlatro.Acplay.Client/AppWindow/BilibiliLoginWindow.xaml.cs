@@ -23,11 +23,11 @@ namespace Torlatro.Acplay.Client.AppWindow
         {
             FieldInfo fi = browser.GetType().GetField("_axIWebBrowser2",
                 BindingFlags.Instance | BindingFlags.NonPublic);
-            object obj = null;
+            object comWebBrowser = null;
             if (fi != null)
-                obj = fi.GetValue(browser);
-            if (obj != null)
-                obj.GetType().InvokeMember("Silent", BindingFlags.SetProperty, null, obj, new object[] { true });
+                comWebBrowser = fi.GetValue(browser);
+            if (comWebBrowser != null)
+                comWebBrowser.GetType().InvokeMember("Silent", BindingFlags.SetProperty, null, comWebBrowser, new object[] { true });
         }
 
         private void Browser_OnNavigating(object sender, NavigatingCancelEventArgs e)
