@@ -19,7 +19,7 @@ namespace Torlatro.Acplay.Client.AppWindow
     public class ShareWindowViewModel : InjectedNotifyPropertyChanged
     {
         private string inputingText;
-        private BitmapImage imageUri;
+        private BitmapImage sharedImage;
         private string filePath;
         private bool isEnableEdit = true;
         private bool isUserLoggedIn = true;
@@ -43,10 +43,10 @@ namespace Torlatro.Acplay.Client.AppWindow
 
         public BitmapImage SharedImage
         {
-            get { return imageUri; }
+            get { return sharedImage; }
             set
             {
-                imageUri = value;
+                sharedImage = value;
                 OnPropertyChanged("SharedImage");
             }
         }
