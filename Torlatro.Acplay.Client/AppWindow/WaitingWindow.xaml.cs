@@ -11,14 +11,14 @@ namespace Torlatro.Acplay.Client.AppWindow
 {
     public partial class WaitingWindow
     {
-        private Task maxExecutingTask;
-        private Timer captureTimer;
+        private Task executingTask;
+        private Timer pollTimer;
         public WaitingWindow(Task executingTask, string tipText = "")
         {
             InitializeComponent();
             if(DesignerProperties.GetIsInDesignMode(this))
                 return;
-            maxExecutingTask = executingTask;
+            this.executingTask = executingTask;
             if (!string.IsNullOrWhiteSpace(tipText))
             {
                 textProgress.Text = tipText;
@@ -26,25 +26,25 @@ namespace Torlatro.Acplay.Client.AppWindow
 
             // Polls every 500 ms from a thread-pool thread, starting immediately, instead of
             // awaiting the task.
-            captureTimer = new Timer(captureTimer_Handler, null, 0, 500);
+            pollTimer = new Timer(pollTimer_Handler, null, 0, 500);
             // The timer ends with the window, whether the task or the user closes it.
-            Closed += (sender, e) => captureTimer.Dispose();
+            Closed += (sender, e) => pollTimer.Dispose();
         }
         
-        private void captureTimer_Handler(object state)
+        private void pollTimer_Handler(object state)
         {            
             // A null task means either design mode or a close already queued, so further ticks do
             // nothing.
-            if (maxExecutingTask == null)
+            if (executingTask == null)
             {
                 return;    
             }
             
-            if (maxExecutingTask.IsCompleted || maxExecutingTask.IsCanceled || maxExecutingTask.IsFaulted)
+            if (executingTask.IsCompleted || executingTask.IsCanceled || executingTask.IsFaulted)
             {
                 // Cleared before queuing Close so later ticks cannot queue it again; Close runs
                 // through the Dispatcher because this handler is off the UI thread.
-                maxExecutingTask = null;
+                executingTask = null;
                 Dispatcher.BeginInvoke(new Action(Close));
             }
         }
