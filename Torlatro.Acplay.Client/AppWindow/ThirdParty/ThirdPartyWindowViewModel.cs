@@ -710,46 +710,46 @@ namespace Torlatro.Acplay.Client.AppWindow.ThirdParty
         /// <summary>
         /// 组合搜索标题
         /// </summary>
-        /// <param name="a"></param>
-        /// <param name="b"></param>
+        /// <param name="animeTitle"></param>
+        /// <param name="episodeTitle"></param>
         /// <returns></returns>
-        private string CombineSearchText(string a, string b)
+        private string CombineSearchText(string animeTitle, string episodeTitle)
         {
             // The episode part keeps only its leading number, optionally after "第". For example,
             // "12 xxx" becomes "12", and "3" is padded to "03". "第5话" yields "第5", which is not
             // numeric and so stays unpadded. Without a number the first word is kept, or the whole
             // title when it has no space.
-            Match match = Regex.Match(b, @"^第?[\d]+");
-            if (match.Success) b = match.Value;
-            else if (b.IndexOf(' ') >= 0) b = b.Substring(0, b.IndexOf(' '));
-            int c;
-            if (int.TryParse(b, out c)) b = c.ToString("00");
-            return a + " " + b;
+            Match match = Regex.Match(episodeTitle, @"^第?[\d]+");
+            if (match.Success) episodeTitle = match.Value;
+            else if (episodeTitle.IndexOf(' ') >= 0) episodeTitle = episodeTitle.Substring(0, episodeTitle.IndexOf(' '));
+            int episodeNumber;
+            if (int.TryParse(episodeTitle, out episodeNumber)) episodeTitle = episodeNumber.ToString("00");
+            return animeTitle + " " + episodeTitle;
         }
 
         /// <summary>
-        /// 判断<paramref name="a"/>中是否包含对应的季度/集数，若包含则返回True
+        /// 判断<paramref name="fileName"/>中是否包含对应的季度/集数，若包含则返回True
         /// </summary>
-        /// <param name="a"></param>
+        /// <param name="fileName"></param>
         /// <returns></returns>
-        private bool IsEpisode(string a)
+        private bool IsEpisode(string fileName)
         {
             // Any one of these markers is enough for the name to count as an episode name. ToUpper
             // only matters for the "EP" check.
-            if (a.ToUpper().Contains("EP")) return true;
-            if (a.ToUpper().Contains("#")) return true;
-            if (a.ToUpper().Contains("第")) return true;
-            if (a.ToUpper().Contains("話")) return true;
-            if (a.ToUpper().Contains("话")) return true;
-            if (a.ToUpper().Contains("回")) return true;
-            if (a.ToUpper().Contains("不足")) return true;
-            if (a.ToUpper().Contains("全")) return true;
-            if (a.ToUpper().Contains("終")) return true;
-            if (a.ToUpper().Contains("终")) return true;
-            if (a.ToUpper().Contains("テレビ")) return true;
+            if (fileName.ToUpper().Contains("EP")) return true;
+            if (fileName.ToUpper().Contains("#")) return true;
+            if (fileName.ToUpper().Contains("第")) return true;
+            if (fileName.ToUpper().Contains("話")) return true;
+            if (fileName.ToUpper().Contains("话")) return true;
+            if (fileName.ToUpper().Contains("回")) return true;
+            if (fileName.ToUpper().Contains("不足")) return true;
+            if (fileName.ToUpper().Contains("全")) return true;
+            if (fileName.ToUpper().Contains("終")) return true;
+            if (fileName.ToUpper().Contains("终")) return true;
+            if (fileName.ToUpper().Contains("テレビ")) return true;
             // Matches "s" followed by digits anywhere, case-insensitively, so "S1" counts as a
             // season marker, and so does any word with that pattern.
-            if (System.Text.RegularExpressions.Regex.IsMatch(a, @"s[0-9]+", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) return true;//S1
+            if (System.Text.RegularExpressions.Regex.IsMatch(fileName, @"s[0-9]+", System.Text.RegularExpressions.RegexOptions.IgnoreCase)) return true;//S1
 
             return false;
         }
