@@ -3,20 +3,16 @@ using Torlatro.Acplay.ClientLibrary.Service.Entity;
 
 namespace Torlatro.Acplay.Client.Pages
 {
-    using System.Runtime.CompilerServices;
-
     /// <summary>
     /// Wraps a TvChannelItem and adds the host name of its address plus a flag for channels owned
     /// by the user.
     /// </summary>
     public class TvChannelItemVM : TvChannelItem
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public TvChannelItemVM()
         {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public TvChannelItemVM(TvChannelItem tci)
         {
             this.Address = tci.Address;
@@ -34,7 +30,6 @@ namespace Torlatro.Acplay.Client.Pages
 
         public string Site { get; set; }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override string ToString()
         {
             // The + binds tighter than ??, so the result is never null and a null Site just adds

@@ -2,14 +2,12 @@ using System;
 
 namespace Torlatro.Acplay.Client.Pages.User
 {
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// One show in the play history, with its episodes grouped under it for display.
     /// </summary>
     public class PlayHistoryAnimeDisplayItem
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PlayHistoryAnimeDisplayItem()
         {
         }
