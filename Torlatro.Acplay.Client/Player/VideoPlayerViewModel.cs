@@ -47,7 +47,7 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 弹幕时间调度器
         /// </summary>
-        private DanmakuScheduler _matchHelper;
+        private DanmakuScheduler _scheduler;
 
         /// <summary>
         /// 弹幕生成器
@@ -308,7 +308,7 @@ namespace Torlatro.Acplay.Client.Player
         /// <param name="args"></param>
         private void Kernel_TimeChanged(object sender, Zensatec.Player.MediaPlayerTimeChangedEventArgs args)
         {
-            if (_matchHelper != null)
+            if (_scheduler != null)
             {
                 // Above 1000 ms the kernel time is used and pushed into the scheduler. At or below
                 // it, the scheduler's own elapsed time stands in, because a live stream can report
@@ -316,11 +316,11 @@ namespace Torlatro.Acplay.Client.Player
                 if (args.NewTime > 1000)
                 {
                     this._position = TimeSpan.FromMilliseconds(args.NewTime);
-                    _matchHelper.SetElapsedTime(args.NewTime);
+                    _scheduler.SetElapsedTime(args.NewTime);
                 }
                 else
                 {
-                    this._position = TimeSpan.FromMilliseconds(_matchHelper.GetElapsedTime());
+                    this._position = TimeSpan.FromMilliseconds(_scheduler.GetElapsedTime());
                 }
                 Story.CurrentTime = (float)_position.TotalSeconds;
                 DispatchHelper.BeginInvoke(() =>
@@ -779,15 +779,15 @@ namespace Torlatro.Acplay.Client.Player
         private void CreateScheduler()
         {
             // The previous scheduler is disposed first. Only TV loads get a new one, so for local
-            // files _matchHelper stays null and Kernel_TimeChanged takes its plain branch.
-            if (_matchHelper != null)
+            // files _scheduler stays null and Kernel_TimeChanged takes its plain branch.
+            if (_scheduler != null)
             {
-                _matchHelper.Dispose();
-                _matchHelper = null;
+                _scheduler.Dispose();
+                _scheduler = null;
             }
             if (Context.GetLoadType() == LoadType.Uri)
             {
-                _matchHelper = new DanmakuScheduler(CommentManager, Context, TvManager);
+                _scheduler = new DanmakuScheduler(CommentManager, Context, TvManager);
             }
         }
 
