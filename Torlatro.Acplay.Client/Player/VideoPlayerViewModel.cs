@@ -218,8 +218,8 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 还原进度条的时间显示
         /// </summary>
-        /// <param name="o"></param>
-        public void RestoreCurrentTime(object o)
+        /// <param name="parameter"></param>
+        public void RestoreCurrentTime(object parameter)
         {
             if (_kernel == null) return;
             // Position is a 0..1 fraction and VideoDuration is in milliseconds. A duration of zero
@@ -391,7 +391,7 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 更新最近播放记录
         /// </summary>
-        private Task UpdateRecentPlay(object a = null)
+        private Task UpdateRecentPlay(object parameter = null)
         {
             //如果存在文件，通知上层显示最近播放内容
             if (Context.GetLoadType() == LoadType.CurrentLocalFile && _kernel != null)
@@ -408,8 +408,8 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 播放下一个
         /// </summary>
-        /// <param name="a"></param>
-        private async void PlayNextItem(object a)
+        /// <param name="parameter"></param>
+        private async void PlayNextItem(object parameter)
         {
             if (Context.GetLoadType() == LoadType.CurrentLocalFile)
             {
@@ -428,8 +428,8 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 播放上一个
         /// </summary>
-        /// <param name="a"></param>
-        private async void PlayPreviousItem(object a)
+        /// <param name="parameter"></param>
+        private async void PlayPreviousItem(object parameter)
         {
             if (Context.GetLoadType() == LoadType.CurrentLocalFile)
             {
@@ -519,9 +519,9 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 外观属性变更
         /// </summary>
-        /// <param name="a"></param>
+        /// <param name="sender"></param>
         /// <param name="args"></param>
-        private void Appearance_Saved(object a, ConfigurationRefreshedEventArgs<AppearanceSettings> args)
+        private void Appearance_Saved(object sender, ConfigurationRefreshedEventArgs<AppearanceSettings> args)
         {
             PreviewBarHeight = GlobalConfig.Appearance.Config.PreviewBarHeight;
         }
@@ -555,7 +555,7 @@ namespace Torlatro.Acplay.Client.Player
             ShowSwitchSubtitleWindowCommand = new RelayCommand(ShowSwitchSubtitleWindow);
         }
 
-        private void ShowSwitchSubtitleWindow(object a)
+        private void ShowSwitchSubtitleWindow(object parameter)
         {
             if (_kernel == null) return;
             List<TrackInfo> subtitles = _kernel.GetSubtitleList();
@@ -571,13 +571,13 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 平移弹幕时间
         /// </summary>
-        /// <param name="a"></param>
-        private void ShiftComments(object a)
+        /// <param name="parameter"></param>
+        private void ShiftComments(object parameter)
         {
             // The parameter is a string. A value near zero, under 0.01, resets the shift instead
             // of adding to it. Story.Seek then re-places the comments at the current time under
             // the new shift.
-            float shift = float.Parse(a.ToString());
+            float shift = float.Parse(parameter.ToString());
             if (Math.Abs(shift) < 0.01f)
             {
                 Story.ShiftTime = 0f;
@@ -605,11 +605,11 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 平移字幕时间
         /// </summary>
-        /// <param name="a"></param>
-        private void ShiftSubtitle(object a)
+        /// <param name="parameter"></param>
+        private void ShiftSubtitle(object parameter)
         {
-            if (a == null || _kernel == null) return;
-            double shift = double.Parse(a.ToString());
+            if (parameter == null || _kernel == null) return;
+            double shift = double.Parse(parameter.ToString());
             // Same rules as ShiftComments: a near-zero value resets the delay, anything else adds
             // to it.
             if (Math.Abs(shift) < 0.01)
@@ -636,11 +636,11 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 改变画面比例
         /// </summary>
-        /// <param name="a"></param>
-        private void ChangeAspectRatio(object a)
+        /// <param name="parameter"></param>
+        private void ChangeAspectRatio(object parameter)
         {
-            if (a == null || _kernel == null) return;
-            double ratio = double.Parse(a.ToString());
+            if (parameter == null || _kernel == null) return;
+            double ratio = double.Parse(parameter.ToString());
             // A ratio of 0 restores the video's native shape. For example, 1920x1080 gives 1.777.
             if (Math.Abs(ratio) < 0.001)
             {
@@ -654,11 +654,11 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 改变播放速度
         /// </summary>
-        /// <param name="a"></param>
-        private void SetPlaybackRate(object a)
+        /// <param name="parameter"></param>
+        private void SetPlaybackRate(object parameter)
         {
-            if (a == null || _kernel == null) return;
-            float rate = float.Parse(a.ToString());
+            if (parameter == null || _kernel == null) return;
+            float rate = float.Parse(parameter.ToString());
             // 0 resets the speed to 1x. Any other value is a relative step added to the current
             // rate, for example +0.25.
             if (Math.Abs(rate) < 0.001)
@@ -675,8 +675,8 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 进度条预览时间
         /// </summary>
-        /// <param name="a"></param>
-        private void SeekProgress(object a)
+        /// <param name="parameter"></param>
+        private void SeekProgress(object parameter)
         {
             if (_kernel == null) return;
             if (_kernel.VideoDuration <= 0) return;
@@ -684,7 +684,7 @@ namespace Torlatro.Acplay.Client.Player
             // time text. Below zero, the absolute value is the target, and the notice shows the
             // jump from the current position. For example, duration 600000, position 0.25 and
             // progress -0.5 give a target of 300000 ms and an offset of +150000 ms.
-            double progress = (double)a;
+            double progress = (double)parameter;
             if (progress >= 0)
             {
                 double time = _kernel.VideoDuration * progress;
@@ -703,8 +703,8 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// 初始化并加载视频
         /// </summary>
-        /// <param name="a"></param>
-        private async void InitAndLoadMedia(object a = null)
+        /// <param name="parameter"></param>
+        private async void InitAndLoadMedia(object parameter = null)
         {
             // && binds tighter than ||, so this returns when a load is already running, or when
             // there is no usable file path and no URI either. Having only a URI is enough to go
@@ -833,40 +833,40 @@ namespace Torlatro.Acplay.Client.Player
 
         #region PlayerCommand
 
-        private void Play(object a)
+        private void Play(object parameter)
         {
             Play();
         }
 
-        private void Pause(object a)
+        private void Pause(object parameter)
         {
             Pause();
         }
 
-        private void Rewind(object a)
+        private void Rewind(object parameter)
         {
             Rewind();
         }
 
-        private void LargeRewind(object a)
+        private void LargeRewind(object parameter)
         {
             Rewind(true);
         }
 
-        private void Forward(object a)
+        private void Forward(object parameter)
         {
             Forward();
         }
 
-        private void LargeForward(object a)
+        private void LargeForward(object parameter)
         {
             Forward(true);
         }
 
-        private void Seek(object a)
+        private void Seek(object parameter)
         {
             if (_kernel == null || !_kernel.Seekable) return;
-            double progress = Convert.ToDouble(a);
+            double progress = Convert.ToDouble(parameter);
             // The kernel takes a float fraction while the command passes a double or string, so
             // the value is converted here.
             _kernel.Position = float.Parse(progress.ToString());
@@ -946,24 +946,24 @@ namespace Torlatro.Acplay.Client.Player
 
         }
 
-        private void Resize(object a)
+        private void Resize(object parameter)
         {
-            Size size = (Size)a;
+            Size size = (Size)parameter;
             Story.Resize(size.Width, size.Height);
         }
 
-        private void ShareScreen(object a)
+        private void ShareScreen(object parameter)
         {
             EventHub.Enqueue(StringResources.StringLookup.GetString(10822), IsInFullScreen);
         }
 
-        private void SwitchSharingComment(object a)
+        private void SwitchSharingComment(object parameter)
         {
             IsSharingComment = !IsSharingComment;
             EventHub.Enqueue("ShowNotify", (IsSharingComment ? "" : StringResources.StringLookup.GetString(22414)) + StringResources.StringLookup.GetString(22420));
         }
 
-        private void SwitchAudioTrack(object a)
+        private void SwitchAudioTrack(object parameter)
         {
             if (_kernel != null)
             {
