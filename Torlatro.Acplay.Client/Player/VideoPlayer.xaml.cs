@@ -100,17 +100,17 @@ namespace Torlatro.Acplay.Client.Player
         /// Each opened tool page is pushed, so the back button can return to the one under it; the
         /// content is cleared first so the same view can be set again.
         /// </summary>
-        private Task OnAppletExpand(PageTabItem a)
+        private Task OnAppletExpand(PageTabItem item)
         {
-            this._navigationStack.Push(a);
-            this.AppletTitleTextBlock.Text = a.Title;
+            this._navigationStack.Push(item);
+            this.AppletTitleTextBlock.Text = item.Title;
             this.AppletGrid.Content = null;
-            this.AppletGrid.Content = a.GetView();
+            this.AppletGrid.Content = item.GetView();
             this._viewModel.IsAppletExpanding = true;
             return TaskEx.FromResult(0);
         }
 
-        private Task OnAppletClosed(object a = null)
+        private Task OnAppletClosed(object parameter = null)
         {
             this._viewModel.IsAppletExpanding = false;
             this.AppletGrid.Content = null;
@@ -191,7 +191,7 @@ namespace Torlatro.Acplay.Client.Player
             this.Content = this.RootGrid;
         }
 
-        private void Btn_RestoreFs(object a, MouseButtonEventArgs b)
+        private void Btn_RestoreFs(object sender, MouseButtonEventArgs e)
         {
             // Focus is moved to the settings button so the comment box does not keep it and block
             // the shortcuts.
@@ -205,14 +205,14 @@ namespace Torlatro.Acplay.Client.Player
             }
             // The click point over the bar's width gives a fraction; a click at 300 on a bar 600
             // wide seeks to 0.5.
-            var temp = b.GetPosition(this.pgbGrid).X;
+            var temp = e.GetPosition(this.pgbGrid).X;
             var progress = temp / this.pgbGrid.ActualWidth;
             this._viewModel.SeekCommand.Execute(progress);
         }
 
-        private void Cpr_MouseMove(object a, MouseEventArgs b)
+        private void Cpr_MouseMove(object sender, MouseEventArgs e)
         {
-            var temp = b.GetPosition(this.pgbGrid).X;
+            var temp = e.GetPosition(this.pgbGrid).X;
             var progress = temp / this.pgbGrid.ActualWidth;
             this._viewModel.SeekProgressCommand.Execute(progress);
         }
@@ -221,34 +221,34 @@ namespace Torlatro.Acplay.Client.Player
         /// Leaving the bar ends the preview and puts the shown time back to where playback really
         /// is.
         /// </summary>
-        private void PlayProcess_MouseLeave(object a, MouseEventArgs b)
+        private void PlayProcess_MouseLeave(object sender, MouseEventArgs e)
         {
             this._viewModel.IsSeekMode = false;
             this._viewModel.RestoreCurrentTimeCommand.Execute(null);
             this.CurrentTime.Foreground = this.Foreground;
         }
 
-        private void PlayProcess_MouseEnter(object a, MouseEventArgs b)
+        private void PlayProcess_MouseEnter(object sender, MouseEventArgs e)
         {
             this._viewModel.IsSeekMode = true;
             this.CurrentTime.Foreground = new SolidColorBrush(AppearanceManager.Current.AccentColor);
         }
 
-        private void SizeChangedHandler(object a, SizeChangedEventArgs b)
+        private void SizeChangedHandler(object sender, SizeChangedEventArgs e)
         {
             // The size sent is 3 percent larger than the canvas; a 1000 × 500 canvas is reported
             // as 1030 × 515.
             this._viewModel.ResizeCommand.Execute(new Size(this.DmCanvas.ActualWidth * 1.03, this.DmCanvas.ActualHeight * 1.03));
         }
 
-        private void DMInputTextBox_KeyDown(object a, System.Windows.Input.KeyEventArgs b)
+        private void DMInputTextBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             // Blank text is never sent, not even with Enter.
             if (string.IsNullOrWhiteSpace(this.txtInput.Text))
             {
                 return;
             }
-            if (b.Key == System.Windows.Input.Key.Enter)
+            if (e.Key == System.Windows.Input.Key.Enter)
             {
                 this._viewModel.SendCommentCommand.Execute(this.txtInput.Text);
             }
@@ -258,14 +258,14 @@ namespace Torlatro.Acplay.Client.Player
         /// Keys are ignored while a tool page is open and while the comment box has focus, so
         /// typing is not read as shortcuts; Escape in the box only moves focus out.
         /// </summary>
-        private void HostKeyDown(object a, System.Windows.Input.KeyEventArgs b)
+        private void HostKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
             if (this._viewModel.IsAppletExpanding)
             {
                 return;
             }
-            Logger.Info("Key:" + b.Key);
-            if (b.Key == System.Windows.Input.Key.Escape && this.txtInput.IsFocused)
+            Logger.Info("Key:" + e.Key);
+            if (e.Key == System.Windows.Input.Key.Escape && this.txtInput.IsFocused)
             {
                 this.btnSettings.Focus();
                 return;
@@ -274,18 +274,18 @@ namespace Torlatro.Acplay.Client.Player
             {
                 return;
             }
-            if (b.Key == System.Windows.Input.Key.Escape && this._viewModel.IsInFullScreen)
+            if (e.Key == System.Windows.Input.Key.Escape && this._viewModel.IsInFullScreen)
             {
-                this.Btn_RestoreWin(a, null);
+                this.Btn_RestoreWin(sender, null);
             }
-            if (b.Key == System.Windows.Input.Key.Capital)
+            if (e.Key == System.Windows.Input.Key.Capital)
             {
                 this.MenuCommentOn.IsChecked = !this.MenuCommentOn.IsChecked;
-                this.MenuItemCommentOn_Checked(this.MenuCommentOn, b);
+                this.MenuItemCommentOn_Checked(this.MenuCommentOn, e);
             }
-            if (b.Key == System.Windows.Input.Key.Left)
+            if (e.Key == System.Windows.Input.Key.Left)
             {
-                if (IsControlPressed(b))
+                if (IsControlPressed(e))
                 {
                     this._viewModel.LargeRewindCommand.Execute(null);
                 }
@@ -295,9 +295,9 @@ namespace Torlatro.Acplay.Client.Player
                 }
             }
 
-            if (b.Key == System.Windows.Input.Key.Right)
+            if (e.Key == System.Windows.Input.Key.Right)
             {
-                if (IsControlPressed(b))
+                if (IsControlPressed(e))
                 {
                     this._viewModel.LargeForwardCommand.Execute(null);
                 }
@@ -306,19 +306,19 @@ namespace Torlatro.Acplay.Client.Player
                     this._viewModel.ForwardCommand.Execute(null);
                 }
             }
-            if (b.Key == System.Windows.Input.Key.Up)
+            if (e.Key == System.Windows.Input.Key.Up)
             {
                 this.Volume_Up();
             }
-            if (b.Key == System.Windows.Input.Key.Down)
+            if (e.Key == System.Windows.Input.Key.Down)
             {
                 this.Volume_Down();
             }
             // Brackets move the comments by 1 step, or 5 with Control; the open bracket shifts by
             // a positive amount and the close bracket by a negative one.
-            if (b.Key == System.Windows.Input.Key.OemOpenBrackets)
+            if (e.Key == System.Windows.Input.Key.OemOpenBrackets)
             {
-                if (IsControlPressed(b))
+                if (IsControlPressed(e))
                 {
                     this._viewModel.ShiftCommentsCommand.Execute(5);
                 }
@@ -327,9 +327,9 @@ namespace Torlatro.Acplay.Client.Player
                     this._viewModel.ShiftCommentsCommand.Execute(1);
                 }
             }
-            if (b.Key == System.Windows.Input.Key.OemCloseBrackets)
+            if (e.Key == System.Windows.Input.Key.OemCloseBrackets)
             {
-                if (IsControlPressed(b))
+                if (IsControlPressed(e))
                 {
                     this._viewModel.ShiftCommentsCommand.Execute(-5);
                 }
@@ -340,9 +340,9 @@ namespace Torlatro.Acplay.Client.Player
             }
             // Comma and period move the subtitles by 0.5, or 2 with Control; the question mark key
             // sends 0.
-            if (b.Key == System.Windows.Input.Key.OemComma)
+            if (e.Key == System.Windows.Input.Key.OemComma)
             {
-                if (IsControlPressed(b))
+                if (IsControlPressed(e))
                 {
                     this._viewModel.ShiftSubtitleCommand.Execute(-2);
                 }
@@ -351,9 +351,9 @@ namespace Torlatro.Acplay.Client.Player
                     this._viewModel.ShiftSubtitleCommand.Execute(-0.5);
                 }
             }
-            if (b.Key == System.Windows.Input.Key.OemPeriod)
+            if (e.Key == System.Windows.Input.Key.OemPeriod)
             {
-                if (IsControlPressed(b))
+                if (IsControlPressed(e))
                 {
                     this._viewModel.ShiftSubtitleCommand.Execute(2);
                 }
@@ -362,53 +362,53 @@ namespace Torlatro.Acplay.Client.Player
                     this._viewModel.ShiftSubtitleCommand.Execute(0.5);
                 }
             }
-            if (b.Key == System.Windows.Input.Key.OemQuestion)
+            if (e.Key == System.Windows.Input.Key.OemQuestion)
             {
                 this._viewModel.ShiftSubtitleCommand.Execute(0);
             }
             // F1 and F2 change the rate by 0.1 down or up.
-            if (b.Key == System.Windows.Input.Key.F1)
+            if (e.Key == System.Windows.Input.Key.F1)
             {
                 this._viewModel.SetPlaybackRateCommand.Execute(-0.1);
             }
-            if (b.Key == System.Windows.Input.Key.F2)
+            if (e.Key == System.Windows.Input.Key.F2)
             {
                 this._viewModel.SetPlaybackRateCommand.Execute(0.1);
             }
-            if (b.Key == System.Windows.Input.Key.J)
+            if (e.Key == System.Windows.Input.Key.J)
             {
                 this._viewModel.ShareScreenCommand.Execute(null);
             }
-            if (b.Key == System.Windows.Input.Key.K)
+            if (e.Key == System.Windows.Input.Key.K)
             {
                 this._viewModel.SwitchAudioTrackCommand.Execute(null);
             }
-            if (b.Key == System.Windows.Input.Key.L)
+            if (e.Key == System.Windows.Input.Key.L)
             {
                 this._viewModel.ShowSwitchSubtitleWindowCommand.Execute(null);
             }
-            if (b.Key == System.Windows.Input.Key.PageUp || b.Key == System.Windows.Input.Key.MediaPreviousTrack)
+            if (e.Key == System.Windows.Input.Key.PageUp || e.Key == System.Windows.Input.Key.MediaPreviousTrack)
             {
                 this._viewModel.PlayPreviousItemCommand.Execute(null);
             }
-            if (b.Key == System.Windows.Input.Key.PageDown || b.Key == System.Windows.Input.Key.MediaNextTrack)
+            if (e.Key == System.Windows.Input.Key.PageDown || e.Key == System.Windows.Input.Key.MediaNextTrack)
             {
                 this._viewModel.PlayNextItemCommand.Execute(null);
             }
-            if (b.Key == System.Windows.Input.Key.Return)
+            if (e.Key == System.Windows.Input.Key.Return)
             {
                 if (this._viewModel.IsInFullScreen)
                 {
-                    this.Btn_RestoreWin(a, null);
+                    this.Btn_RestoreWin(sender, null);
                 }
                 else
                 {
-                    this.Fullscreen_Click(a, null);
+                    this.Fullscreen_Click(sender, null);
                 }
             }
             // Space pauses while the media is opening or buffering as well as playing, the same
             // rule as a left click.
-            if (b.Key == System.Windows.Input.Key.Space || b.Key == System.Windows.Input.Key.MediaPlayPause)
+            if (e.Key == System.Windows.Input.Key.Space || e.Key == System.Windows.Input.Key.MediaPlayPause)
             {
                 if (this._viewModel.CurrentState == Zensatec.Player.MediaStatus.Playing ||
                     this._viewModel.CurrentState == Zensatec.Player.MediaStatus.Opening ||
@@ -423,16 +423,16 @@ namespace Torlatro.Acplay.Client.Player
             }
             // Every key is marked handled, even with no shortcut, so nothing below the player grid
             // sees it.
-            b.Handled = true;
+            e.Handled = true;
         }
-        private static bool IsControlPressed(System.Windows.Input.KeyEventArgs b)
+        private static bool IsControlPressed(System.Windows.Input.KeyEventArgs e)
         {
-            return (b.KeyboardDevice.Modifiers & System.Windows.Input.ModifierKeys.Control) == System.Windows.Input.ModifierKeys.Control;
+            return (e.KeyboardDevice.Modifiers & System.Windows.Input.ModifierKeys.Control) == System.Windows.Input.ModifierKeys.Control;
         }
 
-        private void Wheel_VolumeChange(object a, System.Windows.Input.MouseWheelEventArgs b)
+        private void Wheel_VolumeChange(object sender, System.Windows.Input.MouseWheelEventArgs e)
         {
-            var change = b.Delta > 0;
+            var change = e.Delta > 0;
             if (change)
             {
                 this.Volume_Up();
@@ -474,7 +474,7 @@ namespace Torlatro.Acplay.Client.Player
             await EventHub.Enqueue(EventNames.ShowOnScreenText, this._viewModel.VolumeText);
         }
 
-        private void s_TextChange(object a, TextChangedEventArgs b)
+        private void s_TextChange(object sender, TextChangedEventArgs e)
         {
             //watermark visibility, if there's text hide the watermark
             this.textWatermark.Visibility = string.IsNullOrWhiteSpace(this.txtInput.Text) ? Visibility.Visible : Visibility.Hidden;
@@ -501,10 +501,10 @@ namespace Torlatro.Acplay.Client.Player
             }
         }
 
-        private void Btn_Ar(object a, RoutedEventArgs e)
+        private void Btn_Ar(object sender, RoutedEventArgs e)
         {
-            var sender = (MenuItem)a;
-            this._viewModel.ChangeAspectRatioCommand.Execute(sender.CommandParameter);
+            var menuItem = (MenuItem)sender;
+            this._viewModel.ChangeAspectRatioCommand.Execute(menuItem.CommandParameter);
         }
 
         private void Share_Click(object sender, RoutedEventArgs e)
@@ -520,10 +520,10 @@ namespace Torlatro.Acplay.Client.Player
             }
         }
 
-        private void MenuItemCommentOn_Checked(object a, RoutedEventArgs e)
+        private void MenuItemCommentOn_Checked(object sender, RoutedEventArgs e)
         {
-            var t = a as MenuItem;
-            this._viewModel.IsCommentOn = t.IsChecked;
+            var menuItem = sender as MenuItem;
+            this._viewModel.IsCommentOn = menuItem.IsChecked;
             if (!this._viewModel.IsCommentOn)
             {
                 EventHub.Enqueue(EventNames.ShowOnScreenText, "已关闭弹幕");
@@ -533,28 +533,28 @@ namespace Torlatro.Acplay.Client.Player
         /// <summary>
         /// The menu parameter has to be a name in TextMode; Enum.Parse throws on any other text.
         /// </summary>
-        private void FilterMenu_Click(object a, RoutedEventArgs e)
+        private void FilterMenu_Click(object sender, RoutedEventArgs e)
         {
-            var t = a as MenuItem;
-            var commandParamString = t.CommandParameter.ToString();
+            var menuItem = sender as MenuItem;
+            var commandParamString = menuItem.CommandParameter.ToString();
             var result = (TextMode)Enum.Parse(typeof(TextMode), commandParamString);
             switch (result)
             {
                 case TextMode.Normal:
-                    this._viewModel.IsFilterCommentNormal = t.IsChecked;
+                    this._viewModel.IsFilterCommentNormal = menuItem.IsChecked;
                     break;
                 case TextMode.Bottom:
-                    this._viewModel.IsFilterCommentBottom = t.IsChecked;
+                    this._viewModel.IsFilterCommentBottom = menuItem.IsChecked;
                     break;
                 case TextMode.Top:
-                    this._viewModel.IsFilterCommentTop = t.IsChecked;
+                    this._viewModel.IsFilterCommentTop = menuItem.IsChecked;
                     break;
             }
         }
 
-        private void Btn_PlayPause(object a, MouseButtonEventArgs b)
+        private void Btn_PlayPause(object sender, MouseButtonEventArgs e)
         {
-            this.PlayPauseCommon(b.ChangedButton, b.ClickCount);
+            this.PlayPauseCommon(e.ChangedButton, e.ClickCount);
         }
 
         /// <summary>
