@@ -71,7 +71,7 @@ namespace Torlatro.Acplay.Client.Player
             this.BottomGrid_OnMouseLeave(null, null);
 
             EventHub.RegisterEventHandler<string>(EventNames.ShowOnScreenText, this.ShowOnScreenText);
-            this.RegisterEventHanlers();
+            this.RegisterEventHandlers();
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace Torlatro.Acplay.Client.Player
             }
         }
 
-        private void RegisterEventHanlers()
+        private void RegisterEventHandlers()
         {
             EventHub.RegisterEventHandler<PageTabItem>(EventNames.UiExpand, this.OnAppletExpand);
             EventHub.RegisterEventHandler<object>(EventNames.UiClosed, this.OnAppletClosed);
@@ -205,15 +205,15 @@ namespace Torlatro.Acplay.Client.Player
             }
             // The click point over the bar's width gives a fraction; a click at 300 on a bar 600
             // wide seeks to 0.5.
-            var temp = e.GetPosition(this.pgbGrid).X;
-            var progress = temp / this.pgbGrid.ActualWidth;
+            var x = e.GetPosition(this.pgbGrid).X;
+            var progress = x / this.pgbGrid.ActualWidth;
             this._viewModel.SeekCommand.Execute(progress);
         }
 
         private void Cpr_MouseMove(object sender, MouseEventArgs e)
         {
-            var temp = e.GetPosition(this.pgbGrid).X;
-            var progress = temp / this.pgbGrid.ActualWidth;
+            var x = e.GetPosition(this.pgbGrid).X;
+            var progress = x / this.pgbGrid.ActualWidth;
             this._viewModel.SeekProgressCommand.Execute(progress);
         }
 
