@@ -432,8 +432,7 @@ namespace Torlatro.Acplay.Client.Player
 
         private void Wheel_VolumeChange(object sender, System.Windows.Input.MouseWheelEventArgs e)
         {
-            var change = e.Delta > 0;
-            if (change)
+            if (e.Delta > 0)
             {
                 this.Volume_Up();
             }
