@@ -37,9 +37,9 @@ namespace Torlatro.Acplay.Client.Player {
         /// The timer callback runs on a thread-pool thread, so the cursor check is marshalled to
         /// the window's dispatcher, which owns Mouse and RootGrid.
         /// </summary>
-        private void CheckCursor(object a) { Dispatcher.BeginInvoke(new Action(CheckCursorProc)); }
+        private void CheckCursor(object state) { Dispatcher.BeginInvoke(new Action(CheckCursorProc)); }
 
-        private void Player_ExitFullscreen(object a, EventArgs b) {
+        private void Player_ExitFullscreen(object sender, EventArgs e) {
             if (_cursorTimer != null)
                 _cursorTimer.Dispose();
             // OverrideCursor applies to the whole application, so a hidden cursor must be restored
@@ -61,7 +61,7 @@ namespace Torlatro.Acplay.Client.Player {
                 _cursorTimer.Dispose();
         }
 
-        private void FullscreenWindow_MouseMove(object a, MouseEventArgs b) {
+        private void FullscreenWindow_MouseMove(object sender, MouseEventArgs e) {
             var position = Mouse.GetPosition(RootGrid);
             // MouseMove can fire without any change in position; the cursor is shown again only
             // after real movement.
@@ -72,11 +72,11 @@ namespace Torlatro.Acplay.Client.Player {
             Mouse.OverrideCursor = null;
         }
 
-        private void FullscreenWindow_OnLoaded(object a, RoutedEventArgs b) {
-	        var window = System.Windows.Forms.Screen.FromHandle((new WindowInteropHelper(Application.Current.MainWindow)).Handle);
+        private void FullscreenWindow_OnLoaded(object sender, RoutedEventArgs e) {
+	        var screen = System.Windows.Forms.Screen.FromHandle((new WindowInteropHelper(Application.Current.MainWindow)).Handle);
 	        // Placed on the main window's screen first, so that it maximizes there.
-	        Left = window.WorkingArea.Left;
-	        Top = window.WorkingArea.Top;
+	        Left = screen.WorkingArea.Left;
+	        Top = screen.WorkingArea.Top;
 
 	        WindowState = System.Windows.WindowState.Maximized;
 
