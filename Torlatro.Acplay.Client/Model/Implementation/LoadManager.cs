@@ -137,7 +137,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
                     changeTextAction(Resource.ZhengZaiJiaZaiDiSanFang);
                     // The count passed in includes local comments just added, so the third-party
                     // threshold sees them.
-                    CurrentContext.VisualItemCollection.AddDmItems(LoadDanmakuHalf(CurrentContext.VisualItemCollection.VisualDmItems.Count ,CurrentContext.CurrentMatch, CurrentContext.CurrentFile));
+                    CurrentContext.VisualItemCollection.AddDmItems(LoadThirdPartyDanmaku(CurrentContext.VisualItemCollection.VisualDmItems.Count ,CurrentContext.CurrentMatch, CurrentContext.CurrentFile));
                     Logger.Info(Resource.ZhengZaiJiaZaiWanDanmuJiYouDanmuShuLiang + CurrentContext.VisualItemCollection.VisualDmItems.Count);
                     Progress = 90;
                     // 过滤弹幕并缓存
@@ -187,7 +187,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
             var dmList = await GetComments(mr, fi);
             // The result is discarded here; the call is made for its caching side effects, and it
             // still shows the third-party dialog when the count is under the threshold.
-            LoadDanmakuHalf(dmList.Count, mr, fi);
+            LoadThirdPartyDanmaku(dmList.Count, mr, fi);
         }
 
         /// <summary>
@@ -256,10 +256,10 @@ namespace Torlatro.Acplay.Client.Model.Implementation
         /// 处理第三方弹幕
         /// </summary>
         /// <param name="localCount">当前本地弹幕数</param>
-        /// <param name="_matchResults">匹配结果</param>
+        /// <param name="matchResult">匹配结果</param>
         /// <param name="fileInfo">文件信息</param>
         /// <returns></returns>
-        private List<DmItem> LoadDanmakuHalf(int localCount, MatchResult _matchResults, FileInformation fileInfo)
+        private List<DmItem> LoadThirdPartyDanmaku(int localCount, MatchResult matchResult, FileInformation fileInfo)
         {
             // Third-party sources open a modal dialog, so they are only offered when the local
             // count is below the threshold; at or above it an empty list is returned and no window
@@ -269,7 +269,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
             try
             {
                 Logger.Info(Resource.CiShiXiuBuanJiaZaiDiSanFangDanmu);
-                ThirdPartyWindowViewModel thirdPartyWindowViewModel = new ThirdPartyWindowViewModel(_matchResults, fileInfo.FilePath);
+                ThirdPartyWindowViewModel thirdPartyWindowViewModel = new ThirdPartyWindowViewModel(matchResult, fileInfo.FilePath);
                 var thirdPartyDialog = new ThirdPartyWindow(thirdPartyWindowViewModel);
                 thirdPartyDialog.ShowDialogEx();
                 return thirdPartyWindowViewModel.DmItems ?? new List<DmItem>();
@@ -498,15 +498,15 @@ namespace Torlatro.Acplay.Client.Model.Implementation
         /// <summary>
         /// 获取Match结果
         /// </summary>
-        /// <param name="_file">文件信息</param>
-        /// <param name="_context">默认匹配上下文</param>
+        /// <param name="fileInfo">文件信息</param>
+        /// <param name="context">默认匹配上下文</param>
         /// <returns></returns>
-        private async Task<MatchResult> GetMatch(FileInformation _file, MatchContext _context)
+        private async Task<MatchResult> GetMatch(FileInformation fileInfo, MatchContext context)
         {
             MatchResult matchResult = null;
             try
             {
-                var matchResults = await MatchManager.GetMatches(_file, true, GlobalConfig.Connection.Config.EnableMatchService, false);
+                var matchResults = await MatchManager.GetMatches(fileInfo, true, GlobalConfig.Connection.Config.EnableMatchService, false);
 
                 Logger.Info(Resource.HuoDeDaoMatchResultCount + matchResults.Count);
                 // 通过匹配数量判断进行匹配
@@ -514,17 +514,17 @@ namespace Torlatro.Acplay.Client.Model.Implementation
                 {
                     matchResult = matchResults[0];
                     CurrentContext.MatchType = MatchType.AutoMatch;
-                    await MatchCacheAccessor.AddOrUpdate(matchResult.ToMatchEntity(_file));
+                    await MatchCacheAccessor.AddOrUpdate(matchResult.ToMatchEntity(fileInfo));
                 }
                 else if (matchResults.Count > 1)
                 {
                     // With several candidates, the one from the same anime as the previous file is
                     // picked without asking; only when none is found is the user shown a modal
                     // choice dialog.
-                    matchResult = FindSameAnimeMatch(_context, _file.ToVideoInformation().FileName, matchResults);
+                    matchResult = FindSameAnimeMatch(context, fileInfo.ToVideoInformation().FileName, matchResults);
                     if (matchResult == null)
                     {
-                        var chooseMatchDialogViewModel = new ChooseMatchWindowViewModel(matchResults, _file, false);
+                        var chooseMatchDialogViewModel = new ChooseMatchWindowViewModel(matchResults, fileInfo, false);
                         var chooseMatchDialog = new ChooseMatchWindow(chooseMatchDialogViewModel);
                         chooseMatchDialog.ShowDialogEx();
                         matchResult = chooseMatchDialogViewModel.Result;
@@ -534,10 +534,10 @@ namespace Torlatro.Acplay.Client.Model.Implementation
                     {
                         CurrentContext.MatchType = MatchType.AutoMatch;
                         // 缓存这次的匹配结果
-                        await MatchCacheAccessor.AddOrUpdate(matchResult.ToMatchEntity(_file));
+                        await MatchCacheAccessor.AddOrUpdate(matchResult.ToMatchEntity(fileInfo));
                         // Only this context-based pick is posted back to the matching service; a
                         // single result and a manual choice are not posted.
-                        var res = await MatchManager.PostMatch(matchResult, _file);
+                        var res = await MatchManager.PostMatch(matchResult, fileInfo);
                     }
                 }
                 else
@@ -568,9 +568,9 @@ namespace Torlatro.Acplay.Client.Model.Implementation
             // The context is cleared on every miss, so a failed match breaks the chain for the
             // next file in a series rather than carrying a stale match forward.
             if (matchResult == null)
-                _context.Clear();
+                context.Clear();
             else
-                _context.Update(_file.ToVideoInformation().FileName, matchResult);
+                context.Update(fileInfo.ToVideoInformation().FileName, matchResult);
 
             return matchResult;
         }
