@@ -537,7 +537,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
                         await MatchCacheAccessor.AddOrUpdate(matchResult.ToMatchEntity(fileInfo));
                         // Only this context-based pick is posted back to the matching service; a
                         // single result and a manual choice are not posted.
-                        var res = await MatchManager.PostMatch(matchResult, fileInfo);
+                        await MatchManager.PostMatch(matchResult, fileInfo);
                     }
                 }
                 else
@@ -681,8 +681,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
             List<DmItem> ret = new List<DmItem>();
             try
             {
-                var comments = await provider.GetComments(url);
-                ret = comments;
+                ret = await provider.GetComments(url);
                 CacheEntityManager.ThirdPartyCommentCacheManager.AddCache(new ThirdPartyCommentCacheEntity() { Key = hash, Comments = ret.ToArray() });
             }
             catch (Exception ex)
@@ -690,8 +689,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
                 Logger.Warning(ex, Resource.JiaZaiCommentCiShiAndUseCacheYiChang);
                 var thirdPartyDanmaku = CacheEntityManager.ThirdPartyCommentCacheManager.QueryCache(hash).FirstOrDefault();
                 // A cache miss after a failed fetch yields an empty list, never null.
-                List<DmItem> res = (thirdPartyDanmaku == null || thirdPartyDanmaku.Comments == null) ? new List<DmItem>() : new List<DmItem>(thirdPartyDanmaku.Comments);
-                ret = res;
+                ret = (thirdPartyDanmaku == null || thirdPartyDanmaku.Comments == null) ? new List<DmItem>() : new List<DmItem>(thirdPartyDanmaku.Comments);
             }
             return ret;
         }
