@@ -78,7 +78,7 @@ public class PlayListManager : GeneralInjected, IPlayListManager
     {
         // The stored entry is removed first; the in-memory removal is exact and case-sensitive,
         // unlike the check in AddFile.
-        int result = await PlayListAccessor.RemoveFromPlayList(file);
+        await PlayListAccessor.RemoveFromPlayList(file);
         this.PlayList.Remove(file);
     }
 
