@@ -155,15 +155,15 @@ public class PlayListManager : GeneralInjected, IPlayListManager
     /// <returns>The next file in play list or null</returns>
     public async Task<string> GetNextItem(string currentFile)
     {
-        int currentMax = this.PlayList.IndexOf(currentFile);
+        int currentIndex = this.PlayList.IndexOf(currentFile);
         // At the last item there is nothing further, so null ends playback.
-        if (currentMax == this.PlayList.Count - 1) return null;
+        if (currentIndex == this.PlayList.Count - 1) return null;
         else
         {
             // An unknown current file restarts from the first entry.
-            if (currentMax < 0) currentMax = 0;
-            else currentMax++;
-            string potential = this.PlayList[currentMax];
+            if (currentIndex < 0) currentIndex = 0;
+            else currentIndex++;
+            string potential = this.PlayList[currentIndex];
             // A missing next file is skipped: the search continues from it, and it is removed only
             // after, because removing it first would lose its position.
             if (!File.Exists(potential))
@@ -184,17 +184,17 @@ public class PlayListManager : GeneralInjected, IPlayListManager
     /// <returns>The previous file in play list</returns>
     public async Task<string> GetPreviousItem(string currentFile)
     {
-        int currentMax = this.PlayList.IndexOf(currentFile);
+        int currentIndex = this.PlayList.IndexOf(currentFile);
         // An empty list has no entry to fall back to.
         if (this.PlayList.Count == 0) return null;
         // The first item returns itself, so stepping back never leaves the list.
-        if (currentMax == 0) return currentFile;
+        if (currentIndex == 0) return currentFile;
         else
         {
             // An unknown current file falls back to the first entry.
-            if (currentMax < 0) currentMax = 0;
-            else currentMax--;
-            string potential = this.PlayList[currentMax];
+            if (currentIndex < 0) currentIndex = 0;
+            else currentIndex--;
+            string potential = this.PlayList[currentIndex];
             return potential;
         }
     }
