@@ -111,7 +111,7 @@ public class PlayListManager : GeneralInjected, IPlayListManager
                 filtered.RemoveAll(a => !this.FrameHelperManager.IsMediaFileSupported(a));
                 // Natural sorting puts episode 2 before episode 10, which plain string order would
                 // not.
-                filtered = Enumerable.ToList<string>(NaturalSorter.SortNaturally(filtered.ToArray()));
+                filtered = NaturalSorter.SortNaturally(filtered.ToArray());
                 filtered.ForEach(this.PlayList.Add);
                 this.PlayListAccessor.AddToPlayList(filtered).Wait();
             }
@@ -124,7 +124,7 @@ public class PlayListManager : GeneralInjected, IPlayListManager
                     var allFiles = Directory.GetFiles(dirname, LocalizedStringsLibrary.GetLocalizedStringHelper(Properties.Resources.PlayListManager_AnyFormat));
                     var filtered = allFiles.Where(a => Regex.IsMatch(Path.GetFileName(a), LocalizedStringsLibrary.GetLocalizedStringHelper(Properties.Resources.PlayListManager_NumberFileFormat))).ToList();
                     filtered.RemoveAll(a => !this.FrameHelperManager.IsMediaFileSupported(a));
-                    filtered = Enumerable.ToList<string>(NaturalSorter.SortNaturally(filtered.ToArray()));
+                    filtered = NaturalSorter.SortNaturally(filtered.ToArray());
                     filtered.ForEach(this.PlayList.Add);
                     this.PlayListAccessor.AddToPlayList(filtered).Wait();
                 }
