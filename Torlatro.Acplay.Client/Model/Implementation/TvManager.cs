@@ -80,13 +80,13 @@ namespace Torlatro.Acplay.Client.Model.Implementation
 		{
 			byte[] hashBytes = Md5.ComputeHash(Encoding.UTF8.GetBytes(text));
 			var stringBuilder = new StringBuilder(32);
-			foreach (byte num in hashBytes)
+			foreach (byte b in hashBytes)
 			{
-				int num2 = Convert.ToInt32(num);
-				int num3 = num2 >> 4;
-				stringBuilder.Append(Convert.ToString(num3, 16));
-				num3 = ((num2 << 4 & 255) >> 4);
-				stringBuilder.Append(Convert.ToString(num3, 16));
+				int value = Convert.ToInt32(b);
+				int nibble = value >> 4;
+				stringBuilder.Append(Convert.ToString(nibble, 16));
+				nibble = ((value << 4 & 255) >> 4);
+				stringBuilder.Append(Convert.ToString(nibble, 16));
 			}
 			return stringBuilder.ToString();
 		}
