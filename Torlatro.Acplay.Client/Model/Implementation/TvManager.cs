@@ -45,14 +45,14 @@ namespace Torlatro.Acplay.Client.Model.Implementation
 			var list = await ServiceFactory.TvService.GetChannelList();
 
 
-			var text = SegmentDecoder.DecodeSegments(list.Hash);
+			var expectedHash = SegmentDecoder.DecodeSegments(list.Hash);
 			var sb = new StringBuilder();
 			foreach (TvChannelItem item in list.ChannelList)
 			{
 				sb.Append(item.ChannelId);
 				sb.Append(item.Address);
 			}
-			if (text != ComputeMd5Hex(sb.ToString()))
+			if (expectedHash != ComputeMd5Hex(sb.ToString()))
 			{
 				throw new Exception(StringResources.StringLookup.GetString(24280));
 			}
