@@ -693,11 +693,11 @@ namespace Torlatro.Acplay.Client.Player
             }
             double targetTime = _kernel.VideoDuration * Math.Abs(progress);
             double offset = _kernel.VideoDuration * (Math.Abs(progress) - _kernel.Position);
-            string text = (offset >= 0
+            string message = (offset >= 0
                 ? StringResources.StringLookup.GetString(21538) + TimeSpan.FromMilliseconds(offset).ToString("c")
                 : StringResources.StringLookup.GetString(2944) + TimeSpan.FromMilliseconds(offset).ToString("c"))
                 + StringResources.StringLookup.GetString(21544) + TimeSpan.FromMilliseconds(targetTime).ToString("c");
-            EventHub.Enqueue("ShowNotify", text);
+            EventHub.Enqueue("ShowNotify", message);
         }
 
         /// <summary>
