@@ -679,18 +679,18 @@ namespace Torlatro.Acplay.Client.Player
             this.moveTick = Environment.TickCount;
             var end = e.GetTouchPoint(this.PlayerGrid).Position;
 
-            var detaY = end.Y - this.Start.Y;
-            var detaX = end.X - this.Start.X;
+            var deltaY = end.Y - this.Start.Y;
+            var deltaX = end.X - this.Start.X;
 
             // A horizontal drag wins only when it is more than 15 units and at least as wide as it
             // is tall; with a width of 1000, a drag of +200 moves the target by 200/1000 × 0.3 =
             // 0.06 of the clip, so a full-width swipe spans at most 30 percent of it.
-            if (Math.Abs(detaX) > 15 && detaX >= Math.Abs(detaY))
+            if (Math.Abs(deltaX) > 15 && deltaX >= Math.Abs(deltaY))
             {
                 // The offset is added to the live progress each time, not to the value at
                 // touch-down, and the result is held inside 0 to 1 so the seek on release never
                 // leaves the clip.
-                this.Progress = this._viewModel.Progress + (detaX / this.PlayerHost.ActualWidth) * 0.3;
+                this.Progress = this._viewModel.Progress + (deltaX / this.PlayerHost.ActualWidth) * 0.3;
                 if (this.Progress > 1)
                 {
                     this.Progress = 1;
@@ -702,9 +702,9 @@ namespace Torlatro.Acplay.Client.Player
                 this._viewModel.SeekProgressCommand.Execute(-this.Progress);
                 this.TouchType = TouchGesture.SlideRight;
             }
-            else if (Math.Abs(detaX) > 15 && detaX < 0 && Math.Abs(detaX) >= Math.Abs(detaY))
+            else if (Math.Abs(deltaX) > 15 && deltaX < 0 && Math.Abs(deltaX) >= Math.Abs(deltaY))
             {
-                this.Progress = this._viewModel.Progress + (detaX / this.PlayerHost.ActualWidth) * 0.3;
+                this.Progress = this._viewModel.Progress + (deltaX / this.PlayerHost.ActualWidth) * 0.3;
                 if (this.Progress > 1)
                 {
                     this.Progress = 1;
@@ -716,11 +716,11 @@ namespace Torlatro.Acplay.Client.Player
                 this._viewModel.SeekProgressCommand.Execute(-this.Progress);
                 this.TouchType = TouchGesture.SlideLeft;
             }
-            else if (Math.Abs(detaY) > 15 && detaY < 0 && Math.Abs(detaY) > Math.Abs(detaX))
+            else if (Math.Abs(deltaY) > 15 && deltaY < 0 && Math.Abs(deltaY) > Math.Abs(deltaX))
             {
                 this.TouchType = TouchGesture.SlideUp;
             }
-            else if (Math.Abs(detaY) > 15 && detaY > Math.Abs(detaX))
+            else if (Math.Abs(deltaY) > 15 && deltaY > Math.Abs(deltaX))
             {
                 this.TouchType = TouchGesture.SlideDown;
             }
