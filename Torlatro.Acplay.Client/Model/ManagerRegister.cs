@@ -24,7 +24,6 @@ namespace Torlatro.Acplay.Client.Model
         /// <summary>
         /// 注入，全部为单例
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void RegisterInjection()
         {
             // Each Bind passes true, which the method's own summary says makes every binding a

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 
 namespace Torlatro.Acplay.Client.Player
 {
-    using System.Runtime.CompilerServices;
 
     /// <summary>
     /// Builds the fixed tip comments and sponsor texts shown on top of the loaded comments.
@@ -24,7 +23,6 @@ namespace Torlatro.Acplay.Client.Player
         [Injection.Inject]
         public IRecentPlayManager RecentPlayManager { get; set; }
         
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<VisualDmItem> CreateSystemTips()
         {
             var ret = new List<VisualDmItem>();
@@ -117,7 +115,6 @@ namespace Torlatro.Acplay.Client.Player
             return ret;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<VisualDmItem> CreateAdTexts()
         {
             var ret = new List<VisualDmItem>();

@@ -9,10 +9,5 @@ namespace StringResources
         {
             return id.ToString();
         }
-
-        public static string J9IdBRpJEk(int id)
-        {
-            return GetString(id);
-        }
     }
 }

@@ -81,7 +81,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
             // Only one exact type string maps to Local. Any other value, including null, is
             // treated as SinaWeibo.
             Status.UserType =
-                response.UserType == StringLookup.J9IdBRpJEk(12124) ?
+                response.UserType == StringLookup.GetString(12124) ?
                 OAuthType.Local : OAuthType.SinaWeibo;
             Status.ExternalId = response.ExternalId;
             Status.AccessToken = response.AccessToken;
@@ -102,17 +102,17 @@ namespace Torlatro.Acplay.Client.Model.Implementation
             switch (oAuthType)
             {
                 case OAuthType.Local:
-                    return (userService.GetLoginPageUri(StringLookup.J9IdBRpJEk(12124))).ToString();
+                    return (userService.GetLoginPageUri(StringLookup.GetString(12124))).ToString();
                 case OAuthType.SinaWeibo:
-                    return (userService.GetLoginPageUri(StringLookup.J9IdBRpJEk(12138))).ToString();
+                    return (userService.GetLoginPageUri(StringLookup.GetString(12138))).ToString();
                 // Only the two known types have a login page, so any other value throws.
                 default:
-                    throw new ArgumentException(StringLookup.J9IdBRpJEk(12146));
+                    throw new ArgumentException(StringLookup.GetString(12146));
             }
         }
         public async Task<string> GetProfileImageFile()
         {
-            Logger.Info(StringLookup.J9IdBRpJEk(29290));
+            Logger.Info(StringLookup.GetString(29290));
             // The cached path is reused until LogOff clears it, so the image is downloaded at most
             // once per login.
             if (!string.IsNullOrWhiteSpace(profileImageFile))
@@ -124,7 +124,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
                 await
                     HttpClientFactory.Default.GetHttpClient().GetByteArrayAsync(Status.ProfileImageUrl);
 
-            Logger.Info(StringLookup.J9IdBRpJEk(29340) + Status.ProfileImageUrl);
+            Logger.Info(StringLookup.GetString(29340) + Status.ProfileImageUrl);
             // GetTempFileName creates an empty file with a unique name, and the write below fills
             // it.
             profileImageFile = Path.GetTempFileName();
@@ -133,7 +133,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
         }
         public void LogOff()
         {
-            Logger.Info(StringLookup.J9IdBRpJEk(12204));
+            Logger.Info(StringLookup.GetString(12204));
             //Write Config
             GlobalConfig.User.Config.UserId = 0;
             GlobalConfig.User.Config.Token = 0;

@@ -20,15 +20,15 @@ namespace Torlatro.Log
         /// </summary>
         static Logger()
         {
-            log = LogManager.GetLogger(StringLookup.J9IdBRpJEk(12222));
-            Info(StringLookup.J9IdBRpJEk(12246));
-            Info(StringLookup.J9IdBRpJEk(12322) + Assembly.GetExecutingAssembly().GetName().Version);
+            log = LogManager.GetLogger(StringLookup.GetString(12222));
+            Info(StringLookup.GetString(12246));
+            Info(StringLookup.GetString(12322) + Assembly.GetExecutingAssembly().GetName().Version);
             // System details are collected into a single entry so they stay together in the log.
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append(StringLookup.J9IdBRpJEk(12362));
-            stringBuilder.Append(StringLookup.J9IdBRpJEk(12410) + System.Environment.OSVersion);
-            stringBuilder.Append(StringLookup.J9IdBRpJEk(12420) + System.Environment.ProcessorCount);
-            stringBuilder.Append(StringLookup.J9IdBRpJEk(12458) + System.Environment.Is64BitOperatingSystem);
+            stringBuilder.Append(StringLookup.GetString(12362));
+            stringBuilder.Append(StringLookup.GetString(12410) + System.Environment.OSVersion);
+            stringBuilder.Append(StringLookup.GetString(12420) + System.Environment.ProcessorCount);
+            stringBuilder.Append(StringLookup.GetString(12458) + System.Environment.Is64BitOperatingSystem);
             Info(stringBuilder.ToString());
         }
         /// <summary>
@@ -44,7 +44,7 @@ namespace Torlatro.Log
             // nothing.
             if (log != null && log.IsErrorEnabled)
             {
-                log.Error(string.Format(StringLookup.J9IdBRpJEk(12486), memberName, sourceFilePath, sourceLineNumber), ex);
+                log.Error(string.Format(StringLookup.GetString(12486), memberName, sourceFilePath, sourceLineNumber), ex);
             }
         }
 
@@ -55,7 +55,7 @@ namespace Torlatro.Log
         {
             if (log != null && log.IsWarnEnabled)
             {
-                log.Warn(string.Format(StringLookup.J9IdBRpJEk(12594), memberName, sourceFilePath, sourceLineNumber), ex);
+                log.Warn(string.Format(StringLookup.GetString(12594), memberName, sourceFilePath, sourceLineNumber), ex);
             }
         }
 
@@ -66,7 +66,7 @@ namespace Torlatro.Log
         {
             if (log != null && log.IsDebugEnabled)
             {
-                log.Debug(string.Format(StringLookup.J9IdBRpJEk(12692), memberName, sourceFilePath, sourceLineNumber), ex);
+                log.Debug(string.Format(StringLookup.GetString(12692), memberName, sourceFilePath, sourceLineNumber), ex);
             }
         }
 
