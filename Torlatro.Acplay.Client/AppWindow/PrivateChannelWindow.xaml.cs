@@ -9,7 +9,7 @@ using Zensatec.ClientModel;
 using Torlatro.Injection;
 using Torlatro.Acplay.Client.Localization;
 using Torlatro.Injection.ModernUI;
-using CommentScheduling;
+using Torlatro.Acplay.Client.Player;
 
 namespace Torlatro.Acplay.Client.AppWindow
 {

@@ -2,17 +2,6 @@ using Torlatro.Injection;
 using Zensatec.ClientModel;
 using Zensatec.Cache.Accessor;
 using Torlatro.Acplay.Client.Model.Implementation;
-using Playback;
-using CommentSending;
-using MatchClient;
-using CacheEntityManagerImplementations;
-using FrameHelpers;
-using AppUpdate;
-using Danmaku.Filtering;
-using DistributionTasks;
-using CommandManagerImplementations;
-using ShareManagement;
-using RecentPlayManagement;
 using Torlatro.DmEngine;
 namespace Torlatro.Acplay.Client.Model
 {

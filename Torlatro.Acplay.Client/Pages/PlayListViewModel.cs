@@ -315,7 +315,7 @@ namespace Torlatro.Acplay.Client.Pages
             // is still rebuilt.
             if (method == "Filename")
             {
-                source = Helpers.NaturalSorter.SortNaturally(source.ToArray());
+                source = Torlatro.Acplay.Client.Model.Utility.NaturalSorter.SortNaturally(source.ToArray());
                 if (!asc)
                 {
                     source.Reverse();

@@ -28,7 +28,7 @@ namespace Torlatro.Acplay.Client.Pages
                 // shares, so channels appear grouped by BaseSource without the view model knowing.
                 var view = CollectionViewSource.GetDefaultView(vm.ChannelList);
                 view.GroupDescriptions.Add(new PropertyGroupDescription(
-                    "BaseSource", new Converters.BooleanToTextConverter()));
+                    "BaseSource", new Torlatro.Acplay.Client.Pages.Converter.BooleanToTextConverter()));
             }
         }
 

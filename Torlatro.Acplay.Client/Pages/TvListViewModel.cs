@@ -3,7 +3,7 @@ namespace Torlatro.Acplay.Client.Pages
     using AppWindow;
     using AppWindow.Tv;
     using ClientLibrary.Service.Entity;
-    using CommentScheduling;
+    using Torlatro.Acplay.Client.Player;
     using Zensatec.ClientModel;
     using FirstFloor.ModernUI;
     using FirstFloor.ModernUI.Presentation;

@@ -1,4 +1,3 @@
-using CommentScheduling;
 using Zensatec.ClientModel;
 using Torlatro.Acplay.Client.AppWindow;
 using Torlatro.DmEngine;

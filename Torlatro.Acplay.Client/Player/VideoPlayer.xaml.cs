@@ -12,8 +12,6 @@ namespace Torlatro.Acplay.Client.Player
     using System.Windows.Media;
     using System.Windows.Threading;
 
-    using global::Applets;
-
     using Zensatec.ClientModel;
 
     using FirstFloor.ModernUI;

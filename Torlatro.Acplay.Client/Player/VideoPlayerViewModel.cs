@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using CommentScheduling;
 using Zensatec.Configuration;
 using Zensatec.Player;
 using FirstFloor.ModernUI;

@@ -281,7 +281,7 @@ namespace Torlatro.Tests.Managers
             foreach (var name in names)
                 File.WriteAllText(Path.Combine(folder, name), "");
             // The play list orders a folder's episodes with the program's natural sort.
-            var sorter = Type.GetType("Helpers.NaturalSorter, Torlatro.Zensatec.Provider.Acplay.Client").GetMethod("SortNaturally");
+            var sorter = Type.GetType("Torlatro.Acplay.Client.Model.Utility.NaturalSorter, Torlatro.Zensatec.Provider.Acplay.Client").GetMethod("SortNaturally");
             var episodes = ((List<string>)sorter.Invoke(null, new object[] { names.Select(n => Path.Combine(folder, n)).ToArray() })).ToArray();
             Assert.Equal(new[] { "Show 1.mkv", "Show 2.mkv", "Show 10.mkv" }, episodes.Select(Path.GetFileName));
             // A digit run too long for an int still sorts as a number.

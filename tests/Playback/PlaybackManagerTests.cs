@@ -84,7 +84,7 @@ namespace Torlatro.Tests.Playback
             var source = new CommentSource();
             var added = new List<VisualDmItem>();
             EventHandler<DmItemChangedEventArgs> onChanged = (s, e) => { lock (added) added.AddRange(e.NewAddedDmItems); };
-            var type = typeof(Torlatro.Acplay.Client.Model.ManagerRegister).Assembly.GetType("CommentScheduling.DanmakuScheduler");
+            var type = typeof(Torlatro.Acplay.Client.Model.ManagerRegister).Assembly.GetType("Torlatro.Acplay.Client.Player.DanmakuScheduler");
             var setLevel = type.GetMethod("SetPerformanceLevel");
             var previousMatch = context.CurrentMatch;
             context.CurrentMatch = null;
@@ -129,7 +129,7 @@ namespace Torlatro.Tests.Playback
         {
             var context = ManagerFixture.Get<IContext>();
             var source = new CommentSource { Delay = 1500 };
-            var type = typeof(Torlatro.Acplay.Client.Model.ManagerRegister).Assembly.GetType("CommentScheduling.DanmakuScheduler");
+            var type = typeof(Torlatro.Acplay.Client.Model.ManagerRegister).Assembly.GetType("Torlatro.Acplay.Client.Player.DanmakuScheduler");
             var setLevel = type.GetMethod("SetPerformanceLevel");
             var previousMatch = context.CurrentMatch;
             context.CurrentMatch = new MatchResult { EpisodeId = "12340001" };

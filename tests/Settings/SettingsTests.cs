@@ -37,7 +37,7 @@ namespace Torlatro.Tests.Settings
         {
             var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ConnectionSettings.xml");
             // The connection settings page's view model, as the page makes it.
-            var page = Activator.CreateInstance(Type.GetType("ConnectionSettings.ConnectionViewModel, Torlatro.Zensatec.Provider.Acplay.Client"), true);
+            var page = Activator.CreateInstance(Type.GetType("Torlatro.Acplay.Client.Pages.Settings.ConnectionViewModel, Torlatro.Zensatec.Provider.Acplay.Client"), true);
             var saved = GlobalConfig.Connection.Config.AcplayCommentThresholdCount;
             try
             {

@@ -5,8 +5,6 @@ using Torlatro.Injection;
 using Torlatro.Injection.ModernUI;
 using Newtonsoft.Json.Linq;
 using Zensatec.ClientModel;
-using ChannelViewModels;
-using Torlatro.Acplay.Client.AppWindow.Tv;
 
 
 // ReSharper disable once CheckNamespace
@@ -102,7 +100,7 @@ namespace Torlatro.Acplay.Client.AppWindow.Tv
     }
 }
 
-namespace ChannelViewModels
+namespace Torlatro.Acplay.Client.AppWindow.Tv
 {
     internal class ChannelViewModel : InjectedNotifyPropertyChanged
     {

@@ -21,7 +21,7 @@ using Zensatec.Cache.Entity;
 using Zensatec.Player;
 using FirstFloor.ModernUI;
 using Torlatro.Log;
-using CommentScheduling;
+using Torlatro.Acplay.Client.Player;
 using Torlatro.EventService;
 
 namespace Torlatro.Acplay.Client.Model.Implementation

@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Zensatec.Cache.Accessor;
 using Zensatec.ClientModel;
-using Helpers;
+using Torlatro.Acplay.Client.Model.Utility;
 using Torlatro.Injection;
 
 namespace Torlatro.Acplay.Client.Model.Implementation;

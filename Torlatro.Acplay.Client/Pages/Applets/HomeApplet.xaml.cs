@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Applets;
 using FirstFloor.ModernUI.Windows.Controls;
 using Torlatro.EventService;
 

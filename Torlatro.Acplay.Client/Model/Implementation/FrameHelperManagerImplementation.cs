@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Zensatec.ClientModel;
 
-namespace FrameHelpers
+namespace Torlatro.Acplay.Client.Model.Implementation
 {
     /// <summary>
     /// Every hook starts null and IsLoadingFile starts false, so whoever builds this must assign

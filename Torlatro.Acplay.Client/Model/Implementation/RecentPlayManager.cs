@@ -8,7 +8,7 @@ using Torlatro.Acplay.ClientLibrary.Service.Entity;
 using Torlatro.Cache;
 using Torlatro.Injection;
 
-namespace RecentPlayManagement
+namespace Torlatro.Acplay.Client.Model.Implementation
 {
     class RecentPlayManager : GeneralInjected, IRecentPlayManager
     {

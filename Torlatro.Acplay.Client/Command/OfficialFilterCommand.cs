@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Zensatec.Configuration;
 using Torlatro.Log;
 
-namespace OfficialFilter
+namespace Torlatro.Acplay.Client.Command
 {
     internal class OfficialFilterCommand: GeneralInjected, IBackgroundCommand
     {

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace CommentScheduling
+namespace Torlatro.Acplay.Client.Player
 {
     /// <summary>
     /// Runs a playback clock and polls for new comments for the current episode on two thread-pool

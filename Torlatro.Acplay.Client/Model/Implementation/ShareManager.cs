@@ -2,7 +2,7 @@ using Zensatec.ClientModel;
 using Torlatro.Injection;
 using Torlatro.Share;
 
-namespace ShareManagement;
+namespace Torlatro.Acplay.Client.Model.Implementation;
 
 internal class ShareManager : GeneralInjected, IShareManager
 {

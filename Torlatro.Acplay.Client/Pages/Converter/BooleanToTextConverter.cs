@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 
-namespace Converters
+namespace Torlatro.Acplay.Client.Pages.Converter
 {
     internal class BooleanToTextConverter : IValueConverter
     {

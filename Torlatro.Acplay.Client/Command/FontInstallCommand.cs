@@ -3,7 +3,7 @@ using Zensatec.ClientModel;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 using System.IO;
-namespace FontInstallation
+namespace Torlatro.Acplay.Client.Command
 {
     class FontInstallCommand:IBackgroundCommand
     {

@@ -7,12 +7,11 @@ using Zensatec.ClientModel;
 using Torlatro.Acplay.ClientLibrary.Service.Entity;
 using Torlatro.Log;
 using Torlatro.Injection;
-using Torlatro.Acplay.Client.Model.Implementation;
 using System.Security.Cryptography;
 using System.IO;
 using Torlatro;
 using Torlatro.Acplay.ClientLibrary.Service;
-namespace MatchClient
+namespace Torlatro.Acplay.Client.Model.Implementation
 {
     class FileMatchManager : GeneralInjected,IMatchManager
     {

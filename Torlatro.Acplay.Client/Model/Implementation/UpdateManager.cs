@@ -9,7 +9,7 @@ using Torlatro.Log;
 using Zensatec.ClientModel;
 using System.Runtime.CompilerServices;
 
-namespace AppUpdate
+namespace Torlatro.Acplay.Client.Model.Implementation
 {
     class UpdateManager : GeneralInjected, IUpdateManager
     {

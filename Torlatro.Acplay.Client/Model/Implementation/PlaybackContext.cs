@@ -4,7 +4,7 @@ using Zensatec.ClientModel;
 using Torlatro.Injection;
 using Zensatec.Player;
 
-namespace Playback {
+namespace Torlatro.Acplay.Client.Model.Implementation {
   
   /// <summary>
   /// Holds the state of the current playback: file, address, match result, overlay items, player

@@ -4,7 +4,7 @@ using Torlatro.EventService;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace Applets
+namespace Torlatro.Acplay.Client.Pages.Applets
 {
     /// <summary>
     /// Holds a tab title and its view; every instance reports the same Identify value.

@@ -6,7 +6,6 @@ using System.Windows;
 using Zensatec.ClientModel;
 using FirstFloor.ModernUI.Windows.Controls;
 using Torlatro.Acplay.Client.Model;
-using Torlatro.Acplay.Client.Model.Implementation;
 using Torlatro.Acplay.ClientLibrary.Service;
 using Torlatro.DmEngine;
 using Torlatro.Injection;
@@ -18,7 +17,7 @@ using DmItem = Torlatro.DmEngine.DmItem;
 using Torlatro.Share;
 using Torlatro.Acplay.ClientLibrary.Service.Entity;
 
-namespace CommentSending
+namespace Torlatro.Acplay.Client.Model.Implementation
 {
     internal class CommentSender : GeneralInjected, ICommentManager
     {

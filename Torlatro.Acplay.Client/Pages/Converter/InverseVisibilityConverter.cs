@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 
-namespace Converters
+namespace Torlatro.Acplay.Client.Pages.Converter
 {
     internal class InverseVisibilityConverter : IValueConverter
     {

@@ -6,10 +6,8 @@ using Torlatro.Injection;
 using Zensatec.ClientModel;
 using System.Threading.Tasks;
 using Torlatro.Log;
-using OfficialFilter;
-using FontInstallation;
 
-namespace CommandManagerImplementations
+namespace Torlatro.Acplay.Client.Model.Implementation
 {
     class CommandManagerImplementation : GeneralInjected, ICommandManager
     {

@@ -5,7 +5,7 @@ using Zensatec.Configuration;
 using FirstFloor.ModernUI.Presentation;
 using System.Net.Http;
 
-namespace ConnectionSettings
+namespace Torlatro.Acplay.Client.Pages.Settings
 {
     /// <summary>
     /// Backs the connection page; every setter writes all fields back to GlobalConfig.Connection

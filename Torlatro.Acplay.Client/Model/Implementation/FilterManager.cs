@@ -1,4 +1,4 @@
-namespace Danmaku.Filtering
+namespace Torlatro.Acplay.Client.Model.Implementation
 {
     using Zensatec.ClientModel;
     using Zensatec.Configuration;

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using System.Text.RegularExpressions;
-using NaturalOrdering;
 
-namespace NaturalOrdering
+namespace Torlatro.Acplay.Client.Model.Utility
 {
     class NaturalSequenceComparer<T> : IComparer<IEnumerable<T>>
     {
@@ -47,7 +46,7 @@ namespace NaturalOrdering
     }
 }
 
-namespace Helpers
+namespace Torlatro.Acplay.Client.Model.Utility
 {
     static class NaturalSorter
     {

@@ -4,7 +4,7 @@ using Zensatec.ClientModel;
 using Zensatec.ClientModel.Cache;
 using System.IO;
 
-namespace CacheEntityManagerImplementations
+namespace Torlatro.Acplay.Client.Model.Implementation
 {
     class CacheEntityManagerImplementation : ICacheEntityManager
     {

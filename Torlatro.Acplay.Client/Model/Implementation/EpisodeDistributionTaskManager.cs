@@ -4,7 +4,7 @@ using Torlatro.Injection;
 using Torlatro.Acplay.ClientLibrary.Service;
 using Torlatro.Acplay.ClientLibrary.Service.Entity;
 
-namespace DistributionTasks {
+namespace Torlatro.Acplay.Client.Model.Implementation {
   internal class EpisodeDistributionTaskManager : GeneralInjected, IDistributionTaskManager {
     
     public Task<bool> ExecuteEpTask() {
