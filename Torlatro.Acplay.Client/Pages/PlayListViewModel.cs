@@ -190,8 +190,8 @@ namespace Torlatro.Acplay.Client.Pages
         /// <summary>
         /// 执行删除第三方信息的方法
         /// </summary>
-        /// <param name="a">执行方法传入的参数</param>
-        private async void RemoveThirdPartyCommand_Execute(object a)
+        /// <param name="parameter">执行方法传入的参数</param>
+        private async void RemoveThirdPartyCommand_Execute(object parameter)
         {
             if (this.ThirdPartySelectedIndex >= 0)
             {
@@ -300,13 +300,13 @@ namespace Torlatro.Acplay.Client.Pages
         /// <summary>
         /// 执行排序的方法
         /// </summary>
-        /// <param name="a">排序方式描述</param>
-        private async void SortCommand_Execute(object a)
+        /// <param name="parameter">排序方式描述</param>
+        private async void SortCommand_Execute(object parameter)
         {
             // The parameter has the form "Method|Direction", for example "Filename|Asc". Any
             // direction other than "Asc" sorts descending. A parameter without '|' fails when
             // param[1] is read.
-            var param = a.ToString().Split('|');
+            var param = parameter.ToString().Split('|');
             string method = param[0];
             bool asc = (param[1] == "Asc");
             //更新列表
@@ -391,8 +391,8 @@ namespace Torlatro.Acplay.Client.Pages
         /// <summary>
         /// 执行添加第三方信息命令
         /// </summary>
-        /// <param name="a">无用的参数</param>
-        private async void AddThirdPartyCommand_Execute(object a)
+        /// <param name="parameter">无用的参数</param>
+        private async void AddThirdPartyCommand_Execute(object parameter)
         {
             var match = await MatchCacheAccessor.FindMatchByName(new FileInformation { FilePath = DetailFilePath }.ToVideoInformation().FileName);
             var matchResult = match.ToMatchResult();
@@ -404,8 +404,8 @@ namespace Torlatro.Acplay.Client.Pages
         /// <summary>
         /// 执行删除播放列表的命令
         /// </summary>
-        /// <param name="a"></param>
-        private async void RemovePlayListItemCommand_Execute(object a)
+        /// <param name="parameter"></param>
+        private async void RemovePlayListItemCommand_Execute(object parameter)
         {
             if (this.PlayListSelectedIndex >= 0)
             {

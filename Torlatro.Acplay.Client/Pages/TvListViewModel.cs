@@ -341,9 +341,9 @@ namespace Torlatro.Acplay.Client.Pages
             File.WriteAllLines(this.inputUrlStoragePath, this.InputUrlCompletionCollection);
         }
 
-        private void PlayCommandFunc(object a)
+        private void PlayCommandFunc(object parameter)
         {
-            var tvitem = a as TvChannelItemVM;
+            var tvitem = parameter as TvChannelItemVM;
             if (tvitem == null)
             {
                 return;
@@ -394,9 +394,9 @@ namespace Torlatro.Acplay.Client.Pages
             }
         }
 
-        private TvChannelItemVM ToTvItem(TvChannelItem a)
+        private TvChannelItemVM ToTvItem(TvChannelItem channel)
         {
-            var item =  new TvChannelItemVM(a);
+            var item =  new TvChannelItemVM(channel);
             // A channel counts as the user's own only while logged in, so IsMyChannel is decided
             // at refresh time and is not updated by a later login or logout until the next
             // refresh.

@@ -304,10 +304,10 @@ namespace Torlatro.Acplay.Client.AppWindow.ThirdParty
         /// <summary>
         /// 按搜索服务商 搜索
         /// </summary>
-        /// <param name="a">搜索文本</param>
-        private async void Search(object a)
+        /// <param name="parameter">搜索文本</param>
+        private async void Search(object parameter)
         {
-            string searchText = a.ToString();
+            string searchText = parameter.ToString();
             // A blank query returns before the busy state is set, so IsIdle stays true.
             if (string.IsNullOrWhiteSpace(searchText)) return;
             this.CurrentProgress = 1;
@@ -375,8 +375,8 @@ namespace Torlatro.Acplay.Client.AppWindow.ThirdParty
         /// <summary>
         /// 添加本地文件
         /// </summary>
-        /// <param name="a"></param>
-        private void AddLocalFile(object a)
+        /// <param name="parameter"></param>
+        private void AddLocalFile(object parameter)
         {
             var openFileDlg = new Microsoft.Win32.OpenFileDialog()
             {
@@ -407,10 +407,10 @@ namespace Torlatro.Acplay.Client.AppWindow.ThirdParty
         /// <summary>
         /// 解析输入的URL文本
         /// </summary>
-        /// <param name="a"></param>
-        private void ParseInputUrlText(object a)
+        /// <param name="parameter"></param>
+        private void ParseInputUrlText(object parameter)
         {
-            string urlText = a.ToString();
+            string urlText = parameter.ToString();
             var urlLines = urlText.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).ToList();
             var unsupportedUrlList = new List<string>();
             urlLines.ForEach(url =>
@@ -438,8 +438,8 @@ namespace Torlatro.Acplay.Client.AppWindow.ThirdParty
         /// <summary>
         /// 编辑URL列表
         /// </summary>
-        /// <param name="a"></param>
-        private void EditUrlList(object a)
+        /// <param name="parameter"></param>
+        private void EditUrlList(object parameter)
         {
             var win = new EditUrlCollectionWindow(UrlList);
             win.ShowDialogEx();
@@ -448,8 +448,8 @@ namespace Torlatro.Acplay.Client.AppWindow.ThirdParty
         /// <summary>
         /// 返回结果
         /// </summary>
-        /// <param name="a"></param>
-        async private void Confirm(object a)
+        /// <param name="parameter"></param>
+        async private void Confirm(object parameter)
         {
             // Progress counts one step per URL. CurrentProgress is 1-based, so the last item shows
             // as Count of Count.
@@ -588,10 +588,10 @@ namespace Torlatro.Acplay.Client.AppWindow.ThirdParty
         /// <summary>
         /// 搜索到的某个条目被点击，查找subResults（副结果）
         /// </summary>
-        /// <param name="a"></param>
-        private async void ShowCollection(object a)
+        /// <param name="parameter"></param>
+        private async void ShowCollection(object parameter)
         {
-            var sr = a as DisplaySearchResult;
+            var sr = parameter as DisplaySearchResult;
             if (sr == null) return;
 
             this.CurrentProgress = 0;
@@ -682,10 +682,10 @@ namespace Torlatro.Acplay.Client.AppWindow.ThirdParty
         /// <summary>
         /// 当ADD按钮点击时，将当前选中的结果集加入到主列表中
         /// </summary>
-        /// <param name="a"></param>
-        private void AddToList(object a)
+        /// <param name="parameter"></param>
+        private void AddToList(object parameter)
         {
-            var searchResult = a as DisplaySearchResult;
+            var searchResult = parameter as DisplaySearchResult;
             if (searchResult == null) return;
 
             // The Add button toggles. A second press removes the entry whose URL matches

@@ -20,9 +20,9 @@ namespace Torlatro.Acplay.Client.Pages.Applets
             InitializeComponent();
         }
 
-        private void CloseButton_Click(object s, RoutedEventArgs a)
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
-            Button btn = s as Button;
+            Button btn = sender as Button;
             string rateString = btn.CommandParameter.ToString();
 
             // The rate is passed as the string form of the button's CommandParameter, so the

@@ -113,21 +113,21 @@ namespace Torlatro.Acplay.Client.Pages.User
             UserManager.Status.LoginStatusChanged -= OnLoginStatusChanged;
         }
 
-        void OnLoginStatusChanged(object a, LoginStatusChangedEventArgs b)
+        void OnLoginStatusChanged(object sender, LoginStatusChangedEventArgs e)
         {
             DispatchHelper.Invoke(async () =>
             {
-                IsLoggedIn = b.NewLoginStatus == LoginStatus.LoggedIn;
-                IsLoggingIn = b.NewLoginStatus == LoginStatus.Logging;
-                // This reads the manager's current status rather than b.NewLoginStatus, so it
+                IsLoggedIn = e.NewLoginStatus == LoginStatus.LoggedIn;
+                IsLoggingIn = e.NewLoginStatus == LoginStatus.Logging;
+                // This reads the manager's current status rather than e.NewLoginStatus, so it
                 // reflects whatever the status is when the dispatcher runs this.
                 IsLoggedOut = UserManager.Status.LoginStatus == LoginStatus.Guest;
                 UserName = UserManager.Status.ScreenName;
-                if (b.NewLoginStatus == LoginStatus.LoggedIn)
+                if (e.NewLoginStatus == LoginStatus.LoggedIn)
                 {
                     await RefreshPeriod();
                 }
-                else if (b.NewLoginStatus == LoginStatus.Guest)
+                else if (e.NewLoginStatus == LoginStatus.Guest)
                 {
                     // The history is replaced with a new empty list, not cleared in place, so the
                     // PlayHistories change notification fires.
@@ -136,7 +136,7 @@ namespace Torlatro.Acplay.Client.Pages.User
             }, System.Windows.Threading.DispatcherPriority.Normal);
             // This call sits outside the dispatched block because FetchUserProfileImage marshals
             // its own updates onto the dispatcher.
-            FetchUserProfileImage(b.NewLoginStatus);
+            FetchUserProfileImage(e.NewLoginStatus);
         }
 
         public BitmapImage LogoIcon
