@@ -77,7 +77,7 @@ namespace Zensatec.Provider.NicoProvider
             {
                 // vpos counts hundredths of a second, so vpos 12345 becomes 123.45 seconds of
                 // playback.
-                Time = (float)c.vpos / 100f,
+                Time = c.vpos / 100f,
                 UserID = "[Nico]" + c.user_id,
                 Provider = "Nico",
                 Message = c.Message,
