@@ -28,7 +28,7 @@ namespace Torlatro.DownloadCenter.Converter
             }
             // The "g" format drops the day part when it is zero. For example, 3725 gives
             // "1:02:05".
-            return TimeSpan.FromSeconds((double)number).ToString("g");
+            return TimeSpan.FromSeconds(number).ToString("g");
         }
 
         /// <summary>
