@@ -348,7 +348,7 @@ namespace Torlatro.Acplay.Client.Player
                     }
                     // Without a scheduler, the total time text is refreshed on every tick from the
                     // kernel duration, in milliseconds.
-                    TotalTimeText = TimeSpan.FromMilliseconds((double)_kernel.VideoDuration).ToString("c");
+                    TotalTimeText = TimeSpan.FromMilliseconds(_kernel.VideoDuration).ToString("c");
                 });
             }
         }

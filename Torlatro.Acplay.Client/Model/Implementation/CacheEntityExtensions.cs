@@ -58,7 +58,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
 			return new RelatedEntity {
 				FileName = fileInfo.ToVideoInformation().FileName,
 				Url = relatedItem.Url,
-				Shift = (double)relatedItem.Shift
+				Shift = relatedItem.Shift
 			};
 		}
 
@@ -89,7 +89,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
 				Message = dmItem.Message,
 				Mode = (int)dmItem.Mode,
 				Pool = dmItem.Pool,
-				Time = (double)dmItem.Time,
+				Time = dmItem.Time,
 				Timestamp = dmItem.Timestamp,
 				UserID = dmItem.UserID
 			};
@@ -121,7 +121,7 @@ namespace Torlatro.Acplay.Client.Model.Implementation
 				Message = dmItem.Message,
 				Mode = (int)dmItem.Mode,
 				Pool = dmItem.Pool,
-				Time = (double)dmItem.Time,
+				Time = dmItem.Time,
 				UserID = dmItem.UserID
 			};
 		}
