@@ -9,7 +9,7 @@ namespace Torlatro.Cache
     /// </summary>
     public class DirectoryCacheManager<T> : ICacheManager<T> where T : CacheEntity, new()
     {
-        private readonly string m_startupFolder;
+        private readonly string m_typeFolder;
 
         /// <summary>
         /// The simply cache manager which will use one file per entity.
@@ -18,7 +18,7 @@ namespace Torlatro.Cache
         public DirectoryCacheManager(string startupPath)
         {
             // Records live in a folder named after the record type.
-            m_startupFolder = Path.Combine(startupPath, typeof (T).Name);
+            m_typeFolder = Path.Combine(startupPath, typeof (T).Name);
         }
         private readonly XmlSerializer m_serializer = new XmlSerializer(typeof(T));
         
@@ -29,9 +29,9 @@ namespace Torlatro.Cache
         {
             get
             {
-                if (!Directory.Exists(m_startupFolder))
+                if (!Directory.Exists(m_typeFolder))
                     yield break;
-                var allfiles = Directory.EnumerateFiles(m_startupFolder);
+                var allfiles = Directory.EnumerateFiles(m_typeFolder);
                 foreach (var file in allfiles)
                 {
                     T entity;
@@ -54,7 +54,7 @@ namespace Torlatro.Cache
                 return;
             // The key becomes the file name, so keys must be valid file names; a later add with
             // the same key overwrites.
-            var path = Path.Combine(m_startupFolder, entity.Key);
+            var path = Path.Combine(m_typeFolder, entity.Key);
             try
             {
                 // Write failures are ignored, so a record may be lost silently.
@@ -65,15 +65,15 @@ namespace Torlatro.Cache
             }
         }
 
-        public void RemoveCache(T newItem)
+        public void RemoveCache(T item)
         {
-            RemoveCache(newItem.Key);
+            RemoveCache(item.Key);
         }
 
         public void RemoveCache(string key)
         {
             // Lookup is by exact file name, so case handling follows the file system.
-            var path = Path.Combine(m_startupFolder, key);
+            var path = Path.Combine(m_typeFolder, key);
             if(!File.Exists(path))
                 return;
             try
@@ -90,7 +90,7 @@ namespace Torlatro.Cache
             try
             {
                 // Deletes the whole type folder, including any files not written by this store.
-                Directory.Delete(m_startupFolder, true);
+                Directory.Delete(m_typeFolder, true);
             }
             catch
             {
@@ -102,7 +102,7 @@ namespace Torlatro.Cache
         /// </summary>
         public T[] QueryCache(string key)
         {
-            var path = Path.Combine(m_startupFolder, key);
+            var path = Path.Combine(m_typeFolder, key);
             if (File.Exists(path))
             {
                 try

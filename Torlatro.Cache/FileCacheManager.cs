@@ -90,10 +90,10 @@ namespace Torlatro.Cache
             PersistCache();
         }
 
-        public void RemoveCache(T newItem)
+        public void RemoveCache(T item)
         {
             // Removes by reference equality unless the record type overrides Equals.
-            m_entities.Entities.Remove(newItem);
+            m_entities.Entities.Remove(item);
             PersistCache();
         }
 

@@ -9,7 +9,7 @@ namespace Torlatro.Cache
     {
         IEnumerable<T> CacheEntities { get; }
         void AddCache(T newItem);
-        void RemoveCache(T newItem);
+        void RemoveCache(T item);
         void RemoveCache(string key);
         void RemoveAll();
         /// <summary>
